@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class AlignWithLight : MonoBehaviour
+{
+    void Start()
+    {
+    
+    }
+
+    void Update()
+    {
+    
+    }
+}

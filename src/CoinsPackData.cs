@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Coin pack item; adds nothing to ItemData.
+/// </summary>
+public class CoinsPackData : ItemData
+{
+}
