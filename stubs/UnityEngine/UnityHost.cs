@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-	public static class UnityHost
+	public static partial class UnityHost
 	{
 		private static string s_PersistentDataPath = Path.Combine(AppContext.BaseDirectory, "persistent");
 		private static float s_FixedAccumulator;
