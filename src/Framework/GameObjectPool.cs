@@ -1,4 +1,5 @@
 using UnityEngine;
+using BRIBEVEL.Core;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

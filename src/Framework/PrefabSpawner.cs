@@ -1,4 +1,5 @@
 using UnityEngine;
+using BRIBEVEL.Core;
 
 namespace Framework {
 	/// <summary>

@@ -40,6 +40,23 @@ namespace UnityEngine
 			return t.IsSerializable;
 		}
 
+		// Deserialized objects never hold a null serialized string, array, list or serializable class, as in Unity.
+		internal static void InitDefaults(object obj, int depth = 0)
+		{
+			if (depth > 7) return;
+			foreach (FieldInfo f in Fields(obj.GetType())) {
+				Type t = f.FieldType;
+				if (f.DeclaringType.Assembly == typeof(Object).Assembly || t.IsValueType || typeof(Object).IsAssignableFrom(t) || f.GetValue(obj) != null) continue;
+				if (t == typeof(string)) f.SetValue(obj, string.Empty);
+				else if (t.IsArray) f.SetValue(obj, Array.CreateInstance(t.GetElementType(), 0));
+				else {
+					object value = New(t);
+					if (!t.IsGenericType) InitDefaults(value, depth + 1);
+					f.SetValue(obj, value);
+				}
+			}
+		}
+
 		internal static object New(Type t)
 		{
 			if (t.IsValueType) return Activator.CreateInstance(t);
@@ -106,6 +123,7 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in Serialized.Fields(src.GetType()))
 				f.SetValue(dst, CopyValue(f.GetValue(src), map));
+			Serialized.InitDefaults(dst);
 		}
 
 		private static object CopyValue(object value, Dictionary<object, object> map)
