@@ -122,6 +122,8 @@ namespace UnityEngine
 			SceneNames.Clear();
 			Logs.Clear();
 			Exceptions.Clear();
+			AndroidCalls.Clear();
+			ResetSocial();
 			s_FixedAccumulator = 0f;
 			Time.frameCount = 0;
 			Time.time = Time.unscaledTime = Time.realtimeSinceStartup = Time.fixedTime = Time.s_LevelLoadTime = 0f;
