@@ -113,6 +113,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			Lifecycle.Clear();
+			Physics.Clear();
 			Coroutines.Clear();
 			Input.Clear();
 			Assets.Clear();
