@@ -71,6 +71,7 @@ namespace UnityEngine
 			Lifecycle.RunStarts();
 			Lifecycle.Broadcast("Update");
 			Coroutines.TickUpdate();
+			Playback.Tick();
 			Lifecycle.Broadcast("LateUpdate");
 			Coroutines.TickEndOfFrame();
 			Lifecycle.ProcessDestroyQueue();
@@ -129,6 +130,7 @@ namespace UnityEngine
 			Time.timeScale = 1f;
 			Application.QuitRequested = false;
 			Application.LastOpenedUrl = null;
+			Playback.Reset();
 		}
 	}
 }
