@@ -53,8 +53,8 @@ namespace UnityEngine
 
 		internal static void ActivityChanged(GameObject go, bool nowActive)
 		{
-			var objects = new List<GameObject>();
-			CollectActive(go, objects);
+			var objects = new List<GameObject> { go };
+			foreach (Transform child in go.transform.m_Children.ToArray()) CollectActive(child.gameObject, objects);
 			foreach (GameObject g in objects)
 				foreach (Component c in g.m_Components.ToArray()) {
 					if (nowActive) {

@@ -21,6 +21,8 @@ namespace UnityEngine
 		public static readonly List<string> Logs = new List<string>();
 		public static readonly List<Exception> Exceptions = new List<Exception>();
 		public static bool Echo = true;
+		// Other stand-ins clear their state here when the host resets.
+		internal static event Action Resetting;
 
 		public static string PersistentDataPath
 		{
@@ -113,6 +115,7 @@ namespace UnityEngine
 		// Back to a fresh player: every object destroyed, time, input, assets and scenes cleared.
 		public static void Reset()
 		{
+			Resetting?.Invoke();
 			Lifecycle.Clear();
 			Physics.Clear();
 			Coroutines.Clear();
