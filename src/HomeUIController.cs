@@ -56,6 +56,8 @@ public class HomeUIController : MonoBehaviour
 
     void Start()
     {
+        App.Bundles.EventFinishedRequest += SpawnAirplane;
+        App.Bundles.EventManifestSet += OnBundlesManifestLoad;
         CreatePlane();
         _topbar = FindObjectOfType<TopBarController>();
         _topbar.EventMoreCoinsPressed += MoreCoinsPressed;

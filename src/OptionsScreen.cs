@@ -136,7 +136,7 @@ public class OptionsScreen : UIScreen
         {
             // Sign-out goes only through the Google Play platform. When another platform is active
             // nothing is signed out, and the label just refreshes from the current state.
-            var platform = Social.Active as GooglePlayGames.PlayGamesPlatform;
+            var platform = UnityEngine.Social.Active as GooglePlayGames.PlayGamesPlatform;
             if (platform != null)
             {
                 platform.SignOut();

@@ -116,6 +116,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			Resetting?.Invoke();
+			ClearUIAreas();
 			Lifecycle.Clear();
 			Physics.Clear();
 			Coroutines.Clear();

@@ -1,11 +1,28 @@
+using System.Linq;
 using BRIBEVEL.Core;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
 {
-	public class BootTests : HostTest
+	public class BootTests : GameTest
 	{
+		[Fact]
+		public void J1_Boot()
+		{
+			Boot();
+
+			Assert.Equal("Home", SceneManager.GetActiveScene().name);
+			Assert.Contains("New profile: 500 coins", UnityHost.Logs);
+			Assert.Equal(2, App.User.Regions.Count);
+			Assert.Equal(500, App.User.SoftCurrency);
+			Assert.Equal("cub", App.User.SelectedAirplane.UniqueId);
+			Assert.True(App.User.Inventory.Contains(App.User.SelectedAirplane));
+			Assert.Equal(4, App.User.Inventory.GetItemsData<AirplaneData>().Count());
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
 		[Fact]
 		public void J3_BuildInfo()
 		{

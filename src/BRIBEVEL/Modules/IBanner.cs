@@ -1,4 +1,4 @@
-using Ads = BRIBEVEL.Ads;
+using Ads = BRIBEVEL.Modules.Ads;
 
 namespace BRIBEVEL.Modules
 {

@@ -266,7 +266,7 @@ namespace BRIBEVEL.Modules
                     delegate
                     {
                         // Try cache next provider.
-                        Ads.TryToCacheNextAd(adType, notify: false);
+                        Ads.TryToCacheNextAd(adType, remoteConfigChanged: false);
                     });
             }
         }
@@ -296,7 +296,7 @@ namespace BRIBEVEL.Modules
             AdsAnalytics.LogViewClose(attrProvider, analyticsLocation, viewDuration);
             TriggerCompletedAction(GetAction(attrProvider), true);
             // Do cache interstitial if possible, otherwise try cache video
-            Ads.CacheAd(attrProvider.ProviderInfo.AdType, notify: false);
+            Ads.CacheAd(attrProvider.ProviderInfo.AdType, remoteConfigChanged: false);
         }
 
         private Action<bool> GetAction(AttributedProvider attrProvider)

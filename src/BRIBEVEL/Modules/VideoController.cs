@@ -175,7 +175,7 @@ namespace BRIBEVEL.Modules
                     delegate
                     {
                         // Try cache next provider.
-                        Ads.TryToCacheNextAd(attrProvider.ProviderInfo.AdType, notify: false);
+                        Ads.TryToCacheNextAd(attrProvider.ProviderInfo.AdType, remoteConfigChanged: false);
                     });
             }
         }
@@ -204,7 +204,7 @@ namespace BRIBEVEL.Modules
             AdsAnalytics.LogViewClose(attrProvider, analyticsLocation, viewDuration);
             // Notify callback only if a provider returns DidViewReward before DidViewClose
 
-            Ads.CacheAd(attrProvider.ProviderInfo.AdType, notify: false);
+            Ads.CacheAd(attrProvider.ProviderInfo.AdType, remoteConfigChanged: false);
         }
 
         /// <summary>

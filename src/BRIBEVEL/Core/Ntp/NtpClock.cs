@@ -28,10 +28,16 @@ namespace BRIBEVEL.Core.Ntp
 			,"pool.ntp.org"
 		};
 
+		/// <summary>
+		/// When set, syncs ask this time server (and Port) instead of the public ones.
+		/// </summary>
+		public static string Host { get; set; }
+		public static int Port { get; set; } = 123;
+
 		private uint m_lastSrv;
 	
 		private const byte m_offTime = 40;
-		private int m_port = 123;
+		private int m_port = Port;
 
 
 		private void AcquireServer(Action<IPAddress> complete)
@@ -42,7 +48,7 @@ namespace BRIBEVEL.Core.Ntp
 			m_lastSrv = ++m_lastSrv % (uint)srvs.Length;
 			try
 			{
-				Dns.BeginGetHostEntry(srvs[m_lastSrv], dnsResult =>
+				Dns.BeginGetHostEntry(Host ?? srvs[m_lastSrv], dnsResult =>
 				{
 					var hostEntry = Dns.EndGetHostEntry(dnsResult);
 					var addresses = hostEntry.AddressList;

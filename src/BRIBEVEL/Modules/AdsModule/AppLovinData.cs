@@ -1,0 +1,32 @@
+using System;
+
+namespace BRIBEVEL.Modules.AdsModule
+{
+    public class AppLovinData : ProviderData
+    {
+        [Serializable]
+        public class AppLovinConfig
+        {
+            public string AppKey;
+        }
+
+        public AppLovinConfig iOSConfig;
+        public AppLovinConfig AndroidConfig;
+
+        private static AppLovinData m_data;
+
+        public static AppLovinConfig Config
+        {
+            get
+            {
+                if (m_data == null)
+                {
+                    m_data = ModuleData.Load<AppLovinData>();
+                }
+                AppLovinConfig config = m_data.AndroidConfig;
+                LoadProviderConfig("applovin", "appKey", ref config.AppKey);
+                return config;
+            }
+        }
+    }
+}

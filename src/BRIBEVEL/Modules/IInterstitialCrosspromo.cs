@@ -1,0 +1,6 @@
+namespace BRIBEVEL.Modules
+{
+    public interface IInterstitialCrosspromo : IInterstitial, ICrosspromo
+    {
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Unit conversion factors.
+/// </summary>
+public static class Conversions
+{
+	public const float MetersToFeet = 3.28084f;
+}

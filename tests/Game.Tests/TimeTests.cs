@@ -1,0 +1,30 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class TimeTests : GameTest
+	{
+		[Fact]
+		public void J34_TrustedTime()
+		{
+			TimeServer.Offset = TimeSpan.FromDays(3);
+			try
+			{
+				Boot();
+				Assert.False(AppDateTime.Validated);
+
+				Assert.True(WaitFor(() => AppDateTime.Validated));
+				Assert.InRange(AppDateTime.UtcNow - DateTime.UtcNow, TimeSpan.FromDays(3) - TimeSpan.FromSeconds(5), TimeSpan.FromDays(3) + TimeSpan.FromSeconds(5));
+
+				BootTimePlugin.ClockShift = TimeSpan.FromHours(2);
+				Assert.False(AppDateTime.Validated);
+			}
+			finally
+			{
+				TimeServer.Offset = TimeSpan.Zero;
+			}
+		}
+	}
+}
