@@ -4,9 +4,9 @@ using BRIBEVEL.Modules;
 /// <summary>
 /// The game's analytics events.
 /// </summary>
-public static class AnalyticsWrapper
+public static partial class AnalyticsWrapper
 {
-	private static void Log(string eventId, params object[] keysAndValues)
+	internal static void Log(string eventId, params object[] keysAndValues)
 	{
 		var parameters = new Dictionary<string, object>();
 		for (int i = 0; i < keysAndValues.Length; i += 2)
@@ -61,11 +61,6 @@ public static class AnalyticsWrapper
 		Log("level:fail", "level", level.UniqueId);
 	}
 
-	public static void RetryLevel(MissionData level, CheckpointTrigger checkpoint)
-	{
-		Log("level:retry", "level", level.UniqueId, "checkpoint", checkpoint != null ? checkpoint.name : string.Empty);
-	}
-
 	public static void ObjectiveCompleted(MissionData level, int objective)
 	{
 		Log("level:objective", "level", level.UniqueId, "objective", objective);
@@ -74,26 +69,6 @@ public static class AnalyticsWrapper
 	public static void StartFreeFlight(float time, int balloons)
 	{
 		Log("freeflight:start", "time", time, "balloons", balloons);
-	}
-
-	public static void AirportLandFreeFlight(MissionSpot spot)
-	{
-		Log("freeflight:land", "spot", spot.name);
-	}
-
-	public static void StarMissionFreeFlight(FreeFlightObjective objective)
-	{
-		Log("freeflight:mission-start", "objective", objective.name);
-	}
-
-	public static void CompleteMissionFreeFlight(FreeFlightObjective objective, int time)
-	{
-		Log("freeflight:mission-complete", "objective", objective.name, "time", time);
-	}
-
-	public static void RespawnAirplaneFreeFlight(FreeFlightObjective objective)
-	{
-		Log("freeflight:respawn", "objective", objective != null ? objective.name : string.Empty);
 	}
 
 	public static void CrashedFreeFlight()

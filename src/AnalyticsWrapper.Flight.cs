@@ -1,0 +1,30 @@
+/// <summary>
+/// The analytics events about checkpoints and free-flight spots and objectives.
+/// </summary>
+public static partial class AnalyticsWrapper
+{
+	public static void RetryLevel(MissionData level, CheckpointTrigger checkpoint)
+	{
+		Log("level:retry", "level", level.UniqueId, "checkpoint", checkpoint != null ? checkpoint.name : string.Empty);
+	}
+
+	public static void AirportLandFreeFlight(MissionSpot spot)
+	{
+		Log("freeflight:land", "spot", spot.name);
+	}
+
+	public static void StarMissionFreeFlight(FreeFlightObjective objective)
+	{
+		Log("freeflight:mission-start", "objective", objective.name);
+	}
+
+	public static void CompleteMissionFreeFlight(FreeFlightObjective objective, int time)
+	{
+		Log("freeflight:mission-complete", "objective", objective.name, "time", time);
+	}
+
+	public static void RespawnAirplaneFreeFlight(FreeFlightObjective objective)
+	{
+		Log("freeflight:respawn", "objective", objective != null ? objective.name : string.Empty);
+	}
+}
