@@ -1,0 +1,100 @@
+// Stand-in for the InMobi Unity plugin (namespace InMobiAds.Api): InMobiPlugin, RewardedVideoAd, InterstitialAd and BannerAd.
+using System;
+
+namespace InMobiAds.Api
+{
+	// Creating the plugin starts the SDK; loads made before that fail.
+	public class InMobiPlugin
+	{
+		internal static bool s_Started;
+
+		static InMobiPlugin() { SdkStandIns.OnReset(() => s_Started = false); }
+		public InMobiPlugin(string accountId)
+		{
+			SdkStandIns.Touch();
+			s_Started = true;
+		}
+		public void SetLogLevel(string logLevel) { }
+
+		internal static void Load(string placement, AdKind kind, Action loaded, Action failed)
+		{
+			if (s_Started) SdkStandIns.Load(SdkStandIns.InMobi, placement, kind, loaded, message => failed());
+			else SdkStandIns.Later(1, failed);
+		}
+	}
+
+	// The plugin's argument types for OnAdLoadFailed and OnAdRewardActionCompleted (AdLoadFailedEventArgs,
+	// AdRewardActionCompletedEventArgs) live in the game's src/, which this assembly cannot see; the events carry EventArgs.
+	public class RewardedVideoAd
+	{
+		private readonly string m_Placement;
+		private bool m_Ready;
+
+		public RewardedVideoAd(string placementId) { m_Placement = placementId; }
+		public event EventHandler<EventArgs> OnAdLoadSucceeded, OnAdLoadFailed, OnAdDisplayed, OnAdDisplayFailed, OnAdDismissed, OnUserLeftApplication, OnAdRewardActionCompleted;
+
+		public void LoadAd()
+		{
+			InMobiPlugin.Load(m_Placement, AdKind.Rewarded, () => { m_Ready = true; OnAdLoadSucceeded?.Invoke(this, EventArgs.Empty); },
+				() => OnAdLoadFailed?.Invoke(this, EventArgs.Empty));
+		}
+		public bool isReady() { return m_Ready; }
+		public void Show()
+		{
+			if (!m_Ready) {
+				SdkStandIns.Later(1, () => OnAdDisplayFailed?.Invoke(this, EventArgs.Empty));
+				return;
+			}
+			m_Ready = false;
+			SdkStandIns.Show(SdkStandIns.InMobi, m_Placement, AdKind.Rewarded, () => OnAdDisplayed?.Invoke(this, EventArgs.Empty),
+				() => OnAdRewardActionCompleted?.Invoke(this, EventArgs.Empty), () => OnAdDismissed?.Invoke(this, EventArgs.Empty));
+		}
+	}
+
+	public class InterstitialAd
+	{
+		private readonly string m_Placement;
+		private bool m_Ready;
+
+		public InterstitialAd(string placementId) { m_Placement = placementId; }
+		public event EventHandler<EventArgs> OnAdLoadSucceeded, OnAdLoadFailed, OnAdDisplayed, OnAdDisplayFailed, OnAdDismissed, OnUserLeftApplication;
+
+		public void LoadAd()
+		{
+			InMobiPlugin.Load(m_Placement, AdKind.Interstitial, () => { m_Ready = true; OnAdLoadSucceeded?.Invoke(this, EventArgs.Empty); },
+				() => OnAdLoadFailed?.Invoke(this, EventArgs.Empty));
+		}
+		public bool isReady() { return m_Ready; }
+		public void Show()
+		{
+			if (!m_Ready) {
+				SdkStandIns.Later(1, () => OnAdDisplayFailed?.Invoke(this, EventArgs.Empty));
+				return;
+			}
+			m_Ready = false;
+			SdkStandIns.Show(SdkStandIns.InMobi, m_Placement, AdKind.Interstitial, () => OnAdDisplayed?.Invoke(this, EventArgs.Empty),
+				null, () => OnAdDismissed?.Invoke(this, EventArgs.Empty));
+		}
+	}
+
+	// A banner shows itself when it loads (recorded then); once destroyed it stays silent.
+	public class BannerAd
+	{
+		private readonly string m_Placement;
+		private bool m_Destroyed;
+
+		public BannerAd(string placementId, int width, int height, int position) { m_Placement = placementId; }
+		public event EventHandler<EventArgs> OnAdLoadSucceeded, OnAdLoadFailed, OnUserLeftApplication;
+
+		public void LoadAd()
+		{
+			if (m_Destroyed) return;
+			InMobiPlugin.Load(m_Placement, AdKind.Banner, () => {
+				if (m_Destroyed) return;
+				SdkStandIns.Shows.Add(new SdkAd(SdkStandIns.InMobi, m_Placement, AdKind.Banner));
+				OnAdLoadSucceeded?.Invoke(this, EventArgs.Empty);
+			}, () => { if (!m_Destroyed) OnAdLoadFailed?.Invoke(this, EventArgs.Empty); });
+		}
+		public void DestroyAd() { m_Destroyed = true; }
+	}
+}
