@@ -46,6 +46,7 @@ namespace UnityEngine
 			if (c.m_Destroyed || c.gameObject.m_IsAsset || !c.gameObject.activeInHierarchy) return;
 			if (!c.m_Awoken) {
 				c.m_Awoken = true;
+				Serialized.InitDefaults(c);
 				Send(c, "Awake");
 			}
 			if (c is Behaviour b && b.enabled && !c.m_Destroyed && c.gameObject.activeInHierarchy) Send(c, "OnEnable");

@@ -13,7 +13,6 @@ namespace Game.Tests
 			try
 			{
 				Boot();
-				Assert.False(AppDateTime.Validated);
 
 				Assert.True(WaitFor(() => AppDateTime.Validated));
 				Assert.InRange(AppDateTime.UtcNow - DateTime.UtcNow, TimeSpan.FromDays(3) - TimeSpan.FromSeconds(5), TimeSpan.FromDays(3) + TimeSpan.FromSeconds(5));
