@@ -14,6 +14,7 @@ namespace Game.Tests
 			Boot();
 
 			Assert.Equal("Home", SceneManager.GetActiveScene().name);
+			Assert.Contains("9 providers registered: admob, adspot, inmobi, unityads, mopub, adcolony, applovin, chartboost, ironsource", UnityHost.Logs);
 			Assert.Contains("New profile: 500 coins", UnityHost.Logs);
 			Assert.Equal(2, App.User.Regions.Count);
 			Assert.Equal(500, App.User.SoftCurrency);
