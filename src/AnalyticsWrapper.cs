@@ -13,7 +13,7 @@ public static partial class AnalyticsWrapper
 		{
 			parameters[(string)keysAndValues[i]] = keysAndValues[i + 1];
 		}
-		Analytics.LogEvent(eventId, parameters);
+		BRIBEVEL.Modules.Analytics.LogEvent(eventId, parameters);
 	}
 
 	private static string Id(StoreItem item)

@@ -38,6 +38,9 @@ public class App : AutoLoadManager<App>
 	private Quality _quality;
 
 	[SerializeField]
+	private CrossPromo _crossPromo;
+
+	[SerializeField]
 	private List<Social.AchievementManager.Achievement> _achievements;
 
 	[SerializeField]
@@ -84,6 +87,7 @@ public class App : AutoLoadManager<App>
 		_socialInteractor = new SocialInteractor();
 		_achievementManager = new Social.AchievementManager(_achievements);
 		RemoteConfig.Initialize();
+		AnrManager.Initialize();
 		AppDateTime.Sync();
 		SceneManager.sceneLoaded += OnSceneLoaded;
 
@@ -253,6 +257,11 @@ public class App : AutoLoadManager<App>
 	public static Quality Quality
 	{
 		get { return Instance._quality; }
+	}
+
+	public static CrossPromo CrossPromo
+	{
+		get { return Instance._crossPromo; }
 	}
 
 	/// <summary>

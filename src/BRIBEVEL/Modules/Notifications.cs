@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BRIBEVEL.Modules.NotificationsModule;
 using UnityEngine;
-using Analytics = BRIBEVEL.Modules.NotificationsModule.Analytics;
+using Analytics = BRIBEVEL.Modules.Analytics;
 
 namespace BRIBEVEL.Modules
 {
