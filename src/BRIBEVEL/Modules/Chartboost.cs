@@ -238,15 +238,14 @@ namespace BRIBEVEL.Modules
                     Ads.DidViewClick(Ads.Ad.Interstitial, attrProvider, analyticsLocation);
                     if (!didLogInterstitialClose)
                     {
-                        Ads.DidViewClose(Ads.Ad.Video, attrProvider, analyticsLocation);
+                        Ads.DidViewClose(Ads.Ad.Interstitial, attrProvider, analyticsLocation);
                         didLogInterstitialClose = true;
                     }
                     break;
                 case AdCallbackEvent.ViewClose:
-                    Ads.DidViewClose(Ads.Ad.Interstitial, attrProvider, analyticsLocation);
                     if (!didLogInterstitialClose)
                     {
-                        Ads.DidViewClose(Ads.Ad.Video, attrProvider, analyticsLocation);
+                        Ads.DidViewClose(Ads.Ad.Interstitial, attrProvider, analyticsLocation);
                         didLogInterstitialClose = true;
                     }
                     break;
@@ -254,12 +253,12 @@ namespace BRIBEVEL.Modules
         }
 
         /// <summary>
-        /// Works only with the placement name. analyticsLocation is not stored, so callbacks for
-        /// this impression carry the value from the analytics-location lookup instead.
+        /// The location is stored per placement for the callbacks of this impression.
         /// </summary>
         void IVideo.Show(AttributedProvider attrProvider, string analyticsLocation)
         {
             string placement = attrProvider.Placement;
+            videoAnalyticsLocation[placement] = analyticsLocation;
             AdsLogger.Log("[Chartboost] Showing video with placement: " + placement);
             CBLocation location = GetPlacementLocation(placement);
             ChartboostSDK.Chartboost.showRewardedVideo(location);
@@ -356,12 +355,12 @@ namespace BRIBEVEL.Modules
         }
 
         /// <summary>
-        /// Works only with the placement name. analyticsLocation is not stored, so callbacks for
-        /// this impression carry the value from the analytics-location lookup instead.
+        /// The location is stored per placement for the callbacks of this impression.
         /// </summary>
         void IInterstitial.Show(AttributedProvider attrProvider, string analyticsLocation)
         {
             string placement = attrProvider.Placement;
+            interstitialAnalyticsLocation[placement] = analyticsLocation;
             AdsLogger.Log("[Chartboost] Showing interstitial with placement: " + placement);
             CBLocation location = GetPlacementLocation(placement);
             ChartboostSDK.Chartboost.showInterstitial(location);

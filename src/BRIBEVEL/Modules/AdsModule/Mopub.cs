@@ -206,6 +206,8 @@ namespace BRIBEVEL.Modules.AdsModule
 		{
 			// Fire close event:
 			var attrProvider = _videoAttrProvider[placement];
+			// A closed video has been used up, so the next CacheVideo requests a new one.
+			_rewardedVideoLoaded[placement] = false;
 			// One flag serves every video placement. A reward event only counts if it arrives
 			// before the close event. The flag is reset before DidViewClose, so the next video
 			// starts without a reward.
