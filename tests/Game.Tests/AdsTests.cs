@@ -160,7 +160,7 @@ namespace Game.Tests
 			{
 				UnityHost.Pause(true);
 				UnityHost.Pause(false);
-				UnityHost.RunSeconds(1);
+				UnityHost.RunSeconds(3);
 			};
 			RemoteConfigServer.Set("BRIBEVELAds", config);
 			Boot();
