@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Threading;
+using BRIBEVEL;
 using BRIBEVEL.Core.Ntp;
 using Sntp;
 using UnityEngine;
@@ -16,6 +18,22 @@ namespace Game.Tests
 		{
 			NtpClock.Host = "127.0.0.1";
 			NtpClock.Port = TimeServer.Port;
+			ForgetGameStatics();
+		}
+
+		// In Unity each run of the game is a new process; here the tests share one, so what a run leaves in the
+		// game's static state is forgotten: event subscribers, and the singletons' "quitting" flags.
+		private static void ForgetGameStatics()
+		{
+			foreach (Type type in typeof(App).Assembly.GetTypes())
+			{
+				if (type.Name.StartsWith("<") || type.ContainsGenericParameters) continue;
+				foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsInitOnly) f.SetValue(null, null);
+				for (Type t = type.BaseType; t != null; t = t.BaseType)
+					if (t.IsGenericType && (t.GetGenericTypeDefinition() == typeof(AutoCreateSingleton<>) || t.GetGenericTypeDefinition() == typeof(AutoLoadSingleton<>)))
+						t.GetField("_quitting", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+			}
 		}
 
 		protected void Boot()

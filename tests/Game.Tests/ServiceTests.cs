@@ -130,15 +130,5 @@ namespace Game.Tests
 			Assert.Equal("com.unity3d.player.UnityPlayer.currentActivity", calls[3].Args[0].ToString());
 			Assert.Equal("options", calls[3].Args[1]);
 		}
-
-		// A quit leaves the game's singletons refusing to be created again: they are let be created for the next test.
-		public override void Dispose()
-		{
-			base.Dispose();
-			foreach (Type type in typeof(App).Assembly.GetTypes())
-				for (Type t = type.BaseType; t != null; t = t.BaseType)
-					if (t.IsGenericType && !t.ContainsGenericParameters && (t.GetGenericTypeDefinition() == typeof(AutoCreateSingleton<>) || t.GetGenericTypeDefinition() == typeof(AutoLoadSingleton<>)))
-						t.GetField("_quitting", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-		}
 	}
 }
