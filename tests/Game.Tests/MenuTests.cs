@@ -1,0 +1,300 @@
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+	// Runs the game into its menu scenes, built by MenuScenes through the scene hook.
+	public abstract class MenuTest : GameTest
+	{
+		protected MenuTest()
+		{
+			// The tip registry is static, as in the game where it lasts as long as the process; each player starts it empty.
+			foreach (string field in new[] { "_listeners", "_active" })
+				((IList)typeof(TipSystemManager).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+		}
+
+		// Boots into the home scene and runs until its objects have started.
+		protected void Home()
+		{
+			UnityHost.SceneBuilder = MenuScenes.Build;
+			Boot();
+			UnityHost.RunFrames(2);
+		}
+
+		// Loads a scene the way the game does and runs until its objects have started.
+		protected static void Go(System.Action load)
+		{
+			load();
+			UnityHost.RunFrames(2);
+		}
+
+		protected static T Find<T>() where T : Object { return Object.FindObjectOfType<T>(); }
+
+		protected static AirplaneData Airplane(string name) { return Resources.Load<AirplaneData>("Data/Airplanes/" + name); }
+
+		// Leaves the scene while App is there for the objects that go with it (at a real quit App stops first).
+		protected static void Leave()
+		{
+			SceneManager.LoadScene("None");
+			UnityHost.Step();
+		}
+
+		protected void RebootHome()
+		{
+			Leave();
+			UnityHost.Reset();
+			UnityHost.PersistentDataPath = DataPath;
+			Home();
+		}
+
+		protected static T[] Items<T>(Component list) where T : Component { return list.GetComponentsInChildren<T>(); }
+
+		public override void Dispose()
+		{
+			Leave();
+			System.IO.File.AppendAllLines("/tmp/menulogs/all.txt", new[] { "=====" }.Concat(UnityHost.Logs).Concat(UnityHost.Exceptions.Select(e => e.ToString())));
+			base.Dispose();
+			// So are the flags a quit sets, after which the auto-created singletons (App, Ads...) are never created again.
+			foreach (System.Type type in typeof(App).Assembly.GetTypes())
+				for (System.Type t = type.BaseType; t != null; t = t.BaseType)
+					if (!t.ContainsGenericParameters && t.GetField("_quitting", BindingFlags.Static | BindingFlags.NonPublic) is FieldInfo quitting)
+						quitting.SetValue(null, false);
+		}
+	}
+
+	public class MenuTests : MenuTest
+	{
+		[Fact]
+		public void J4_HangarHome()
+		{
+			Home();
+			var home = Find<HomeUIController>();
+			var popup = MenuScenes.Screen<InfoPopupScreen>();
+
+			Assert.NotNull(Find<HangarAirplane>());
+			Assert.True(MenuScenes.Screen<HangarScreen>().IsActive());
+			Assert.True(((ObjectEnablerTip)TipSystemManager.GetTip("TapToPlayAndroid")).TipObject.activeSelf);
+
+			home.Options();
+			Assert.True(MenuScenes.Screen<OptionsScreen>().IsActive());
+			MenuScenes.TopBar.BackPressed();
+			Assert.True(MenuScenes.Screen<HangarScreen>().IsActive());
+			home.News();
+			Assert.True(MenuScenes.Screen<NewsScreen>().IsActive());
+			MenuScenes.TopBar.BackPressed();
+			home.AirplaneSelect();
+			Assert.True(SceneKit.Get<GameObject>(MenuScenes.Screen<StoreBoxScreen>(), "_packagesGroup").activeSelf);
+			MenuScenes.TopBar.BackPressed();
+			Assert.True(MenuScenes.Screen<HangarScreen>().IsActive());
+
+			UnityHost.ClickUI(home.gameObject);
+			Assert.True(popup.IsActive());
+			popup.CancelPressed();
+			Assert.True(Application.QuitRequested);
+
+			home.MissionSelect();
+			UnityHost.Step();
+			Assert.Equal("Mission_R0M0", SceneManager.GetActiveScene().name);
+			Assert.Equal("cub", App.User.SelectedAirplane.UniqueId);
+
+			App.User.Regions[0][0].Win(true, false, false);
+			Go(App.GotoHome);
+			Find<HomeUIController>().MissionSelect();
+			UnityHost.RunFrames(2);
+			Assert.Equal("ModeSelect", SceneManager.GetActiveScene().name);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J5_Options()
+		{
+			Home();
+			Find<HomeUIController>().Options();
+			UnityHost.Step();
+			var options = MenuScenes.Screen<OptionsScreen>();
+			var music = SceneKit.Get<UIToggle>(options, "_musicToggle");
+
+			UnityHost.ClickUI(SceneKit.Get<UIToggle>(options, "_audioToggle").gameObject);
+			Assert.False(App.AudioEnabled);
+			Assert.False(music.enabled);
+			Assert.False(music.value);
+			UnityHost.ClickUI(SceneKit.Get<UIToggle>(options, "_audioToggle").gameObject);
+			UnityHost.ClickUI(music.gameObject);
+			Assert.True(App.AudioEnabled);
+			Assert.False(App.MusicEnabled);
+			options.SetControlSimulation();
+			options.RestorePurchasesPressed();
+			Assert.False(App.User.Inventory.Contains(Airplane("Mustang")));
+			Assert.Equal("V1.4.2(318)", SceneKit.Get<UILabel>(options, "_version").text);
+
+			options.SocialButtonPress();
+			Assert.True(App.SocialInteractor.IsAuthenticated);
+			Assert.Equal("LOG OUT", SceneKit.Get<UILabel>(options, "_googlePlayLabel").text);
+			options.SocialButtonPress();
+			Assert.False(App.SocialInteractor.IsAuthenticated);
+			Assert.Equal("LOG IN", SceneKit.Get<UILabel>(options, "_googlePlayLabel").text);
+
+			MenuScenes.TopBar.BackPressed();
+			Assert.True(MenuScenes.Screen<HangarScreen>().IsActive());
+			RebootHome();
+			Assert.False(App.MusicEnabled);
+			Assert.False(App.User.ControlTypeArcade);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J6_News()
+		{
+			RemoteConfigService.RemoteConfigServer.Set("News", "{\"Enabled\":true,\"Text\":\"Air show on Sunday\"}");
+			Home();
+			GameObject badge = SceneKit.Get<UIWidget>(Find<NewsAlert>(), "_alert").gameObject;
+			Assert.True(badge.activeSelf);
+
+			Find<HomeUIController>().News();
+			Assert.Equal("Air show on Sunday", SceneKit.Get<UILabel>(MenuScenes.Screen<NewsScreen>(), "_newsLabel").text);
+			MenuScenes.TopBar.BackPressed();
+			Assert.False(badge.activeSelf);
+
+			RemoteConfigService.RemoteConfigServer.Set("News", "{\"Enabled\":true,\"Text\":\"New plane\"}");
+			BRIBEVEL.Modules.RemoteConfig.Initialize();
+			UnityHost.Step();
+			Assert.True(badge.activeSelf);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J7_ModeSelect()
+		{
+			Home();
+			Go(() => App.GotoModeSelect());
+			var mode = MenuScenes.Screen<ModeSelectController>();
+			Assert.True(mode.IsActive());
+			Assert.Equal("Pilot Licence: [dca500]Countryside[-]", SceneKit.Get<UILabel>(mode, "_pilotLicence").text);
+			Assert.Equal("Collected balloons: [dca500]0[-]", SceneKit.Get<UILabel>(mode, "_collectedBallons").text);
+			Assert.True(SceneKit.Get<GameObject>(mode, "_lockedGroup").activeSelf);
+			mode.OnFreeflightSelected();
+			UnityHost.Step();
+			Assert.Equal("ModeSelect", SceneManager.GetActiveScene().name);
+
+			mode.OnMissionsSelected();
+			Assert.True(MenuScenes.Screen<MissionSelectController>().IsActive());
+			Assert.False(mode.IsActive());
+
+			Go(() => App.GotoModeSelect());
+			mode = MenuScenes.Screen<ModeSelectController>();
+			Assert.False(SceneKit.Get<GameObject>(mode, "_lockedGroup").activeSelf);
+			mode.OnFreeflightSelected();
+			UnityHost.RunFrames(2);
+			Assert.Equal("AirplaneSelect", SceneManager.GetActiveScene().name);
+			Assert.Equal("R0FF", App.User.Regions.SelectedLevel.UniqueId);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+	
+		[Fact]
+		public void J8_RegionAndMissionList()
+		{
+			Home();
+			Go(() => App.GotoModeSelect(App.User.Regions[0]));
+			var list = MenuScenes.Screen<MissionSelectController>();
+			var center = list.GetComponentInChildren<UICenterOnChild>();
+			MissionButtonsListItem[] regions = Items<MissionButtonsListItem>(list);
+			UnityHost.RunSeconds(0.5f);
+
+			Assert.True(list.IsActive());
+			Assert.True(App.User.Regions[0].IsUnlocked);
+			Assert.Equal(2, regions.Length);
+			Assert.False(SceneKit.Get<GameObject>(regions[0], "_lockedGroup").activeSelf);
+			Assert.True(SceneKit.Get<GameObject>(regions[1], "_lockedGroup").activeSelf);
+			Assert.Equal("Mission 1-2", SceneKit.Get<UILabel>(Items<MissionButton>(regions[0])[1], "_title").text);
+			Assert.Same(regions[0].gameObject, center.centeredObject);
+			Assert.True(((ObjectEnablerTip)TipSystemManager.GetTip("StartMission")).TipObject.activeInHierarchy);
+			list.Next();
+			Assert.Same(regions[1].gameObject, center.centeredObject);
+			list.Previous();
+			Assert.Same(regions[0].gameObject, center.centeredObject);
+
+			UnityHost.ClickUI(Items<MissionButton>(regions[0])[1].gameObject);
+			Assert.True(MenuScenes.Screen<MissionBriefingController>().IsActive());
+			Assert.Equal("R0M1", App.User.Regions.SelectedLevel.UniqueId);
+			MenuScenes.Screen<MissionBriefingController>().Hide();
+
+			regions[0].FreeFlightSelected();
+			UnityHost.Step();
+			Assert.Equal("ModeSelect", SceneManager.GetActiveScene().name);
+			App.User.Regions[0][0].Win(true, true, true);
+			regions[0].FreeFlightSelected();
+			UnityHost.Step();
+			Assert.Equal("AirplaneSelect", SceneManager.GetActiveScene().name);
+			Assert.Equal("R0FF", App.User.Regions.SelectedLevel.UniqueId);
+
+			Go(() => App.GotoModeSelect(App.User.Regions[0]));
+			MenuScenes.TopBar.BackPressed();
+			UnityHost.Step();
+			Assert.Equal("Home", SceneManager.GetActiveScene().name);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J9_MissionBriefing()
+		{
+			Home();
+			Go(() => App.GotoModeSelect(App.User.Regions[0]));
+			var briefing = MenuScenes.Screen<MissionBriefingController>();
+			UnityHost.ClickUI(Items<MissionButton>(MenuScenes.Screen<MissionSelectController>())[4].gameObject);
+			UnityHost.Step();
+
+			Assert.Equal("Mission 1-5", SceneKit.Get<UILabel>(briefing, "_titleLabel").text);
+			Assert.Equal("150", SceneKit.Get<UILabel>(briefing, "_reward1Label").text);
+			Assert.Equal("200", SceneKit.Get<UILabel>(briefing, "_reward3Label").text);
+			Assert.Equal("+120 XP", SceneKit.Get<UILabel>(briefing, "_xpReward").text);
+			Assert.False(SceneKit.Get<GameObject>(briefing, "_playButton").activeSelf);
+			var download = SceneKit.Get<MissionDownloadStatus>(briefing, "_downloadStatus");
+			Assert.True(SceneKit.Get<GameObject>(download, "_root").activeSelf);
+			Assert.EndsWith("/ 3.0 MB", SceneKit.Get<UILabel>(download, "_progressLabel").text);
+
+			UnityHost.RunSeconds(2.5f);
+			Assert.True(SceneKit.Get<GameObject>(briefing, "_playButton").activeSelf);
+			Assert.False(SceneKit.Get<GameObject>(download, "_root").activeSelf);
+			briefing.Accpet();
+			UnityHost.Step();
+			Assert.Equal("AirplaneSelect", SceneManager.GetActiveScene().name);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J10_AirplaneSelect()
+		{
+			Home();
+			Go(App.GotoAirplaneSelect);
+			var select = MenuScenes.Screen<AirplaneSelectUIController>();
+			AirplaneButton[] buttons = Items<AirplaneButton>(select);
+
+			Assert.Equal(new[] { "Cub", "Cessna", "Mustang", "Glider" }, buttons.Select(b => SceneKit.Get<UILabel>(b, "_name").text));
+			Assert.Equal("Cub(Clone)", Find<HangarAirplane>().name);
+			Assert.True(SceneKit.Get<GameObject>(select, "_equipButton").activeSelf);
+
+			UnityHost.ClickUI(buttons[1].gameObject);
+			UnityHost.Step();
+			Assert.Null(Find<HangarAirplane>());
+			Assert.False(SceneKit.Get<BuyButton>(select, "_buyButton").gameObject.activeSelf);
+			Assert.True(SceneKit.Get<GameObject>(SceneKit.Get<AirplaneDownloadStatus>(select, "_airplaneDownloadStatus"), "_root").activeSelf);
+			UnityHost.RunSeconds(2.5f);
+			Assert.Equal("Cessna(Clone)", Find<HangarAirplane>().name);
+			Assert.Equal("2,000", SceneKit.Get<UILabel>(SceneKit.Get<BuyButton>(select, "_buyButton"), "_price").text);
+			UnityHost.ClickUI(buttons[3].gameObject);
+			Assert.True(SceneKit.Get<GameObject>(select, "_specificMissionsButton").activeSelf);
+
+			UnityHost.ClickUI(buttons[0].gameObject);
+			select.EquipAirplane();
+			UnityHost.Step();
+			Assert.Equal("Mission_R0M0", SceneManager.GetActiveScene().name);
+			Assert.Equal("cub", App.User.SelectedAirplane.UniqueId);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+	}
+}
