@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The screens under this object: ShowScreen replaces the current screen with another one and remembers it, Back
-/// returns to the one before.
+/// The screens under this object: ShowScreen replaces the screens shown with another one and remembers the one it
+/// replaced, Back returns to it.
 /// </summary>
 public class ScreenController : MonoBehaviour
 {
@@ -29,6 +29,14 @@ public class ScreenController : MonoBehaviour
 				_history.Push(_current);
 			}
 			_current = screen;
+		}
+		// A screen opened outside the controller (the roulette opens the discount store itself) is replaced too.
+		foreach (UIScreen shown in GetComponentsInChildren<UIScreen>())
+		{
+			if (shown != screen)
+			{
+				shown.Hide();
+			}
 		}
 		screen.Show();
 		return screen;

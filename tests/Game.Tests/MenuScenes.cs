@@ -1,6 +1,5 @@
 using System;
-using System.Collections;
-using System.Reflection;
+using System.Collections.Generic;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -98,6 +97,7 @@ namespace Game.Tests
 			var buttons = new MissionButton[5];
 			for (int i = 0; i < buttons.Length; i++) buttons[i] = SceneKit.Add<MissionButton>(item);
 			SceneKit.Set(item, "_buttons", buttons);
+			SceneKit.Get<GameObject>(item, "_unlockFeedback").SetActive(false);
 			SceneKit.Set(missions, "_listItem", Template(item, 600f));
 			SceneKit.Set(missions, "_ComingSoonlistItem", null);
 			SceneKit.Get<UIScrollView>(missions, "_listAnchor").gameObject.AddComponent<UICenterOnChild>();
@@ -111,7 +111,7 @@ namespace Game.Tests
 			for (int i = 0; i < marks.Length; i++) marks[i] = SceneKit.Add<UITexture>(roulette);
 			SceneKit.Set(roulette, "_roulettet", marks);
 			var offer = AddScreen<OneTimeOfferScreen>();
-			SceneKit.Set(offer, "_possibleOffers", Offers(offer));
+			SceneKit.Set(offer, "_possibleOffers", Offers());
 			foreach (string tip in new[] { "StartRegion", "StartMission", "FirstSpecialMission", "LandMission" }) Tip(tip);
 		}
 
@@ -130,35 +130,34 @@ namespace Game.Tests
 			SceneKit.Set(lottery, "_spinSpeed", 0.5f);
 		}
 
-		// The discount store's twelve offers: 40% and 50% off the Cessna and the Glider, for both remote tiers.
+		// The discount store's twelve offers (two remote tiers of three planes, 40% and 50% off): the Cessna, the Glider and
+		// the Mustang, at 2,000, 1,500 and 4,000 coins before the discount.
 		private static DiscountStoreScreen Discounts(DiscountStoreScreen store)
 		{
 			var cards = new DiscountCard[3];
 			for (int i = 0; i < cards.Length; i++) cards[i] = SceneKit.Add<DiscountCard>(store);
 			SceneKit.Set(store, "Items", cards);
 			var planes = new AirplaneStoreItem[12];
-			for (int i = 0; i < planes.Length; i++) planes[i] = Discounted(i % 4 < 2 ? "Cessna" : "Glider", i % 2 == 0 ? 0.4f : 0.5f);
+			string[] names = { "Cessna", "Glider", "Mustang" };
+			int[] prices = { 2000, 1500, 4000 };
+			for (int i = 0; i < planes.Length; i++) {
+				float discount = i % 2 == 0 ? 0.4f : 0.5f;
+				var item = ScriptableObject.CreateInstance<AirplaneStoreItem>();
+				SceneKit.Set(item, "_item", Load<AirplaneData>("Data/Airplanes/" + names[i / 2 % 3]));
+				SceneKit.Set(item, "_softCurrencyCost", Mathf.RoundToInt(prices[i / 2 % 3] * (1f - discount)));
+				SceneKit.Set(item, "_softCurrencyDiscount", discount);
+				SceneKit.Set(item, "_originalPrice", prices[i / 2 % 3]);
+				planes[i] = item;
+			}
 			SceneKit.Set(store, "_planes", planes);
 			SceneKit.Set(store, "_planeTextures", new Texture[6]);
 			return store;
 		}
 
-		public static AirplaneStoreItem Discounted(string airplane, float discount)
-		{
-			var regular = Load<StoreItem>("Data/Store/" + airplane + "StoreItem");
-			var item = ScriptableObject.CreateInstance<AirplaneStoreItem>();
-			SceneKit.Set(item, "_item", regular.Item);
-			SceneKit.Set(item, "_softCurrencyCost", Mathf.RoundToInt(regular.SoftCurrencyCost * (1f - discount)));
-			SceneKit.Set(item, "_softCurrencyDiscount", discount);
-			SceneKit.Set(item, "_originalPrice", regular.SoftCurrencyCost);
-			return item;
-		}
-
 		// The one-time offer's planes: the ones sold for coins.
-		private static IList Offers(OneTimeOfferScreen screen)
+		private static List<OneTimeOfferScreen.Offer> Offers()
 		{
-			FieldInfo field = typeof(OneTimeOfferScreen).GetField("_possibleOffers", BindingFlags.Instance | BindingFlags.NonPublic);
-			var offers = (IList)Activator.CreateInstance(field.FieldType);
+			var offers = new List<OneTimeOfferScreen.Offer>();
 			foreach (string airplane in new[] { "Cessna", "Glider" }) {
 				var offer = new OneTimeOfferScreen.Offer();
 				SceneKit.Set(offer, "_storeItem", Load<StoreItem>("Data/Store/" + airplane + "StoreItem"));

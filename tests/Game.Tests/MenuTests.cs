@@ -44,10 +44,13 @@ namespace Game.Tests
 			UnityHost.Step();
 		}
 
+		// The player quits (PlayerPrefs are saved) and starts the game again.
 		protected void RebootHome()
 		{
 			Leave();
+			UnityHost.Quit();
 			UnityHost.Reset();
+			ClearQuit();
 			UnityHost.PersistentDataPath = DataPath;
 			Home();
 		}
@@ -59,7 +62,13 @@ namespace Game.Tests
 			Leave();
 			System.IO.File.AppendAllLines("/tmp/menulogs/all.txt", new[] { "=====" }.Concat(UnityHost.Logs).Concat(UnityHost.Exceptions.Select(e => e.ToString())));
 			base.Dispose();
-			// So are the flags a quit sets, after which the auto-created singletons (App, Ads...) are never created again.
+			ClearQuit();
+		}
+
+		// The flags a quit sets, after which the auto-created singletons (App, Ads...) are never created again, last as long
+		// as the process, as in the game.
+		private static void ClearQuit()
+		{
 			foreach (System.Type type in typeof(App).Assembly.GetTypes())
 				for (System.Type t = type.BaseType; t != null; t = t.BaseType)
 					if (!t.ContainsGenericParameters && t.GetField("_quitting", BindingFlags.Static | BindingFlags.NonPublic) is FieldInfo quitting)
@@ -294,6 +303,167 @@ namespace Game.Tests
 			UnityHost.Step();
 			Assert.Equal("Mission_R0M0", SceneManager.GetActiveScene().name);
 			Assert.Equal("cub", App.User.SelectedAirplane.UniqueId);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+	
+		[Fact]
+		public void J12_TopBarAndStoreBox()
+		{
+			Billing.BillingClient.Catalogue["com.bribevel.flight.coins.small"] = "$0.99";
+			Home();
+			TopBarController bar = MenuScenes.TopBar;
+			var store = MenuScenes.Screen<StoreBoxScreen>();
+			Assert.Equal("500", SceneKit.Get<UILabel>(bar, "_coinsLabel").text);
+			App.User.SoftCurrency = 12345;
+			Assert.Equal("12,345", SceneKit.Get<UILabel>(bar, "_coinsLabel").text);
+
+			bar.MoreCoinsPressed();
+			Assert.True(SceneKit.Get<GameObject>(store, "_coinsGroup").activeSelf);
+			Assert.False(SceneKit.Get<GameObject>(store, "_packagesGroup").activeSelf);
+			Assert.Equal(new[] { "$0.99", "PopupButtonGetIt" }, Items<MonoBehaviour>(store).Where(c => c.GetType().Name == "CoinPackCard").Select(c => SceneKit.Get<UILabel>(c, "_realPrices").text));
+			Assert.True(bar.IsBackRegistered());
+			bar.BackPressed();
+			Assert.True(MenuScenes.Screen<HangarScreen>().IsActive());
+			Assert.False(bar.IsBackRegistered());
+
+			Go(() => App.GotoModeSelect(App.User.Regions[0]));
+			bar = MenuScenes.TopBar;
+			Assert.True(SceneKit.Get<GameObject>(bar, "_lotteryButton").activeSelf);
+			Assert.True(SceneKit.Get<GameObject>(bar, "_specialPackButton").activeSelf);
+			bar.LotteryPressed();
+			Assert.True(MenuScenes.Screen<LotteryScreen>().IsActive());
+			MenuScenes.Screen<LotteryScreen>().Close();
+			bar.SpecialPackPressed();
+			Assert.True(MenuScenes.Screen<StarterPackScreen>().IsActive());
+			MenuScenes.Screen<StarterPackScreen>().Close();
+
+			App.User.Inventory.Add(Airplane("Mustang"));
+			App.User.Inventory.Add(Resources.Load<InventoryItemData>("Data/Store/StarterCoins"));
+			Go(() => App.GotoModeSelect(App.User.Regions[0]));
+			Assert.False(SceneKit.Get<GameObject>(MenuScenes.TopBar, "_specialPackButton").activeSelf);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J19_Tips()
+		{
+			Home();
+			GameObject tap = ((ObjectEnablerTip)TipSystemManager.GetTip("TapToPlayAndroid")).TipObject;
+			Assert.True(tap.activeSelf);
+			TipSystemManager.Hide("TapToPlayAndroid");
+			Assert.False(tap.activeSelf);
+			Assert.True(TipSystemManager.IsTipDone("TapToPlayAndroid"));
+
+			Go(() => App.GotoModeSelect());
+			GameObject start = ((ObjectEnablerTip)TipSystemManager.GetTip("StartRegion")).TipObject;
+			Assert.False(start.activeSelf);
+			UnityHost.RunSeconds(0.3f);
+			Assert.True(start.activeSelf);
+			MenuScenes.Screen<ModeSelectController>().OnMissionsSelected();
+			Assert.False(start.activeSelf);
+			Assert.True(TipSystemManager.IsTipDone("StartRegion"));
+
+			RebootHome();
+			Assert.False(((ObjectEnablerTip)TipSystemManager.GetTip("TapToPlayAndroid")).TipObject.activeSelf);
+			Go(() => App.GotoModeSelect());
+			UnityHost.RunSeconds(0.3f);
+			Assert.True(((ObjectEnablerTip)TipSystemManager.GetTip("StartRegion")).TipObject.activeSelf);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J20_AchievementsSignInAndCloudSave()
+		{
+			Home();
+			App.User.XP = 300;
+			CloudSave.CloudSaveServer.Store("g01", new BRIBEVEL.Core.SaveDocument(1, (BRIBEVEL.Core.SaveObject)App.User.Save(null)).ToRawBytes());
+			App.User.XP = 0;
+
+			Find<HomeUIController>().Achievements();
+			Assert.True(App.SocialInteractor.IsAuthenticated);
+			Assert.Equal(1, UnityHost.AchievementsUIShown);
+			var popup = MenuScenes.Screen<InfoPopupScreen>();
+			Assert.True(popup.IsActive());
+			popup.ButtonPressed();
+			Assert.Equal(300, App.User.XP);
+
+			App.Achievements.RegisterAchievement(Social.AchievementManager.AchievementType.SpeedOfSound, 100);
+			GooglePlayGames.PlayGamesPlatform.Instance.SignOut();
+			App.Achievements.RegisterAchievement(Social.AchievementManager.AchievementType.WaterLanding, 100);
+			Assert.Equal(100, UnityHost.AchievementProgress["achievement_speed_of_sound"]);
+			Assert.Equal(100, UnityHost.AchievementProgress["achievement_water_landing"]);
+			Assert.True(App.SocialInteractor.IsAuthenticated);
+
+			RebootHome();
+			Assert.Equal(300, App.User.XP);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J31_HangarCameraOrbitsOnDragAndSpinsWhenIdle()
+		{
+			Home();
+			Transform camera = Find<HangarCamera>().transform;
+			UnityHost.RunSeconds(2f);
+			Assert.Equal(166f, camera.eulerAngles.y, 0);
+
+			UnityHost.SetMousePosition(new Vector3(100f, 100f));
+			UnityHost.SetKey(KeyCode.Mouse0, true);
+			UnityHost.Step();
+			UnityHost.SetMousePosition(new Vector3(160f, 100f));
+			UnityHost.Step();
+			UnityHost.SetKey(KeyCode.Mouse0, false);
+			UnityHost.RunSeconds(3f);
+			Assert.Equal(178f, camera.eulerAngles.y, 0);
+
+			UnityHost.RunSeconds(4f);
+			Assert.Equal(180f, camera.eulerAngles.y, 0);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void HangarSpawnsThePlaneWhoseBundleFinishesLater()
+		{
+			Home();
+			App.User.SelectedAirplane = Airplane("Cessna");
+			Airplane("Cessna").Request();
+			Go(App.GotoHome);
+			Assert.Null(Find<HangarAirplane>());
+
+			UnityHost.RunSeconds(2.5f);
+			Assert.Equal("Cessna(Clone)", Find<HangarAirplane>().name);
+			Assert.Equal(1, Object.FindObjectsOfType<HangarAirplane>().Length);
+		}
+
+		[Fact]
+		public void SecondRegionUnlocksByStarsOnceAndStartsWithTheLandingMission()
+		{
+			Home();
+			App.User.Regions[0][0].Win(true, true, true);
+			App.User.Regions[0][1].Win(true, true, true);
+			Go(() => App.GotoModeSelect(App.User.Regions[1]));
+			var list = MenuScenes.Screen<MissionSelectController>();
+			MissionButtonsListItem[] regions = Items<MissionButtonsListItem>(list);
+			UnityHost.RunSeconds(0.2f);
+
+			Assert.True(App.User.Regions[1].IsUnlocked);
+			Assert.True(SceneKit.Get<GameObject>(regions[1], "_unlockFeedback").activeSelf);
+			Assert.False(((ObjectEnablerTip)TipSystemManager.GetTip("LandMission")).TipObject.activeSelf);
+			UnityHost.RunSeconds(2.5f);
+			Assert.True(((ObjectEnablerTip)TipSystemManager.GetTip("LandMission")).TipObject.activeSelf);
+			list.Previous();
+			Assert.Same(regions[1].gameObject, list.GetComponentInChildren<UICenterOnChild>().centeredObject);
+			UnityHost.ClickUI(Items<MissionButton>(regions[1])[0].gameObject);
+			Assert.False(MenuScenes.Screen<MissionBriefingController>().IsActive());
+
+			RebootHome();
+			Assert.True(App.User.Regions[1].IsUnlocked);
+			Go(() => App.GotoModeSelect(App.User.Regions[1]));
+			UnityHost.RunSeconds(0.2f);
+			Assert.False(SceneKit.Get<GameObject>(Items<MissionButtonsListItem>(MenuScenes.Screen<MissionSelectController>())[1], "_unlockFeedback").activeSelf);
+			UnityHost.ClickUI(Items<MissionButton>(Items<MissionButtonsListItem>(MenuScenes.Screen<MissionSelectController>())[1])[1].gameObject);
+			UnityHost.Step();
+			Assert.Equal("Mission_R1M1", SceneManager.GetActiveScene().name);
 			Assert.Empty(UnityHost.Exceptions);
 		}
 	}
