@@ -67,6 +67,7 @@ namespace Game.Tests
 			SceneKit.Add<TopBarController>(root);
 			Screens = SceneKit.Add<ScreenController>(root);
 			AddScreen<InfoPopupScreen>();
+			AddScreen<FreeCoinsPopUp>();
 			var store = AddScreen<StoreBoxScreen>();
 			foreach (string pack in new[] { "CoinPackSmall", "CoinPackLarge" })
 				SceneKit.Set(Add("CoinPackCard", SceneKit.Get<GameObject>(store, "_coinsGroup").transform), "_coinPacks", Load<CoinsPackData>("Data/Store/" + pack));

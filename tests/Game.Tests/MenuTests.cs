@@ -13,9 +13,7 @@ namespace Game.Tests
 	{
 		protected MenuTest()
 		{
-			// The tip registry is static, as in the game where it lasts as long as the process; each player starts it empty.
-			foreach (string field in new[] { "_listeners", "_active" })
-				((IList)typeof(TipSystemManager).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+			NewProcess();
 		}
 
 		// Boots into the home scene and runs until its objects have started.
@@ -50,7 +48,7 @@ namespace Game.Tests
 			Leave();
 			UnityHost.Quit();
 			UnityHost.Reset();
-			ClearQuit();
+			NewProcess();
 			UnityHost.PersistentDataPath = DataPath;
 			Home();
 		}
@@ -60,15 +58,16 @@ namespace Game.Tests
 		public override void Dispose()
 		{
 			Leave();
-			System.IO.File.AppendAllLines("/tmp/menulogs/all.txt", new[] { "=====" }.Concat(UnityHost.Logs).Concat(UnityHost.Exceptions.Select(e => e.ToString())));
 			base.Dispose();
-			ClearQuit();
+			NewProcess();
 		}
 
-		// The flags a quit sets, after which the auto-created singletons (App, Ads...) are never created again, last as long
-		// as the process, as in the game.
-		private static void ClearQuit()
+		// What lasts as long as the process in the game, as a new process starts it: the tip registry empty, and none of the
+		// flags a quit sets, after which the auto-created singletons (App, Ads...) are never created again.
+		private static void NewProcess()
 		{
+			foreach (string field in new[] { "_listeners", "_active" })
+				((IList)typeof(TipSystemManager).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 			foreach (System.Type type in typeof(App).Assembly.GetTypes())
 				for (System.Type t = type.BaseType; t != null; t = t.BaseType)
 					if (!t.ContainsGenericParameters && t.GetField("_quitting", BindingFlags.Static | BindingFlags.NonPublic) is FieldInfo quitting)

@@ -215,6 +215,28 @@ namespace Game.Tests
 			Assert.Empty(UnityHost.Exceptions);
 		}
 
+		[Fact]
+		public void J17_FreeCoins()
+		{
+			Home();
+			var free = MenuScenes.Screen<FreeCoinsPopUp>();
+			var popup = MenuScenes.Screen<InfoPopupScreen>();
+			free.Show();
+			Assert.True(SceneKit.Get<UIButton>(free, "_crossRewardBtn").isEnabled);
+
+			free.PlayVideoAd();
+			Assert.True(UnityHost.RunUntil(popup.IsActive, 120));
+			Assert.Contains(SdkStandIns.Shows, ad => ad.Kind == AdKind.Rewarded);
+			Assert.Equal(1000, App.User.SoftCurrency);
+			Assert.Equal("PopupFreeCoinsSuccessTitle", SceneKit.Get<UILabel>(popup, "_title").text);
+
+			free.PlayWarMachines();
+			Assert.Equal(new[] { CrossRewards.advertisedGame }, CrossRewards.plugin.Advertised);
+			free.Show();
+			Assert.False(SceneKit.Get<UIButton>(free, "_crossRewardBtn").isEnabled);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
 		// Enters the mission list at the second region and waits for its entry popup.
 		private static void EnterMissionList(float seconds = 1.1f)
 		{
