@@ -5,8 +5,8 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-	// The menu scenes ("Home", "ModeSelect", "AirplaneSelect") as the game's scene hook builds them: a UI root with the top
-	// bar and the screens under one ScreenController, the scene's controller and its tips.
+	// The menu scenes ("Home", "ModeSelect", "AirplaneSelect"), built through the scene hook as the scenes hold them: a UI
+	// root with the top bar and the screens under one ScreenController, the scene's controller and its tips.
 	internal static class MenuScenes
 	{
 		public static ScreenController Screens;
