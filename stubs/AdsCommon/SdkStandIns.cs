@@ -34,6 +34,7 @@ public static class SdkStandIns
 	// Runs by itself when UnityHost.Reset destroys the scheduler, so each fresh player gets fresh SDKs.
 	public static void Reset()
 	{
+		Generation++;
 		s_Failing.Clear();
 		s_Hanging.Clear();
 		Loads.Clear();
@@ -45,6 +46,9 @@ public static class SdkStandIns
 	}
 
 	internal static void OnReset(Action reset) { s_Resets.Add(reset); }
+
+	// Ads loaded before the last reset are gone with the SDK's state, whoever still holds their objects.
+	internal static int Generation;
 
 	// The scheduler is created on demand, kept across scene loads, and made again after UnityHost.Reset destroyed it. One that
 	// missed its updates (made while UnityHost.Reset was clearing the world, so never run) is replaced too.

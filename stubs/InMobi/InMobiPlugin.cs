@@ -28,24 +28,24 @@ namespace InMobiAds.Api
 	public class RewardedVideoAd
 	{
 		private readonly string m_Placement;
-		private bool m_Ready;
+		private int m_ReadyIn = -1;
 
 		public RewardedVideoAd(string placementId) { m_Placement = placementId; }
 		public event EventHandler<EventArgs> OnAdLoadSucceeded, OnAdLoadFailed, OnAdDisplayed, OnAdDisplayFailed, OnAdDismissed, OnUserLeftApplication, OnAdRewardActionCompleted;
 
 		public void LoadAd()
 		{
-			InMobiPlugin.Load(m_Placement, AdKind.Rewarded, () => { m_Ready = true; OnAdLoadSucceeded?.Invoke(this, EventArgs.Empty); },
+			InMobiPlugin.Load(m_Placement, AdKind.Rewarded, () => { m_ReadyIn = SdkStandIns.Generation; OnAdLoadSucceeded?.Invoke(this, EventArgs.Empty); },
 				() => OnAdLoadFailed?.Invoke(this, EventArgs.Empty));
 		}
-		public bool isReady() { return m_Ready; }
+		public bool isReady() { return m_ReadyIn == SdkStandIns.Generation; }
 		public void Show()
 		{
-			if (!m_Ready) {
+			if (!isReady()) {
 				SdkStandIns.Later(1, () => OnAdDisplayFailed?.Invoke(this, EventArgs.Empty));
 				return;
 			}
-			m_Ready = false;
+			m_ReadyIn = -1;
 			SdkStandIns.Show(SdkStandIns.InMobi, m_Placement, AdKind.Rewarded, () => OnAdDisplayed?.Invoke(this, EventArgs.Empty),
 				() => OnAdRewardActionCompleted?.Invoke(this, EventArgs.Empty), () => OnAdDismissed?.Invoke(this, EventArgs.Empty));
 		}
@@ -54,24 +54,24 @@ namespace InMobiAds.Api
 	public class InterstitialAd
 	{
 		private readonly string m_Placement;
-		private bool m_Ready;
+		private int m_ReadyIn = -1;
 
 		public InterstitialAd(string placementId) { m_Placement = placementId; }
 		public event EventHandler<EventArgs> OnAdLoadSucceeded, OnAdLoadFailed, OnAdDisplayed, OnAdDisplayFailed, OnAdDismissed, OnUserLeftApplication;
 
 		public void LoadAd()
 		{
-			InMobiPlugin.Load(m_Placement, AdKind.Interstitial, () => { m_Ready = true; OnAdLoadSucceeded?.Invoke(this, EventArgs.Empty); },
+			InMobiPlugin.Load(m_Placement, AdKind.Interstitial, () => { m_ReadyIn = SdkStandIns.Generation; OnAdLoadSucceeded?.Invoke(this, EventArgs.Empty); },
 				() => OnAdLoadFailed?.Invoke(this, EventArgs.Empty));
 		}
-		public bool isReady() { return m_Ready; }
+		public bool isReady() { return m_ReadyIn == SdkStandIns.Generation; }
 		public void Show()
 		{
-			if (!m_Ready) {
+			if (!isReady()) {
 				SdkStandIns.Later(1, () => OnAdDisplayFailed?.Invoke(this, EventArgs.Empty));
 				return;
 			}
-			m_Ready = false;
+			m_ReadyIn = -1;
 			SdkStandIns.Show(SdkStandIns.InMobi, m_Placement, AdKind.Interstitial, () => OnAdDisplayed?.Invoke(this, EventArgs.Empty),
 				null, () => OnAdDismissed?.Invoke(this, EventArgs.Empty));
 		}

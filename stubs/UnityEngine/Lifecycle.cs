@@ -191,8 +191,11 @@ namespace UnityEngine
 		}
 		internal static void Clear()
 		{
-			foreach (GameObject go in LiveObjects())
-				if (!go.m_Destroyed && go.transform.parent == null) DestroyNow(go);
+			// The scene goes first, then what was kept across scenes; whatever their OnDestroy creates goes too.
+			UnloadScene();
+			for (int pass = 0; pass < 3 && s_Live.Any(g => !g.m_Destroyed); pass++)
+				foreach (GameObject go in LiveObjects())
+					if (!go.m_Destroyed && go.transform.parent == null) DestroyNow(go);
 			s_Live.Clear();
 			s_Pending.Clear();
 			s_DestroyQueue.Clear();

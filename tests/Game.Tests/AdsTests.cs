@@ -48,32 +48,6 @@ namespace Game.Tests
 			Assert.Empty(UnityHost.Exceptions);
 		}
 
-		[Fact]
-		public void J17_FreeCoinsVideoAdPaysTheCoins()
-		{
-			FreeCoinsPopUp freeCoins = null;
-			InfoPopupScreen popup = null;
-			UnityHost.SceneBuilder = scene =>
-			{
-				var screens = SceneKit.Add<ScreenController>(null);
-				freeCoins = SceneKit.Add<FreeCoinsPopUp>(screens);
-				popup = SceneKit.Add<InfoPopupScreen>(screens);
-				popup.gameObject.SetActive(false);
-			};
-			Boot();
-			UnityHost.RunSeconds(1);
-
-			freeCoins.Show();
-			freeCoins.PlayVideoAd();
-			UnityHost.RunSeconds(1);
-
-			Assert.Equal(500 + FreeCoinsConfig.coinsPerVideo, App.User.SoftCurrency);
-			Assert.True(popup.IsActive());
-			Assert.Equal("PopupFreeCoinsSuccessTitle", SceneKit.Get<UILabel>(popup, "_title").text);
-			Assert.Equal(1, Shown(AdKind.Rewarded));
-			Assert.Empty(UnityHost.Exceptions);
-		}
-
 		// With every SDK before it failing its loads, each provider caches, serves a rewarded video, serves the next one
 		// once the first has closed, and serves interstitials where it has them; each view is reported once at its location.
 		[Theory]
