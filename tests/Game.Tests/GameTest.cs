@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Reflection;
 using System.Threading;
 using BRIBEVEL;
@@ -22,9 +23,12 @@ namespace Game.Tests
 		}
 
 		// In Unity each run of the game is a new process; here the tests share one, so what a run leaves in the
-		// game's static state is forgotten: event subscribers, and the singletons' "quitting" flags.
-		private static void ForgetGameStatics()
+		// game's static state is forgotten: event subscribers, the tip registry, and the flags a quit sets, after which
+		// the auto-created singletons (App, Ads...) would never be created again.
+		protected static void ForgetGameStatics()
 		{
+			foreach (string field in new[] { "_listeners", "_active" })
+				((IList)typeof(TipSystemManager).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 			foreach (Type type in typeof(App).Assembly.GetTypes())
 			{
 				if (type.Name.StartsWith("<") || type.ContainsGenericParameters) continue;

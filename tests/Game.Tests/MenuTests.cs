@@ -11,11 +11,6 @@ namespace Game.Tests
 	// Runs the game into its menu scenes, built by MenuScenes through the scene hook.
 	public abstract class MenuTest : GameTest
 	{
-		protected MenuTest()
-		{
-			NewProcess();
-		}
-
 		// Boots into the home scene and runs until its objects have started.
 		protected void Home()
 		{
@@ -48,7 +43,7 @@ namespace Game.Tests
 			Leave();
 			UnityHost.Quit();
 			UnityHost.Reset();
-			NewProcess();
+			ForgetGameStatics();
 			UnityHost.PersistentDataPath = DataPath;
 			Home();
 		}
@@ -59,19 +54,7 @@ namespace Game.Tests
 		{
 			Leave();
 			base.Dispose();
-			NewProcess();
-		}
-
-		// What lasts as long as the process in the game, as a new process starts it: the tip registry empty, and none of the
-		// flags a quit sets, after which the auto-created singletons (App, Ads...) are never created again.
-		private static void NewProcess()
-		{
-			foreach (string field in new[] { "_listeners", "_active" })
-				((IList)typeof(TipSystemManager).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-			foreach (System.Type type in typeof(App).Assembly.GetTypes())
-				for (System.Type t = type.BaseType; t != null; t = t.BaseType)
-					if (!t.ContainsGenericParameters && t.GetField("_quitting", BindingFlags.Static | BindingFlags.NonPublic) is FieldInfo quitting)
-						quitting.SetValue(null, false);
+			ForgetGameStatics();
 		}
 	}
 

@@ -123,7 +123,7 @@ namespace Game.Tests
 			Assert.Equal(1, App.User.LotteryTickets);
 			Spin(lottery);
 			Assert.Equal(2, App.User.LotteryTickets);
-			for (int i = 0; i < 10 && App.User.LotteryTickets > 0; i++) Spin(lottery);
+			for (int i = 0; i < 60 && App.User.LotteryTickets > 0; i++) Spin(lottery);
 			Assert.False(SceneKit.Get<GameObject>(lottery, "_spinButton").activeSelf);
 			Assert.True(SceneKit.Get<GameObject>(lottery, "_getMoreSpinsButton").activeSelf);
 			lottery.PurchaseSpins();
