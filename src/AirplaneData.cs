@@ -9,6 +9,9 @@ public class AirplaneData : InventoryItemData
 	private GameObject _airplaneHangar;
 
 	[SerializeField]
+	private GameObject _airplane;
+
+	[SerializeField]
 	private bool _inBundle = true;
 
 	[SerializeField]
@@ -44,6 +47,14 @@ public class AirplaneData : InventoryItemData
 	public GameObject AirplaneHangar
 	{
 		get { return _airplaneHangar; }
+	}
+
+	/// <summary>
+	/// The flying airplane a level spawns.
+	/// </summary>
+	public GameObject Airplane
+	{
+		get { return _airplane; }
 	}
 
 	/// <summary>

@@ -15,16 +15,16 @@ public static partial class AnalyticsWrapper
 
 	public static void StarMissionFreeFlight(FreeFlightObjective objective)
 	{
-		Log("freeflight:mission-start", "objective", objective.name);
+		Log("freeflight:mission-start", "objective", objective.Description);
 	}
 
 	public static void CompleteMissionFreeFlight(FreeFlightObjective objective, int time)
 	{
-		Log("freeflight:mission-complete", "objective", objective.name, "time", time);
+		Log("freeflight:mission-complete", "objective", objective.Description, "time", time);
 	}
 
 	public static void RespawnAirplaneFreeFlight(FreeFlightObjective objective)
 	{
-		Log("freeflight:respawn", "objective", objective != null ? objective.name : string.Empty);
+		Log("freeflight:respawn", "objective", objective != null ? objective.Description : string.Empty);
 	}
 }

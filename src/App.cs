@@ -53,7 +53,6 @@ public class App : AutoLoadManager<App>
 	private Store _store;
 	private SocialInteractor _socialInteractor;
 	private Social.AchievementManager _achievementManager;
-	private List<SavedObjective> _savedObjectives;
 	private PlayedLevel _lastPlayedLevel;
 	private RegionData _initialRegion;
 	private bool _showAds;
@@ -155,8 +154,8 @@ public class App : AutoLoadManager<App>
 
 	public static List<SavedObjective> SavedObjectives
 	{
-		get { return Instance._savedObjectives; }
-		set { Instance._savedObjectives = value; }
+		get { return User.SavedObjectives; }
+		set { User.SavedObjectives = value; }
 	}
 
 	public static bool AudioEnabled

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Framework;
 
 /// <summary>
 /// Counts from one number to another, one step each time the label tweens finish. The final step

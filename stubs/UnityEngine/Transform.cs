@@ -152,6 +152,12 @@ namespace UnityEngine
 	public sealed class RectTransform : Transform
 	{
 		public Vector2 anchoredPosition { get; set; }
+		// The anchored position with the local z.
+		public Vector3 anchoredPosition3D
+		{
+			get { return new Vector3(anchoredPosition.x, anchoredPosition.y, localPosition.z); }
+			set { anchoredPosition = new Vector2(value.x, value.y); localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
+		}
 		public Vector2 sizeDelta { get; set; }
 		public Vector2 anchorMin { get; set; }
 		public Vector2 anchorMax { get; set; }

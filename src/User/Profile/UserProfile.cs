@@ -127,6 +127,11 @@ namespace User.Profile
         public bool AudioEnabled { get; set; } = true;
         public bool MusicEnabled { get; set; } = true;
 
+        /// <summary>
+        /// The free-flight jobs on offer where the player last landed; null when none.
+        /// </summary>
+        public List<SavedObjective> SavedObjectives { get; set; }
+
         public int TotalStars()
         {
             return Regions.SelectMany(r => r.Levels).OfType<MissionData>().Sum(m => m.NumberOfStars);
@@ -204,7 +209,7 @@ namespace User.Profile
         {
             SoftCurrency, XP, LotteryTickets, CurrentLotteryPrize, LotteryRewardDate, TotalLoons, TotalFlightTime,
             ControlTypeArcade, VideoRewardAvailable, HasCompletedMission, AudioEnabled, MusicEnabled,
-            SelectedAirplane, SelectedRegion, Inventory, Regions
+            SelectedAirplane, SelectedRegion, Inventory, Regions, SavedObjectives
         }
 
         public SaveValue Save(SaveDocument document)
@@ -230,8 +235,17 @@ namespace User.Profile
                 [SaveTag.SelectedAirplane] = SelectedAirplane != null ? SelectedAirplane.UniqueId : string.Empty,
                 [SaveTag.SelectedRegion] = Regions.Selected.Number,
                 [SaveTag.Inventory] = Inventory.Save(document),
-                [SaveTag.Regions] = regions
+                [SaveTag.Regions] = regions,
+                [SaveTag.SavedObjectives] = SaveObjectives()
             };
+        }
+
+        private SaveArray SaveObjectives()
+        {
+            var saved = new SaveArray();
+            foreach (SavedObjective objective in SavedObjectives ?? new List<SavedObjective>())
+                saved.Add(new SaveObject { ["from"] = objective._from, ["to"] = objective._to, ["reward"] = objective._reward, ["passengers"] = objective._passengers, ["time"] = objective._time });
+            return saved;
         }
 
         /// <summary>
@@ -273,6 +287,12 @@ namespace User.Profile
                 if (region.Number == (int)save[SaveTag.SelectedRegion])
                     Regions.Selected = region;
             }
+
+            SaveArray objectives = save.Has(SaveTag.SavedObjectives) ? save[SaveTag.SavedObjectives] as SaveArray : null;
+            SavedObjectives = objectives != null && objectives.Count > 0 ? objectives.Cast<SaveObject>().Select(o => new SavedObjective
+            {
+                _from = (string)o["from"], _to = (string)o["to"], _reward = (int)o["reward"], _passengers = (int)o["passengers"], _time = (float)o["time"]
+            }).ToList() : null;
         }
 
         #endregion
