@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using BRIBEVEL;
@@ -102,9 +103,19 @@ public class App : AutoLoadManager<App>
 	private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 	{
 		Debug.Log("Scene loaded: " + scene.name);
-		if (_lastPlayedLevel != null && scene.name == _lastPlayedLevel.Level.Scene && LevelLoaded != null)
+		if (_lastPlayedLevel != null && scene.name == _lastPlayedLevel.Level.Scene)
 		{
-			LevelLoaded(scene.name, _lastPlayedLevel.Level.Number);
+			StartCoroutine(RaiseLevelLoaded(scene.name, _lastPlayedLevel.Level.Number));
+		}
+	}
+
+	// The level hears of its load once its objects have started, as its scripts gather their parts in Start.
+	private IEnumerator RaiseLevelLoaded(string scene, int number)
+	{
+		yield return null;
+		if (LevelLoaded != null)
+		{
+			LevelLoaded(scene, number);
 		}
 	}
 

@@ -51,7 +51,10 @@ public class FreeFlightController : MonoBehaviour
 	private void OnDestroy()
 	{
 		// Jobs on offer are kept only while the player is in free flight.
-		App.SavedObjectives = null;
+		if (App.IsValid)
+		{
+			App.SavedObjectives = null;
+		}
 	}
 
 	public MissionSpot GetMissionSpot(string name)

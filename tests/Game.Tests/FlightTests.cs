@@ -24,8 +24,6 @@ namespace Game.Tests
 			UnityHost.Step();
 		}
 
-		private static void Log(object o) { System.IO.File.AppendAllText("/tmp/fl/log.txt", o + "\n"); }
-
 		private static void Throttle(float value)
 		{
 			SceneKit.Get<UIProgressBar>(Hud, "_throttleBar").value = value;
@@ -58,7 +56,6 @@ namespace Game.Tests
 			});
 			Play("R1M2");
 			MissionController mission = Object.FindObjectOfType<MissionController>();
-			Log("label [" + Text(Hud, "_objectiveLabel") + "] " + Text(Hud, "_targetTimeLabel"));
 			Assert.Equal("GoToFirstWaypoint", Text(Hud, "_objectiveLabel"));
 			Assert.Equal("2:00", Text(Hud, "_targetTimeLabel"));
 
@@ -68,7 +65,6 @@ namespace Game.Tests
 			UnityHost.SetAcceleration(new Vector3(0f, -0.15f, -1f).normalized);
 			UnityHost.RunSeconds(3f);
 			UnityHost.SetAcceleration(new Vector3(0f, 0f, -1f));
-			Log($"pos {Plane.Position} state {Plane.GetCurrentState()} kt {Plane.Aircraft.GetAirspeedKnots()} hud {Text(Hud, "_speedLabel")} alt {Text(Hud, "_altitudeLabel")} obj {Text(Hud, "_objectiveLabel")}");
 			Assert.True(int.Parse(Text(Hud, "_altitudeLabel")) > 50);
 			Assert.False(Plane.LandingGearEnabled);
 
@@ -81,8 +77,9 @@ namespace Game.Tests
 			float heading = Plane.Aircraft.GetHeadingDegrees();
 			UnityHost.SetAcceleration(new Vector3(-0.3f, 0f, -1f).normalized);
 			UnityHost.RunSeconds(3f);
-			Log($"pos {Plane.Position} state {Plane.GetCurrentState()} kt {Plane.Aircraft.GetAirspeedKnots()} hdg {heading} -> {Plane.Aircraft.GetHeadingDegrees()} bank {Plane.Aircraft.GetBankDegrees()} time {Text(Hud, "_targetTimeLabel")}");
-			foreach (var e in UnityHost.Exceptions) Log(e);
+			Assert.True(Plane.Aircraft.GetBankDegrees() < -10f);
+			Assert.InRange(Mathf.DeltaAngle(heading, Plane.Aircraft.GetHeadingDegrees()), 2f, 90f);
+			Assert.NotEqual("2:00", Text(Hud, "_targetTimeLabel"));
 			Assert.Empty(UnityHost.Exceptions);
 		}
 
@@ -94,9 +91,129 @@ namespace Game.Tests
 			TakeOff();
 			var complete = Screen<MissionCompleteScreen>("_missionCompleteScreen");
 			Assert.True(UnityHost.RunUntil(() => complete.IsActive(), 1800));
-			UnityHost.RunSeconds(8f);
-			Log($"coins {App.User.SoftCurrency} xp {App.User.XP} reward {SceneKit.Get<AnimatedNumericalText>(complete, "_reward").GetComponent<UILabel>()?.text}");
-			foreach (var e in UnityHost.Exceptions) Log(e);
+			// Two stars (done, no retry; no star collected) light the first two.
+			Assert.True(Shown(complete, "_star1") && Shown(complete, "_star2") && !Shown(complete, "_star3"));
+			// 50 fixed, 100 and 200 for the first and third stars, 100 for reaching pilot level 2 with 20 + 100 XP.
+			Assert.Equal(950, App.User.SoftCurrency);
+			Assert.Equal(120, App.User.XP);
+			UnityHost.RunSeconds(5f);
+			Assert.Equal("350", SceneKit.Get<AnimatedNumericalText>(complete, "_reward").GetComponent<UILabel>().text);
+			var levelUp = SceneKit.Get<LevelUpPopup>(complete, "_levelUpPopup");
+			Assert.True(levelUp.gameObject.activeSelf);
+			complete.SendMessage("OnClick");
+			levelUp.AnimationEnded();
+			complete.SendMessage("OnClick");
+			UnityHost.Step();
+			Assert.Equal("ModeSelect", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+			Assert.Empty(UnityHost.Exceptions);
+			Reboot();
+			Assert.Equal(950, App.User.SoftCurrency);
+			Assert.True(Mission("R1M2").Star3IsCompleted && Mission("R1M2").IsCompleted);
+		}
+
+		[Fact]
+		public void J24_MissionFailAndRetry()
+		{
+			MissionScene("Mission_R1M2", mission => {
+				Waypoint(mission, 5000f, "Waypoint");
+				Zone<CheckpointTrigger>(SceneKit.Get<CheckpointController>(Level, "_checkpointController"), new Vector3(0f, 200f, 500f), new Vector3(300f, 400f, 20f));
+				var wall = new GameObject("Wall");
+				wall.transform.position = new Vector3(0f, 500f, 900f);
+				wall.AddComponent<BoxCollider>().size = new Vector3(400f, 1000f, 20f);
+			});
+			Play("R1M2");
+			TakeOff();
+			var checkpoints = SceneKit.Get<CheckpointController>(Level, "_checkpointController");
+			Assert.True(UnityHost.RunUntil(() => checkpoints.HasCheckpoint(), 1800));
+			Vector3 checkpoint = Plane.Position;
+			var fail = Screen<MissionFailScreen>("_missionFailScreen");
+			Assert.True(UnityHost.RunUntil(() => fail.IsActive(), 1800));
+			Assert.Equal(Airplane.State.Crashed, Plane.GetCurrentState());
+			Assert.Equal("MissionFailCauseCrash", Text(fail, "_causeLabel"));
+			Assert.True(Shown(fail, "_retryGroup"));
+			Assert.Equal("10", Text(fail, "_retryPriceLabel"));
+			int coins = App.User.SoftCurrency;
+			fail.RetryMission();
+			UnityHost.Step();
+			Assert.InRange((Plane.Position - checkpoint).magnitude, 0f, 5f);
+			UnityHost.RunSeconds(2f);
+			Assert.Equal(Airplane.State.Flying, Plane.GetCurrentState());
+			Assert.True(Plane.Aircraft.GetAirspeedKnots() > 50f);
+			Assert.Equal(coins - 10, App.User.SoftCurrency);
+			Assert.True(Hud.IsActive() && !fail.IsActive());
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J25_Pause()
+		{
+			MissionScene("Mission_R1M2", mission => Waypoint(mission, 5000f, "Waypoint"));
+			Play("R1M2");
+			TakeOff();
+			var pause = Screen<PauseScreen>("_pauseScreen");
+			Hud.PausePressed();
+			Vector3 at = Plane.Position;
+			UnityHost.RunSeconds(2f);
+			Assert.True(pause.IsActive() && !Hud.IsActive());
+			Assert.Equal(at, Plane.Position);
+			Assert.Equal(0f, AudioListener.volume);
+			pause.SetControlSimulation();
+			pause.TogglePause();
+			UnityHost.RunSeconds(1f);
+			Assert.True(!pause.IsActive() && Hud.IsActive());
+			Assert.True((Plane.Position - at).magnitude > 20f);
+			Assert.IsType<SimulationAirplaneController>(Plane.GetComponents<AirplaneController>().Single(c => c.Airplane != null));
+			UnityHost.Pause(true);
+			UnityHost.Pause(false);
+			Assert.True(pause.IsActive());
+			pause.ExitMission();
+			UnityHost.Step();
+			Assert.Equal("ModeSelect", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+			Assert.Empty(UnityHost.Exceptions);
+			Reboot();
+			Assert.False(App.User.ControlTypeArcade);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J27_Powerups()
+		{
+			MissionScene("Mission_R1M2", mission => Waypoint(mission, 5000f, "Waypoint"));
+			Play("R1M2");
+			Assert.True(Shown(Hud, "_powerupButton"));
+			TakeOff();
+			var smoke = Plane.GetComponentInChildren<SmokePowerup>(true);
+			Hud.PowerUpPressed();
+			UnityHost.Step();
+			Assert.True(smoke.gameObject.activeSelf);
+			Assert.True(smoke.GetComponent<ParticleSystem>().isPlaying);
+			Hud.PowerUpPressed();
+			UnityHost.RunSeconds(1f);
+			Assert.False(smoke.gameObject.activeSelf);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J31_ChaseCamera()
+		{
+			MissionScene("Mission_R1M2", mission => Waypoint(mission, 5000f, "Waypoint"));
+			Play("R1M2");
+			TakeOff();
+			Transform cam = Camera.main.transform;
+			Assert.InRange(Vector3.Distance(cam.position, Plane.Position - Plane.transform.forward * 15f + Vector3.up * 2f), 0f, 3f);
+			UnityHost.SetMousePosition(new Vector3(100f, 100f, 0f));
+			UnityHost.SetKey(KeyCode.Mouse0, true);
+			UnityHost.Step();
+			UnityHost.SetMousePosition(new Vector3(160f, 100f, 0f));
+			UnityHost.RunFrames(5);
+			UnityHost.SetKey(KeyCode.Mouse0, false);
+			Assert.True(Mathf.Abs(Mathf.DeltaAngle(cam.eulerAngles.y, Plane.transform.eulerAngles.y)) > 45f);
+			UnityHost.RunSeconds(30f);
+			Assert.InRange(Mathf.Abs(Mathf.DeltaAngle(cam.eulerAngles.y, Plane.transform.eulerAngles.y)), 0f, 5f);
+			Plane.EngineFail();
+			Vector3 before = cam.position - Plane.Position;
+			UnityHost.Step();
+			Assert.True(((cam.position - Plane.Position) - before).magnitude > 0.01f);
 			Assert.Empty(UnityHost.Exceptions);
 		}
 	}
