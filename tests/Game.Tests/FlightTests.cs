@@ -20,7 +20,7 @@ namespace Game.Tests
 			MissionData level = Mission(id);
 			App.User.Regions.SelectedLevel = level;
 			App.PlayLevel(level);
-			Assert.True(UnityHost.RunUntil(() => Level != null && Hud.IsActive(), 600));
+			Assert.True(UnityHost.RunUntil(() => Level != null && Hud.IsActive(), 600), $"{UnityEngine.SceneManagement.SceneManager.GetActiveScene().name} {Level != null} {GameTime.DeltaTime} {Time.timeScale} {Time.deltaTime}" + string.Join("\n", UnityHost.Logs.Where(l => l.Contains("cene"))));
 			UnityHost.Step();
 		}
 
@@ -214,6 +214,38 @@ namespace Game.Tests
 			Vector3 before = cam.position - Plane.Position;
 			UnityHost.Step();
 			Assert.True(((cam.position - Plane.Position) - before).magnitude > 0.01f);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J26_SpecialObjectives()
+		{
+			MissionScene("Mission_R1M2", mission => {
+				var follow = SceneKit.Add<FollowTargetMissionObjective>(mission, "Follow");
+				SceneKit.Set(follow, "_time", 5f);
+				SceneKit.Set(follow, "_maxDistance", 3000f);
+				follow.Target.position = new Vector3(0f, 100f, 2000f);
+				var drop = Zone<DropMissionObjective>(mission, new Vector3(0f, 300f, 1500f), new Vector3(400f, 600f, 1600f), "Drop");
+				SceneKit.Set(drop, "_numberOfObjects", 2);
+				SceneKit.Set(SceneKit.Get<DropObject>(drop, "_dropObject"), "_keepVelocity", false);
+			});
+			Play("R1M2");
+			Assert.True(Shown(Hud, "_targetDistanceGroup"));
+			// About 2000 m to the target, in feet.
+			Assert.InRange(int.Parse(Text(Hud, "_targetDistanceLabel").TrimEnd('f', 't')), 6500, 6600);
+			TakeOff();
+			MissionController mission = Object.FindObjectOfType<MissionController>();
+			Assert.True(mission.Objectives[0].IsCompleted);
+			Assert.False(Shown(Hud, "_targetDistanceGroup"));
+
+			SceneKit.Get<GameObject>(Hud, "_dropButton").SetActive(false);
+			Assert.True(UnityHost.RunUntil(() => Shown(Hud, "_dropButton"), 1800));
+			Hud.DropPressed();
+			var complete = Screen<MissionCompleteScreen>("_missionCompleteScreen");
+			Assert.True(UnityHost.RunUntil(() => complete.IsActive(), 600));
+			// The bar last showed the first of the two drops; the second completed the objective.
+			Assert.Equal(0.5f, SceneKit.Get<UIProgressBar>(Hud, "_missionProgressBar").value);
+			Assert.Equal(2, Object.FindObjectsOfType<DropObject>().Length - 1);
 			Assert.Empty(UnityHost.Exceptions);
 		}
 	}
