@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using BRIBEVEL;
@@ -56,7 +57,6 @@ public class App : AutoLoadManager<App>
 	private Store _store;
 	private SocialInteractor _socialInteractor;
 	private Social.AchievementManager _achievementManager;
-	private List<SavedObjective> _savedObjectives;
 	private PlayedLevel _lastPlayedLevel;
 	private RegionData _initialRegion;
 	private bool _showAds;
@@ -107,9 +107,19 @@ public class App : AutoLoadManager<App>
 	private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 	{
 		Debug.Log("Scene loaded: " + scene.name);
-		if (_lastPlayedLevel != null && scene.name == _lastPlayedLevel.Level.Scene && LevelLoaded != null)
+		if (_lastPlayedLevel != null && scene.name == _lastPlayedLevel.Level.Scene)
 		{
-			LevelLoaded(scene.name, _lastPlayedLevel.Level.Number);
+			StartCoroutine(RaiseLevelLoaded(scene.name, _lastPlayedLevel.Level.Number));
+		}
+	}
+
+	// The level hears of its load once its objects have started, as its scripts gather their parts in Start.
+	private IEnumerator RaiseLevelLoaded(string scene, int number)
+	{
+		yield return null;
+		if (LevelLoaded != null)
+		{
+			LevelLoaded(scene, number);
 		}
 	}
 
@@ -159,8 +169,8 @@ public class App : AutoLoadManager<App>
 
 	public static List<SavedObjective> SavedObjectives
 	{
-		get { return Instance._savedObjectives; }
-		set { Instance._savedObjectives = value; }
+		get { return User.SavedObjectives; }
+		set { User.SavedObjectives = value; }
 	}
 
 	public static bool AudioEnabled

@@ -41,6 +41,10 @@ namespace CodeStage.AdvancedFPSCounter
 			if (LastMinimumValue < 0 || fps < LastMinimumValue) LastMinimumValue = fps;
 		}
 
+		// The render time of a frame (ms), from the render recorder; the last one is kept.
+		public void AddRenderTime(float milliseconds) { LastRenderTime = milliseconds; }
+		public float LastRenderTime { get; private set; }
+
 		public void ResetAverage() { m_Sum = 0f; m_Samples = 0; }
 		public void ResetMinMax(bool withoutUpdate = false) { LastMaximumValue = -1; LastMinimumValue = -1; }
 	}

@@ -1,0 +1,252 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.LevelScenes;
+
+namespace Game.Tests
+{
+	public class FlightTests : GameTest
+	{
+		private static MissionData Mission(string id)
+		{
+			return App.User.Regions.SelectMany(r => r.Levels).OfType<MissionData>().First(m => m.UniqueId == id);
+		}
+
+		// Boots, selects the level and plays it; returns once the HUD shows (the overview and fades are over).
+		private void Play(string id)
+		{
+			UnityHost.SetAcceleration(new Vector3(0f, 0f, -1f));
+			Boot();
+			MissionData level = Mission(id);
+			App.User.Regions.SelectedLevel = level;
+			App.PlayLevel(level);
+			Assert.True(UnityHost.RunUntil(() => Level != null && Hud.IsActive(), 600), $"{UnityEngine.SceneManagement.SceneManager.GetActiveScene().name} {Level != null} {GameTime.DeltaTime} {Time.timeScale} {Time.deltaTime}" + string.Join("\n", UnityHost.Logs.Where(l => l.Contains("cene"))));
+			UnityHost.Step();
+		}
+
+		private static void Throttle(float value)
+		{
+			SceneKit.Get<UIProgressBar>(Hud, "_throttleBar").value = value;
+			Hud.ThrottleSliderChanged();
+		}
+
+		// Objectives are waypoints ahead on the airplane's heading, tall enough that a climbing airplane passes through them.
+		private static MissionObjective Waypoint(MissionController mission, float z, string name)
+		{
+			return Zone<MissionObjective>(mission, new Vector3(0f, 200f, z), new Vector3(300f, 400f, 40f), name);
+		}
+
+		private static void TakeOff()
+		{
+			Throttle(1f);
+			Assert.True(UnityHost.RunUntil(() => Plane.GetCurrentState() == Airplane.State.Flying, 1800));
+		}
+
+		[Fact]
+		public void J21_FlyAMission()
+		{
+			MissionScene("Mission_R1M2", mission => {
+				SceneKit.Set(mission, "_time", 120f);
+				var message = ScriptableObject.CreateInstance<RadioMsg>();
+				message.Init("GoToFirstWaypoint", 4, false, false, false, false);
+				Waypoint(mission, 700f, "Waypoint1").RadioMessages.Add(message);
+				Waypoint(mission, 1500f, "Waypoint2");
+				Zone<CheckpointTrigger>(SceneKit.Get<CheckpointController>(Level, "_checkpointController"), new Vector3(0f, 200f, 1000f), new Vector3(300f, 400f, 20f));
+				Zone<CollectableStar>(null, new Vector3(0f, 30f, 500f), new Vector3(300f, 60f, 20f));
+			});
+			Play("R1M2");
+			MissionController mission = Object.FindObjectOfType<MissionController>();
+			Assert.Equal("GoToFirstWaypoint", Text(Hud, "_objectiveLabel"));
+			Assert.Equal("2:00", Text(Hud, "_targetTimeLabel"));
+
+			TakeOff();
+			Assert.True(int.Parse(Text(Hud, "_speedLabel")) > 50);
+			Hud.ToggleLandingGear();
+			UnityHost.SetAcceleration(new Vector3(0f, -0.15f, -1f).normalized);
+			UnityHost.RunSeconds(3f);
+			UnityHost.SetAcceleration(new Vector3(0f, 0f, -1f));
+			Assert.True(int.Parse(Text(Hud, "_altitudeLabel")) > 50);
+			Assert.False(Plane.LandingGearEnabled);
+
+			Assert.True(UnityHost.RunUntil(() => mission.Objectives[0].IsCompleted, 1800));
+			Assert.True(mission.Objectives[1].IsActive);
+			Assert.True(Shown(Hud, "_collectStarFeedback"));
+			Assert.True(UnityHost.RunUntil(() => SceneKit.Get<CheckpointController>(Level, "_checkpointController").HasCheckpoint(), 1800));
+			Assert.True(Shown(Hud, "_checkpointFeedback"));
+
+			float heading = Plane.Aircraft.GetHeadingDegrees();
+			UnityHost.SetAcceleration(new Vector3(-0.3f, 0f, -1f).normalized);
+			UnityHost.RunSeconds(3f);
+			Assert.True(Plane.Aircraft.GetBankDegrees() < -10f);
+			Assert.InRange(Mathf.DeltaAngle(heading, Plane.Aircraft.GetHeadingDegrees()), 2f, 90f);
+			Assert.NotEqual("2:00", Text(Hud, "_targetTimeLabel"));
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J23_MissionComplete()
+		{
+			MissionScene("Mission_R1M2", mission => Waypoint(mission, 600f, "Waypoint"));
+			Play("R1M2");
+			TakeOff();
+			var complete = Screen<MissionCompleteScreen>("_missionCompleteScreen");
+			Assert.True(UnityHost.RunUntil(() => complete.IsActive(), 1800));
+			// Two stars (done, no retry; no star collected) light the first two.
+			Assert.True(Shown(complete, "_star1") && Shown(complete, "_star2") && !Shown(complete, "_star3"));
+			// 50 fixed, 100 and 200 for the first and third stars, 100 for reaching pilot level 2 with 20 + 100 XP.
+			Assert.Equal(950, App.User.SoftCurrency);
+			Assert.Equal(120, App.User.XP);
+			UnityHost.RunSeconds(5f);
+			Assert.Equal("350", SceneKit.Get<AnimatedNumericalText>(complete, "_reward").GetComponent<UILabel>().text);
+			var levelUp = SceneKit.Get<LevelUpPopup>(complete, "_levelUpPopup");
+			Assert.True(levelUp.gameObject.activeSelf);
+			complete.SendMessage("OnClick");
+			levelUp.AnimationEnded();
+			complete.SendMessage("OnClick");
+			UnityHost.Step();
+			Assert.Equal("ModeSelect", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+			Assert.Empty(UnityHost.Exceptions);
+			Reboot();
+			Assert.Equal(950, App.User.SoftCurrency);
+			Assert.True(Mission("R1M2").Star3IsCompleted && Mission("R1M2").IsCompleted);
+		}
+
+		[Fact]
+		public void J24_MissionFailAndRetry()
+		{
+			MissionScene("Mission_R1M2", mission => {
+				Waypoint(mission, 5000f, "Waypoint");
+				Zone<CheckpointTrigger>(SceneKit.Get<CheckpointController>(Level, "_checkpointController"), new Vector3(0f, 200f, 500f), new Vector3(300f, 400f, 20f));
+				var wall = new GameObject("Wall");
+				wall.transform.position = new Vector3(0f, 500f, 900f);
+				wall.AddComponent<BoxCollider>().size = new Vector3(400f, 1000f, 20f);
+			});
+			Play("R1M2");
+			TakeOff();
+			var checkpoints = SceneKit.Get<CheckpointController>(Level, "_checkpointController");
+			Assert.True(UnityHost.RunUntil(() => checkpoints.HasCheckpoint(), 1800));
+			Vector3 checkpoint = Plane.Position;
+			var fail = Screen<MissionFailScreen>("_missionFailScreen");
+			Assert.True(UnityHost.RunUntil(() => fail.IsActive(), 1800));
+			Assert.Equal(Airplane.State.Crashed, Plane.GetCurrentState());
+			Assert.Equal("MissionFailCauseCrash", Text(fail, "_causeLabel"));
+			Assert.True(Shown(fail, "_retryGroup"));
+			Assert.Equal("10", Text(fail, "_retryPriceLabel"));
+			int coins = App.User.SoftCurrency;
+			fail.RetryMission();
+			UnityHost.Step();
+			Assert.InRange((Plane.Position - checkpoint).magnitude, 0f, 5f);
+			UnityHost.RunSeconds(2f);
+			Assert.Equal(Airplane.State.Flying, Plane.GetCurrentState());
+			Assert.True(Plane.Aircraft.GetAirspeedKnots() > 50f);
+			Assert.Equal(coins - 10, App.User.SoftCurrency);
+			Assert.True(Hud.IsActive() && !fail.IsActive());
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J25_Pause()
+		{
+			MissionScene("Mission_R1M2", mission => Waypoint(mission, 5000f, "Waypoint"));
+			Play("R1M2");
+			TakeOff();
+			var pause = Screen<PauseScreen>("_pauseScreen");
+			Hud.PausePressed();
+			Vector3 at = Plane.Position;
+			UnityHost.RunSeconds(2f);
+			Assert.True(pause.IsActive() && !Hud.IsActive());
+			Assert.Equal(at, Plane.Position);
+			Assert.Equal(0f, AudioListener.volume);
+			pause.SetControlSimulation();
+			pause.TogglePause();
+			UnityHost.RunSeconds(1f);
+			Assert.True(!pause.IsActive() && Hud.IsActive());
+			Assert.True((Plane.Position - at).magnitude > 20f);
+			Assert.IsType<SimulationAirplaneController>(Plane.GetComponents<AirplaneController>().Single(c => c.Airplane != null));
+			UnityHost.Pause(true);
+			UnityHost.Pause(false);
+			Assert.True(pause.IsActive());
+			pause.ExitMission();
+			UnityHost.Step();
+			Assert.Equal("ModeSelect", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+			Assert.Empty(UnityHost.Exceptions);
+			Reboot();
+			Assert.False(App.User.ControlTypeArcade);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J27_Powerups()
+		{
+			MissionScene("Mission_R1M2", mission => Waypoint(mission, 5000f, "Waypoint"));
+			Play("R1M2");
+			Assert.True(Shown(Hud, "_powerupButton"));
+			TakeOff();
+			var smoke = Plane.GetComponentInChildren<SmokePowerup>(true);
+			Hud.PowerUpPressed();
+			UnityHost.Step();
+			Assert.True(smoke.gameObject.activeSelf);
+			Assert.True(smoke.GetComponent<ParticleSystem>().isPlaying);
+			Hud.PowerUpPressed();
+			UnityHost.RunSeconds(1f);
+			Assert.False(smoke.gameObject.activeSelf);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J31_ChaseCamera()
+		{
+			MissionScene("Mission_R1M2", mission => Waypoint(mission, 5000f, "Waypoint"));
+			Play("R1M2");
+			TakeOff();
+			Transform cam = Camera.main.transform;
+			Assert.InRange(Vector3.Distance(cam.position, Plane.Position - Plane.transform.forward * 15f + Vector3.up * 2f), 0f, 3f);
+			UnityHost.SetMousePosition(new Vector3(100f, 100f, 0f));
+			UnityHost.SetKey(KeyCode.Mouse0, true);
+			UnityHost.Step();
+			UnityHost.SetMousePosition(new Vector3(160f, 100f, 0f));
+			UnityHost.RunFrames(5);
+			UnityHost.SetKey(KeyCode.Mouse0, false);
+			Assert.True(Mathf.Abs(Mathf.DeltaAngle(cam.eulerAngles.y, Plane.transform.eulerAngles.y)) > 45f);
+			UnityHost.RunSeconds(30f);
+			Assert.InRange(Mathf.Abs(Mathf.DeltaAngle(cam.eulerAngles.y, Plane.transform.eulerAngles.y)), 0f, 5f);
+			Plane.EngineFail();
+			Vector3 before = cam.position - Plane.Position;
+			UnityHost.Step();
+			Assert.True(((cam.position - Plane.Position) - before).magnitude > 0.01f);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
+		public void J26_SpecialObjectives()
+		{
+			MissionScene("Mission_R1M2", mission => {
+				var follow = SceneKit.Add<FollowTargetMissionObjective>(mission, "Follow");
+				SceneKit.Set(follow, "_time", 5f);
+				SceneKit.Set(follow, "_maxDistance", 3000f);
+				follow.Target.position = new Vector3(0f, 100f, 2000f);
+				var drop = Zone<DropMissionObjective>(mission, new Vector3(0f, 300f, 1500f), new Vector3(400f, 600f, 1600f), "Drop");
+				SceneKit.Set(drop, "_numberOfObjects", 2);
+				SceneKit.Set(SceneKit.Get<DropObject>(drop, "_dropObject"), "_keepVelocity", false);
+			});
+			Play("R1M2");
+			Assert.True(Shown(Hud, "_targetDistanceGroup"));
+			// About 2000 m to the target, in feet.
+			Assert.InRange(int.Parse(Text(Hud, "_targetDistanceLabel").TrimEnd('f', 't')), 6500, 6600);
+			TakeOff();
+			MissionController mission = Object.FindObjectOfType<MissionController>();
+			Assert.True(mission.Objectives[0].IsCompleted);
+			Assert.False(Shown(Hud, "_targetDistanceGroup"));
+
+			SceneKit.Get<GameObject>(Hud, "_dropButton").SetActive(false);
+			Assert.True(UnityHost.RunUntil(() => Shown(Hud, "_dropButton"), 1800));
+			Hud.DropPressed();
+			var complete = Screen<MissionCompleteScreen>("_missionCompleteScreen");
+			Assert.True(UnityHost.RunUntil(() => complete.IsActive(), 600));
+			// The bar last showed the first of the two drops; the second completed the objective.
+			Assert.Equal(0.5f, SceneKit.Get<UIProgressBar>(Hud, "_missionProgressBar").value);
+			Assert.Equal(2, Object.FindObjectsOfType<DropObject>().Length - 1);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+	}
+}
