@@ -724,7 +724,7 @@ public class LevelController : MonoBehaviour {
 		_airplane.EventObjectDropped += AiplaneObjectDropped;
 		
 		_airplane.StartEngines();
-		SetControlArcade();
+		if(App.User.ControlTypeArcade) SetControlArcade(); else SetControlSimulation();
 		
 		//Disable the plane while the tutorial message is 'Hold the device to approach an angle'
 		if (!TipSystemManager.IsTipDone("Accelerate") && _currentLevelNumber == 0)

@@ -40,21 +40,19 @@ namespace UnityEngine
 		public static bool anyKey { get { return s_Held.Count > 0; } }
 		public static bool anyKeyDown { get { return s_Down.Count > 0; } }
 
-		public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(key); }
-		public static bool GetMouseButton(int button) { return s_Held.Contains(KeyCode.Mouse0 + button); }
-		public static bool GetMouseButtonDown(int button) { return s_Down.Contains(KeyCode.Mouse0 + button); }
-		public static bool GetMouseButtonUp(int button) { return s_Up.Contains(KeyCode.Mouse0 + button); }
-		public static float GetAxis(string axisName) { return s_Axes.TryGetValue(axisName, out float v) ? v : 0f; }
+		// After ResetInputAxes, keys and axes read as released for the rest of that frame.
+		private static int s_ResetFrame = -1;
+		private static bool Live { get { return s_ResetFrame != Time.frameCount; } }
+
+		public static bool GetKey(KeyCode key) { return Live && s_Held.Contains(key); }
+		public static bool GetKeyDown(KeyCode key) { return Live && s_Down.Contains(key); }
+		public static bool GetKeyUp(KeyCode key) { return Live && s_Up.Contains(key); }
+		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
+		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
+		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
+		public static float GetAxis(string axisName) { return Live && s_Axes.TryGetValue(axisName, out float v) ? v : 0f; }
 		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
-		public static void ResetInputAxes()
-		{
-			s_Axes.Clear();
-			s_Held.Clear();
-			s_Down.Clear();
-			s_Up.Clear();
-		}
+		public static void ResetInputAxes() { s_ResetFrame = Time.frameCount; }
 
 		internal static void SetKey(KeyCode key, bool held)
 		{
@@ -68,7 +66,11 @@ namespace UnityEngine
 		}
 		internal static void Clear()
 		{
-			ResetInputAxes();
+			s_ResetFrame = -1;
+			s_Axes.Clear();
+			s_Held.Clear();
+			s_Down.Clear();
+			s_Up.Clear();
 			s_Touches = new Touch[0];
 			acceleration = Vector3.zero;
 			mousePosition = Vector3.zero;

@@ -83,6 +83,41 @@ namespace Game.Tests
 			Assert.Empty(UnityHost.Exceptions);
 		}
 
+		// Taxiing turns on the ground show what the controller makes of the device's tilt.
+		private static float Turn(Vector3 tilt)
+		{
+			float heading = Plane.Aircraft.GetHeadingDegrees();
+			UnityHost.SetAcceleration(tilt.normalized);
+			UnityHost.RunSeconds(3f);
+			return Mathf.DeltaAngle(heading, Plane.Aircraft.GetHeadingDegrees());
+		}
+
+		[Fact]
+		public void J22_FlightControls()
+		{
+			MissionScene("Mission_R1M2", mission => Waypoint(mission, 5000f, "Far"));
+			Play("R1M2");
+			var pause = Screen<PauseScreen>("_pauseScreen");
+			Throttle(0.3f);
+			UnityHost.RunSeconds(2f);
+
+			Assert.True(Plane.GetComponent<ArcadeAirplaneController>() != null);
+			Assert.True(Turn(new Vector3(-0.4f, 0f, -1f)) > 20f);
+
+			pause.SetControlSimulation();
+			UnityHost.Step();
+			Assert.True(Plane.GetComponent<ArcadeAirplaneController>() == null);
+			Assert.True(Plane.GetComponent<SimulationAirplaneController>() != null);
+			pause.Calibrate();
+			Assert.InRange(Turn(new Vector3(-0.4f, 0f, -1f)), -5f, 5f);
+			Assert.True(Turn(new Vector3(0f, 0f, -1f)) < -20f);
+
+			pause.RestartMission();
+			Assert.True(UnityHost.RunUntil(() => Level != null && Hud.IsActive(), 600));
+			Assert.True(Plane.GetComponent<SimulationAirplaneController>() != null);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
 		[Fact]
 		public void J23_MissionComplete()
 		{
