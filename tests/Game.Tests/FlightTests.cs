@@ -179,6 +179,36 @@ namespace Game.Tests
 			Assert.Empty(UnityHost.Exceptions);
 		}
 
+		// Besides a crash, a mission fails when its time runs out, or after a warning's countdown out of the map or over the
+		// altitude limit.
+		[Theory]
+		[InlineData("MissionFailCauseOutOfTime", null)]
+		[InlineData("MissionFailOutOfBounds", "_warningOutOfBounds")]
+		[InlineData("MissionFailMaxAltitude", "_warningMaxAltitude")]
+		public void MissionFailsOutOfTimeOutOfTheMapOrTooHigh(string cause, string warning)
+		{
+			MissionScene("Mission_R1M2", mission => {
+				Waypoint(mission, 5000f, "Waypoint");
+				if (warning == null) SceneKit.Set(mission, "_time", 8f);
+				if (cause == "MissionFailOutOfBounds") Object.FindObjectOfType<MapBounds>().GetComponent<BoxCollider>().size = new Vector3(200f, 4000f, 200f);
+				if (cause == "MissionFailMaxAltitude") SceneKit.Set(mission, "_maxAllowedAltitude", 15f);
+			});
+			Play("R1M2");
+			var fail = Screen<MissionFailScreen>("_missionFailScreen");
+			if (warning != null)
+			{
+				TakeOff();
+				UnityHost.SetAcceleration(new Vector3(0f, -0.15f, -1f).normalized);
+				Assert.True(UnityHost.RunUntil(() => Shown(Level, warning), 1800));
+				UnityHost.RunSeconds(5f);
+				Assert.False(fail.IsActive());
+			}
+
+			Assert.True(UnityHost.RunUntil(() => fail.IsActive(), 1800));
+			Assert.Equal(cause, Text(fail, "_causeLabel"));
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
 		[Fact]
 		public void J25_Pause()
 		{

@@ -38,9 +38,8 @@ namespace Game.Tests
 		private static void Wire(Component component, int depth)
 		{
 			for (Type t = component.GetType(); !IsEngineBase(t); t = t.BaseType) {
-				bool engine = t.Assembly == typeof(Component).Assembly;
 				foreach (FieldInfo f in t.GetFields(Fields)) {
-					bool serialized = f.IsPublic || !engine && f.GetCustomAttribute<SerializeField>() != null;
+					bool serialized = f.IsPublic || f.GetCustomAttribute<SerializeField>() != null;
 					if (!serialized || f.IsInitOnly || f.IsNotSerialized || f.GetValue(component) is UnityEngine.Object o && o) continue;
 					if (f.FieldType == typeof(GameObject)) f.SetValue(component, Add(typeof(Transform), component.transform, f.Name, depth + 1).gameObject);
 					else if (f.FieldType == typeof(Transform) || typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
