@@ -209,6 +209,40 @@ namespace Game.Tests
 			Assert.Empty(UnityHost.Exceptions);
 		}
 
+		// A race is lost when a flyer is nearer the finish at the end; the wing walker falls when the bank passes the limit.
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void RaceAndWingWalkingFailures(bool race)
+		{
+			MissionScene("Mission_R1M2", mission => {
+				Waypoint(mission, race ? 900f : 5000f, "Finish");
+				SceneKit.Set(mission, race ? "_isRace" : "_isWingWalking", true);
+				SceneKit.Set(mission, "_maxWingAngle", 20f);
+				var racer = new GameObject("Racer").transform;
+				racer.position = new Vector3(0f, 200f, 880f);
+				SceneKit.Get<System.Collections.Generic.List<Transform>>(mission, "_racers").Add(racer);
+				var countdown = SceneKit.Get<RaceCountdown>(Hud, "_raceCountdown");
+				countdown.gameObject.AddComponent<TweenAlpha>().enabled = false;
+				var step = SceneKit.Get<UILabel>(countdown, "_label").gameObject.AddComponent<TweenScale>();
+				step.enabled = false;
+				step.onFinished.Add(new EventDelegate(countdown, "OnTweenEnd"));
+				countdown.gameObject.SetActive(false);
+			});
+			Play("R1M2");
+			GameObject countdown = SceneKit.Get<RaceCountdown>(Hud, "_raceCountdown").gameObject;
+			Assert.Equal(race, countdown.activeSelf);
+			TakeOff();
+			Assert.False(countdown.activeSelf);
+			var fail = Screen<MissionFailScreen>("_missionFailScreen");
+			if (race) Assert.Equal("2", Text(Hud, "_racePositionLabel"));
+			else UnityHost.SetAcceleration(new Vector3(-0.6f, 0f, -1f).normalized);
+
+			Assert.True(UnityHost.RunUntil(() => fail.IsActive(), 1800));
+			Assert.Equal(race ? "MissionFailRacePlace" : "MissionFailWingWalkerFell", Text(fail, "_causeLabel"));
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
 		[Fact]
 		public void J25_Pause()
 		{
