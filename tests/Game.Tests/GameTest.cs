@@ -23,12 +23,13 @@ namespace Game.Tests
 		}
 
 		// In Unity each run of the game is a new process; here the tests share one, so what a run leaves in the
-		// game's static state is forgotten: event subscribers, the tip registry, and the flags a quit sets, after which
+		// game's static state is forgotten: event subscribers, the tip registry, remote config's fetch, and the flags a quit sets, after which
 		// the auto-created singletons (App, Ads...) would never be created again.
 		protected static void ForgetGameStatics()
 		{
 			foreach (string field in new[] { "_listeners", "_active" })
 				((IList)typeof(TipSystemManager).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+			typeof(BRIBEVEL.Modules.RemoteConfig).GetField("_fetching", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 			foreach (Type type in typeof(App).Assembly.GetTypes())
 			{
 				if (type.Name.StartsWith("<") || type.ContainsGenericParameters) continue;

@@ -13,16 +13,26 @@ namespace BRIBEVEL.Modules
     public static class RemoteConfig
     {
         private static Dictionary<string, string> _values = new Dictionary<string, string>();
+        private static bool _fetching;
 
         /// <summary>
         /// Raised on the main thread each time fetched values arrive.
         /// </summary>
         public static event Action Changed;
 
+        /// <summary>
+        /// Fetches the values, unless a fetch is already under way.
+        /// </summary>
         public static void Initialize(Action<bool> fetched = null)
         {
+            if (_fetching)
+            {
+                return;
+            }
+            _fetching = true;
             RemoteConfigServer.Fetch(values => MainThreadDispatcher.Dispatch(() =>
             {
+                _fetching = false;
                 _values = values;
                 if (Changed != null) Changed();
                 if (fetched != null) fetched(true);
