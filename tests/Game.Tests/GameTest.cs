@@ -23,13 +23,14 @@ namespace Game.Tests
 		}
 
 		// In Unity each run of the game is a new process; here the tests share one, so what a run leaves in the
-		// game's static state is forgotten: event subscribers, the tip registry, remote config's fetch, and the flags a quit sets, after which
+		// game's static state is forgotten: event subscribers, the tip registry, remote config's fetch, work left for the main thread, and the flags a quit sets, after which
 		// the auto-created singletons (App, Ads...) would never be created again.
 		protected static void ForgetGameStatics()
 		{
 			foreach (string field in new[] { "_listeners", "_active" })
 				((IList)typeof(TipSystemManager).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 			typeof(BRIBEVEL.Modules.RemoteConfig).GetField("_fetching", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+			((System.Collections.Generic.Queue<Action>)typeof(MainThreadDispatcher).GetField("_actions", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 			foreach (Type type in typeof(App).Assembly.GetTypes())
 			{
 				if (type.Name.StartsWith("<") || type.ContainsGenericParameters) continue;
