@@ -1,25 +1,6 @@
-using UnityEngine;
-
 /// <summary>
-/// Over the mission's altitude limit: the seconds left to come down before the mission fails.
+/// Over the mission's altitude limit: the same countdown warning as out of the map, for the seconds left to come down.
 /// </summary>
-public class WarningMaxAltitude : MonoBehaviour
+public class WarningMaxAltitude : WarningOutOfBounds
 {
-	[SerializeField]
-	private UILabel _countDownLabel;
-
-	public void Show()
-	{
-		gameObject.SetActive(true);
-	}
-
-	public void Hide()
-	{
-		gameObject.SetActive(false);
-	}
-
-	public void SetCountDownValue(int seconds)
-	{
-		_countDownLabel.text = seconds.ToString();
-	}
 }
