@@ -25,43 +25,18 @@ namespace InMobiAds.Api
 
 	// The plugin's argument types for OnAdLoadFailed and OnAdRewardActionCompleted (AdLoadFailedEventArgs,
 	// AdRewardActionCompletedEventArgs) live in the game's src/, which this assembly cannot see; the events carry EventArgs.
-	public class RewardedVideoAd
+	public abstract class FullScreenAd
 	{
 		private readonly string m_Placement;
+		private readonly AdKind m_Kind;
 		private int m_ReadyIn = -1;
 
-		public RewardedVideoAd(string placementId) { m_Placement = placementId; }
-		public event EventHandler<EventArgs> OnAdLoadSucceeded, OnAdLoadFailed, OnAdDisplayed, OnAdDisplayFailed, OnAdDismissed, OnUserLeftApplication, OnAdRewardActionCompleted;
-
-		public void LoadAd()
-		{
-			InMobiPlugin.Load(m_Placement, AdKind.Rewarded, () => { m_ReadyIn = SdkStandIns.Generation; OnAdLoadSucceeded?.Invoke(this, EventArgs.Empty); },
-				() => OnAdLoadFailed?.Invoke(this, EventArgs.Empty));
-		}
-		public bool isReady() { return m_ReadyIn == SdkStandIns.Generation; }
-		public void Show()
-		{
-			if (!isReady()) {
-				SdkStandIns.Later(1, () => OnAdDisplayFailed?.Invoke(this, EventArgs.Empty));
-				return;
-			}
-			m_ReadyIn = -1;
-			SdkStandIns.Show(SdkStandIns.InMobi, m_Placement, AdKind.Rewarded, () => OnAdDisplayed?.Invoke(this, EventArgs.Empty),
-				() => OnAdRewardActionCompleted?.Invoke(this, EventArgs.Empty), () => OnAdDismissed?.Invoke(this, EventArgs.Empty));
-		}
-	}
-
-	public class InterstitialAd
-	{
-		private readonly string m_Placement;
-		private int m_ReadyIn = -1;
-
-		public InterstitialAd(string placementId) { m_Placement = placementId; }
+		protected FullScreenAd(string placementId, AdKind kind) { m_Placement = placementId; m_Kind = kind; }
 		public event EventHandler<EventArgs> OnAdLoadSucceeded, OnAdLoadFailed, OnAdDisplayed, OnAdDisplayFailed, OnAdDismissed, OnUserLeftApplication;
 
 		public void LoadAd()
 		{
-			InMobiPlugin.Load(m_Placement, AdKind.Interstitial, () => { m_ReadyIn = SdkStandIns.Generation; OnAdLoadSucceeded?.Invoke(this, EventArgs.Empty); },
+			InMobiPlugin.Load(m_Placement, m_Kind, () => { m_ReadyIn = SdkStandIns.Generation; OnAdLoadSucceeded?.Invoke(this, EventArgs.Empty); },
 				() => OnAdLoadFailed?.Invoke(this, EventArgs.Empty));
 		}
 		public bool isReady() { return m_ReadyIn == SdkStandIns.Generation; }
@@ -72,9 +47,22 @@ namespace InMobiAds.Api
 				return;
 			}
 			m_ReadyIn = -1;
-			SdkStandIns.Show(SdkStandIns.InMobi, m_Placement, AdKind.Interstitial, () => OnAdDisplayed?.Invoke(this, EventArgs.Empty),
-				null, () => OnAdDismissed?.Invoke(this, EventArgs.Empty));
+			SdkStandIns.Show(SdkStandIns.InMobi, m_Placement, m_Kind, () => OnAdDisplayed?.Invoke(this, EventArgs.Empty),
+				m_Kind == AdKind.Rewarded ? Rewarded : (Action)null, () => OnAdDismissed?.Invoke(this, EventArgs.Empty));
 		}
+		protected virtual void Rewarded() { }
+	}
+
+	public class RewardedVideoAd : FullScreenAd
+	{
+		public RewardedVideoAd(string placementId) : base(placementId, AdKind.Rewarded) { }
+		public event EventHandler<EventArgs> OnAdRewardActionCompleted;
+		protected override void Rewarded() { OnAdRewardActionCompleted?.Invoke(this, EventArgs.Empty); }
+	}
+
+	public class InterstitialAd : FullScreenAd
+	{
+		public InterstitialAd(string placementId) : base(placementId, AdKind.Interstitial) { }
 	}
 
 	// A banner shows itself when it loads (recorded then); once destroyed it stays silent.
