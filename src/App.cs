@@ -82,7 +82,7 @@ public class App : AutoLoadManager<App>
 		{
 			Debug.Log("New profile: " + _user.SoftCurrency + " coins");
 		}
-		AudioListener.volume = _user.AudioEnabled ? 1f : 0f;
+		ApplySoundSettings();
 		_store = new Store(_storeItems);
 		_socialInteractor = new SocialInteractor();
 		_achievementManager = new Social.AchievementManager(_achievements);
@@ -102,6 +102,21 @@ public class App : AutoLoadManager<App>
 	{
 		SceneManager.sceneLoaded -= OnSceneLoaded;
 		base.OnDestroy();
+	}
+
+	// What the player earned since the last save is kept when the game goes to the background or quits.
+	private void OnApplicationPause(bool paused)
+	{
+		if (paused)
+		{
+			SaveGame();
+		}
+	}
+
+	protected override void OnApplicationQuit()
+	{
+		SaveGame();
+		base.OnApplicationQuit();
 	}
 
 	private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
@@ -164,7 +179,23 @@ public class App : AutoLoadManager<App>
 	public static void RestoreProfile(SaveDocument document)
 	{
 		User.Load(document.Root, document);
+		ApplySoundSettings();
 		SaveGame();
+	}
+
+	// Audio off silences everything through the listener's pause, which the levels' volume changes leave alone; the
+	// menu music follows its own setting.
+	private static void ApplySoundSettings()
+	{
+		AudioListener.pause = !User.AudioEnabled;
+		if (User.MusicEnabled)
+		{
+			MusicContainer.PlayMusic();
+		}
+		else
+		{
+			MusicContainer.StopMusic();
+		}
 	}
 
 	public static List<SavedObjective> SavedObjectives
@@ -179,7 +210,7 @@ public class App : AutoLoadManager<App>
 		set
 		{
 			User.AudioEnabled = value;
-			AudioListener.volume = value ? 1f : 0f;
+			ApplySoundSettings();
 			SaveGame();
 		}
 	}
@@ -190,14 +221,7 @@ public class App : AutoLoadManager<App>
 		set
 		{
 			User.MusicEnabled = value;
-			if (value)
-			{
-				MusicContainer.PlayMusic();
-			}
-			else
-			{
-				MusicContainer.StopMusic();
-			}
+			ApplySoundSettings();
 			SaveGame();
 		}
 	}

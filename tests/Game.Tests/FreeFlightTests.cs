@@ -112,8 +112,11 @@ namespace Game.Tests
 			Assert.True(Plane.Aircraft.GetRateOfClimbFPM() > 3000f);
 			Assert.True(UnityHost.RunUntil(() => !Shown(Hud, "_gliderWind"), 1800));
 			Assert.Empty(UnityHost.Exceptions);
+			UnityHost.Quit();
 			Reboot();
 			Assert.Equal(1, App.User.TotalLoons);
+			Assert.Equal(600, App.User.SoftCurrency);
+			Assert.Equal(5, App.User.XP);
 		}
 
 		[Fact]

@@ -53,6 +53,7 @@ namespace Game.Tests
 		protected void Reboot()
 		{
 			UnityHost.Reset();
+			ForgetGameStatics();
 			UnityHost.PersistentDataPath = DataPath;
 			Boot();
 		}

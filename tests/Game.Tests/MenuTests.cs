@@ -358,8 +358,12 @@ namespace Game.Tests
 		{
 			Home();
 			App.User.XP = 300;
+			App.User.SoftCurrency = 3210;
+			App.User.AudioEnabled = false;
 			CloudSave.CloudSaveServer.Store("g01", new BRIBEVEL.Core.SaveDocument(1, (BRIBEVEL.Core.SaveObject)App.User.Save(null)).ToRawBytes());
 			App.User.XP = 0;
+			App.User.SoftCurrency = 600;
+			App.User.AudioEnabled = true;
 
 			Find<HomeUIController>().Achievements();
 			Assert.True(App.SocialInteractor.IsAuthenticated);
@@ -368,6 +372,8 @@ namespace Game.Tests
 			Assert.True(popup.IsActive());
 			popup.ButtonPressed();
 			Assert.Equal(300, App.User.XP);
+			Assert.Equal("3,210", SceneKit.Get<UILabel>(MenuScenes.TopBar, "_coinsLabel").text);
+			Assert.True(AudioListener.pause);
 
 			App.Achievements.RegisterAchievement(Social.AchievementManager.AchievementType.SpeedOfSound, 100);
 			GooglePlayGames.PlayGamesPlatform.Instance.SignOut();

@@ -46,7 +46,7 @@ namespace Game.Tests
 			Assert.Same(mission, App.User.Regions.SelectedLevel);
 			Assert.False(App.User.ControlTypeArcade);
 			Assert.False(App.AudioEnabled);
-			Assert.Equal(0f, AudioListener.volume);
+			Assert.True(AudioListener.pause);
 		}
 
 		[Fact]

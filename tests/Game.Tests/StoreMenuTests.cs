@@ -229,12 +229,19 @@ namespace Game.Tests
 			Assert.Contains(SdkStandIns.Shows, ad => ad.Kind == AdKind.Rewarded);
 			Assert.Equal(1000, App.User.SoftCurrency);
 			Assert.Equal("PopupFreeCoinsSuccessTitle", SceneKit.Get<UILabel>(popup, "_title").text);
+			UnityHost.RunSeconds(1f);
+			popup.ButtonPressed();
+			Assert.True(UnityHost.RunUntil(popup.IsActive, 120));
+			Assert.Equal(1500, App.User.SoftCurrency);
+			Assert.Equal(new[] { SdkStandIns.AdMob, SdkStandIns.AdMob }, SdkStandIns.Shows.Where(ad => ad.Kind == AdKind.Rewarded).Select(ad => ad.Sdk));
 
 			free.PlayWarMachines();
 			Assert.Equal(new[] { CrossRewards.advertisedGame }, CrossRewards.plugin.Advertised);
 			free.Show();
 			Assert.False(SceneKit.Get<UIButton>(free, "_crossRewardBtn").isEnabled);
 			Assert.Empty(UnityHost.Exceptions);
+			RebootHome();
+			Assert.Equal(1500, App.User.SoftCurrency);
 		}
 
 		// Enters the mission list at the second region and waits for its entry popup.

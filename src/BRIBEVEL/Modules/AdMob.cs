@@ -234,11 +234,11 @@ namespace BRIBEVEL.Modules
                 }
                 // Cleared so a reward does not carry over to the next rewarded ad.
                 didReceiveReward = false;
-                Ads.DidViewClose(Ads.Ad.Video, attrProvider, analyticsLocation);
                 videoAttrProvider[attrProvider] = null;
                 // Removing the entry makes HasVideoAvailable false, so the next CacheVideo
                 // requests a fresh ad.
                 videoAttrProvider.Remove(attrProvider);
+                Ads.DidViewClose(Ads.Ad.Video, attrProvider, analyticsLocation);
             }
         }
 

@@ -262,7 +262,7 @@ namespace User.Profile
             SaveObject save = saveValue as SaveObject;
             if (save == null) return;
 
-            _softCurrency = (int)save[SaveTag.SoftCurrency];
+            SoftCurrency = (int)save[SaveTag.SoftCurrency];
             _xp = (int)save[SaveTag.XP];
             _lotteryTickets = (int)save[SaveTag.LotteryTickets];
             CurrentLotteryPrize = (int)save[SaveTag.CurrentLotteryPrize];
