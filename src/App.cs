@@ -122,6 +122,9 @@ public class App : AutoLoadManager<App>
 	private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 	{
 		Debug.Log("Scene loaded: " + scene.name);
+		// A level left while paused leaves game time stopped and the listener silenced; the next scene runs and sounds.
+		GameTime.Resume();
+		AudioListener.volume = 1f;
 		if (_lastPlayedLevel != null && scene.name == _lastPlayedLevel.Level.Scene)
 		{
 			StartCoroutine(RaiseLevelLoaded(scene.name, _lastPlayedLevel.Level.Number));

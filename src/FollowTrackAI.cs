@@ -105,9 +105,12 @@ public class FollowTrackAI : MonoBehaviour {
 					_currentPathPointFactor = 1;	
 				}
 			
-				// Carries the leftover distance into the new segment as a fraction of its length.
-				pathDelta = overFlowingDistance / Vector3.Distance (_pathPoints [_currentPathPoint], _pathPoints [_currentPathPoint + 1]);
-				_currentPathPointFactor = pathDelta;
+				// Carries the leftover distance into the new segment as a fraction of its length; at the end of a
+				// route that does not loop there is none, and the factor stays at the end.
+				if (overFlowingDistance > 0) {
+					pathDelta = overFlowingDistance / Vector3.Distance (_pathPoints [_currentPathPoint], _pathPoints [_currentPathPoint + 1]);
+					_currentPathPointFactor = pathDelta;
+				}
 			}
 			_currentTargetPosition = Vector3.Lerp (_pathPoints [_currentPathPoint], _pathPoints [_currentPathPoint + 1], _currentPathPointFactor);
 		}

@@ -1743,8 +1743,6 @@ public class LevelController : MonoBehaviour {
 	void RetryMission()
 	{
 		_usedRetrys++;
-		// The fail screen offers the retry at this price.
-		App.User.SoftCurrency -= _retryMissionPrice;
 
 		_landing = false;
 		GameTime.Resume();

@@ -203,7 +203,11 @@ public class OptionsScreen : UIScreen
 
     public void MusicPressed()
     {
-        App.MusicEnabled = UIToggle.current.value;
+        // While audio is off the toggle is locked and only set from code; the stored setting stays.
+        if (App.AudioEnabled)
+        {
+            App.MusicEnabled = UIToggle.current.value;
+        }
     }
     #endregion
 }

@@ -68,17 +68,27 @@ public class UIToggle : MonoBehaviour
 
 public class UIProgressBar : MonoBehaviour
 {
+	public static UIProgressBar current;
 	[SerializeField] protected UIWidget mBG;
 	[SerializeField] protected UIWidget mFG;
 	[SerializeField] protected float mValue = 1f;
 	public int numberOfSteps;
+	public List<EventDelegate> onChange = new List<EventDelegate>();
 
 	public UIWidget foregroundWidget { get { return mFG; } set { mFG = value; } }
-	// Kept between 0 and 1; with two or more steps it reads back snapped to the nearest step.
+	// Kept between 0 and 1; with two or more steps it reads back snapped to the nearest step. A change, from code or a drag,
+	// raises onChange unless it happens inside another bar's notification.
 	public float value
 	{
 		get { return numberOfSteps > 1 ? Mathf.Round(mValue * (numberOfSteps - 1)) / (numberOfSteps - 1) : mValue; }
-		set { mValue = Mathf.Clamp01(value); }
+		set
+		{
+			float before = this.value;
+			mValue = Mathf.Clamp01(value);
+			if (this.value == before || current != null) return;
+			current = this;
+			try { EventDelegate.Execute(onChange); } finally { current = null; }
+		}
 	}
 
 	protected void Start()

@@ -24,12 +24,6 @@ namespace Game.Tests
 			UnityHost.Step();
 		}
 
-		private static void Throttle(float value)
-		{
-			SceneKit.Get<UIProgressBar>(Hud, "_throttleBar").value = value;
-			Hud.ThrottleSliderChanged();
-		}
-
 		// Objectives are waypoints ahead on the airplane's heading, tall enough that a climbing airplane passes through them.
 		private static MissionObjective Waypoint(MissionController mission, float z, string name)
 		{
@@ -161,6 +155,7 @@ namespace Game.Tests
 			var checkpoints = SceneKit.Get<CheckpointController>(Level, "_checkpointController");
 			Assert.True(UnityHost.RunUntil(() => checkpoints.HasCheckpoint(), 1800));
 			Vector3 checkpoint = Plane.Position;
+			Throttle(0.55f);
 			var fail = Screen<MissionFailScreen>("_missionFailScreen");
 			Assert.True(UnityHost.RunUntil(() => fail.IsActive(), 1800));
 			Assert.Equal(Airplane.State.Crashed, Plane.GetCurrentState());
@@ -170,11 +165,13 @@ namespace Game.Tests
 			int coins = App.User.SoftCurrency;
 			fail.RetryMission();
 			UnityHost.Step();
+			Assert.Equal(1f, SceneKit.Get<UIProgressBar>(Hud, "_throttleBar").value);
+			Assert.Equal(1f, SceneKit.Get<float>(Plane, "_currentThrotleValue"));
 			Assert.InRange((Plane.Position - checkpoint).magnitude, 0f, 5f);
 			UnityHost.RunSeconds(2f);
 			Assert.Equal(Airplane.State.Flying, Plane.GetCurrentState());
 			Assert.True(Plane.Aircraft.GetAirspeedKnots() > 50f);
-			Assert.Equal(coins - 10, App.User.SoftCurrency);
+			Assert.Equal(coins, App.User.SoftCurrency);
 			Assert.True(Hud.IsActive() && !fail.IsActive());
 			Assert.Empty(UnityHost.Exceptions);
 		}
@@ -268,6 +265,13 @@ namespace Game.Tests
 			pause.ExitMission();
 			UnityHost.Step();
 			Assert.Equal("ModeSelect", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+			Assert.True(AudioListener.volume == 1f && !AudioListener.pause);
+			Assert.True(GameTime.DeltaTime > 0f);
+
+			App.AudioEnabled = false;
+			App.PlayLevel(Mission("R1M2"));
+			Assert.True(UnityHost.RunUntil(() => Level != null && Hud.IsActive(), 600));
+			Assert.True(AudioListener.pause);
 			Assert.Empty(UnityHost.Exceptions);
 			Reboot();
 			Assert.False(App.User.ControlTypeArcade);
@@ -327,6 +331,14 @@ namespace Game.Tests
 				var drop = Zone<DropMissionObjective>(mission, new Vector3(0f, 300f, 1500f), new Vector3(400f, 600f, 1600f), "Drop");
 				SceneKit.Set(drop, "_numberOfObjects", 2);
 				SceneKit.Set(SceneKit.Get<DropObject>(drop, "_dropObject"), "_keepVelocity", false);
+				var route = SceneKit.Add<Track>(null, "Route");
+				for (int z = 0; z <= 400; z += 200) SceneKit.Add<TrackControlPoint>(route).transform.position = new Vector3(300f, 100f, z);
+				var ai = SceneKit.Add<FollowTrackAI>(null, "TargetPlane");
+				ai.gameObject.AddComponent<Rigidbody>().useGravity = false;
+				SceneKit.Set(ai, "_track", route);
+				SceneKit.Set(ai, "_moveSpeed", 50f);
+				SceneKit.Set(ai, "_headingDamping", 5f);
+				SceneKit.Set(ai, "_moveDamping", 0.02f);
 			});
 			Play("R1M2");
 			Assert.True(Shown(Hud, "_targetDistanceGroup"));
@@ -345,6 +357,7 @@ namespace Game.Tests
 			// The bar last showed the first of the two drops; the second completed the objective.
 			Assert.Equal(0.5f, SceneKit.Get<UIProgressBar>(Hud, "_missionProgressBar").value);
 			Assert.Equal(2, Object.FindObjectsOfType<DropObject>().Length - 1);
+			Assert.InRange(Object.FindObjectOfType<FollowTrackAI>().transform.position.z, 399f, 401f);
 			Assert.Empty(UnityHost.Exceptions);
 		}
 	}

@@ -36,12 +36,6 @@ namespace Game.Tests
 			UnityHost.Step();
 		}
 
-		private static void Throttle(float value)
-		{
-			SceneKit.Get<UIProgressBar>(Hud, "_throttleBar").value = value;
-			Hud.ThrottleSliderChanged();
-		}
-
 		private static Transform Offers
 		{
 			get { return SceneKit.Get<Transform>(Screen<FreeFlightMissionScreen>("_freeFlightMissionScreen"), "_grid"); }

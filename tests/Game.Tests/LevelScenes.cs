@@ -69,6 +69,9 @@ namespace Game.Tests
 			Level = SceneKit.Add<LevelController>(screens);
 			Level.gameObject.AddComponent<AudioSource>();
 			HudScreen hud = SceneKit.Get<HudScreen>(Level, "_hudScreen");
+			var throttle = SceneKit.Get<UIProgressBar>(hud, "_throttleBar");
+			throttle.value = 0f;
+			throttle.onChange.Add(new EventDelegate(hud, "ThrottleSliderChanged"));
 			var radar = SceneKit.Get<RadarUIController>(SceneKit.Get<MissionRadar>(hud, "_radar"), "_radarUI");
 			SceneKit.Get<GameObject>(radar, "_radarIcon").AddComponent<UISprite>();
 			SceneKit.Set(radar, "_alertTweener", SceneKit.Add<TweenAlpha>(radar));
@@ -88,6 +91,8 @@ namespace Game.Tests
 
 		public static T Screen<T>(string field) where T : Component { return SceneKit.Get<T>(Level, field); }
 		public static HudScreen Hud { get { return Screen<HudScreen>("_hudScreen"); } }
+		// Moves the HUD's throttle slider, which hands the change to the HUD as the scene's slider does.
+		public static void Throttle(float value) { SceneKit.Get<UIProgressBar>(Hud, "_throttleBar").value = value; }
 		public static Airplane Plane { get { return SceneKit.Get<Airplane>(Level, "_airplane"); } }
 		public static string Text(Component owner, string label) { return SceneKit.Get<UILabel>(owner, label).text; }
 		public static bool Shown(Component owner, string field)

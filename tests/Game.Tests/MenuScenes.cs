@@ -84,6 +84,7 @@ namespace Game.Tests
 			SceneKit.Get<UIToggle>(options, "_musicToggle").onChange.Add(new EventDelegate(options, "MusicPressed"));
 			AddScreen<NewsScreen>();
 			var home = SceneKit.Add<HomeUIController>(null);
+			SceneKit.Get<Transform>(SceneKit.Get<HangarCamera>(home, "_hangarCamera"), "_cameraTarget").SetParent(null);
 			SceneKit.Set(home, "_startPlane", Load<AirplaneData>("Data/Airplanes/Cub"));
 			Tip("TapToPlayAndroid", true);
 		}

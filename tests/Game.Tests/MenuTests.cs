@@ -114,7 +114,10 @@ namespace Game.Tests
 			Assert.False(App.AudioEnabled);
 			Assert.False(music.enabled);
 			Assert.False(music.value);
+			MenuScenes.TopBar.BackPressed();
+			Find<HomeUIController>().Options();
 			UnityHost.ClickUI(SceneKit.Get<UIToggle>(options, "_audioToggle").gameObject);
+			Assert.True(App.MusicEnabled && music.value);
 			UnityHost.ClickUI(music.gameObject);
 			Assert.True(App.AudioEnabled);
 			Assert.False(App.MusicEnabled);
