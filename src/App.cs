@@ -258,6 +258,14 @@ public class App : AutoLoadManager<App>
 		get { return Instance.GetComponentInChildren<ScreenOverlay>(); }
 	}
 
+	/// <summary>
+	/// The overlay shown over any scene while an in-app purchase is processed.
+	/// </summary>
+	public static IapProcessing IapProcessing
+	{
+		get { return Instance.GetComponentInChildren<IapProcessing>(true); }
+	}
+
 	public static SocialInteractor SocialInteractor
 	{
 		get { return Instance._socialInteractor; }

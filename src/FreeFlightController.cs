@@ -118,7 +118,7 @@ public class FreeFlightController : MonoBehaviour
 	{
 		if (_objective.IsProgressMission)
 		{
-			_onBoard = Mathf.Min(Mathf.Max(1, App.User.SelectedAirplane.PassengersCapacity), _objective.ProgressTotal - _objective.ProgressPartial);
+			_onBoard = Mathf.Min(App.User.SelectedAirplane.PassengersCapacity, _objective.ProgressTotal - _objective.ProgressPartial);
 			if (EventObjectiveProgressPrepare != null)
 			{
 				EventObjectiveProgressPrepare(_onBoard);

@@ -76,6 +76,9 @@ public class Store
 			return;
 		}
 
+		// The overlay shows processing while billing answers, then its answer until the player closes it.
+		IapProcessing processing = App.IapProcessing;
+		processing.ShowProcessing();
 		BillingClient.Purchase(item.IapId, paid =>
 		{
 			BuyResult result = !paid ? BuyResult.FailedIap : item.Apply(1) ? BuyResult.Succeeded : BuyResult.FailedCantBuyApply;
@@ -84,6 +87,7 @@ public class Store
 				Iap.IsPayingUser = true;
 				App.SaveGame();
 			}
+			processing.ShowIapMessage(Localization.Get(result == BuyResult.Succeeded ? "IapPurchaseSucceeded" : "IapPurchaseFailed"));
 			callback(result);
 		});
 	}

@@ -12,11 +12,12 @@ namespace Game.Tests
 			return App.User.Regions.SelectMany(r => r.Levels).OfType<MissionData>().First(m => m.UniqueId == id);
 		}
 
-		// Boots, selects the level and plays it; returns once the HUD shows (the overview and fades are over).
-		private void Play(string id)
+		// Boots, sets up the player, selects the level and plays it; returns once the HUD shows (the overview and fades are over).
+		private void Play(string id, System.Action player = null)
 		{
 			UnityHost.SetAcceleration(new Vector3(0f, 0f, -1f));
 			Boot();
+			player?.Invoke();
 			MissionData level = Mission(id);
 			App.User.Regions.SelectedLevel = level;
 			App.PlayLevel(level);
@@ -278,21 +279,38 @@ namespace Game.Tests
 			Assert.Empty(UnityHost.Exceptions);
 		}
 
-		[Fact]
-		public void J27_Powerups()
+		// Each powerup is on an airplane the player can fly and works from the HUD at the pilot level that unlocks it: smoke on
+		// the Cub (until pressed again), drop on the Cessna, flare on the Glider, water on the Mustang (these stop by themselves).
+		[Theory]
+		[InlineData("cub", 0)]
+		[InlineData("cessna", 100)]
+		[InlineData("glider", 300)]
+		[InlineData("mustang", 700)]
+		public void J27_Powerups(string airplane, int unlockXp)
 		{
-			MissionScene("Mission_R1M2", mission => Waypoint(mission, 5000f, "Waypoint"));
-			Play("R1M2");
+			MissionScene("Mission_R1M2", mission => {
+				Waypoint(mission, 5000f, "Waypoint");
+				SceneKit.Set(mission, "_startInAir", true);
+				SceneKit.Set(SceneKit.Get<object>(mission, "_airplaneState"), "_airplaneSnapshot", InAir(new Vector3(0f, 300f, 0f), 50f));
+			});
+			Play("R1M2", () => {
+				App.User.XP = unlockXp;
+				App.User.SelectedAirplane = App.User.Inventory.GetItemsData<AirplaneData>().First(a => a.UniqueId == airplane);
+				App.User.SelectedAirplane.Request();
+				Assert.True(UnityHost.RunUntil(() => App.User.SelectedAirplane.IsReady, 600));
+			});
 			Assert.True(Shown(Hud, "_powerupButton"));
-			TakeOff();
-			var smoke = Plane.GetComponentInChildren<SmokePowerup>(true);
+			var powerup = Plane.GetComponentInChildren<Powerup>(true);
 			Hud.PowerUpPressed();
 			UnityHost.Step();
-			Assert.True(smoke.gameObject.activeSelf);
-			Assert.True(smoke.GetComponent<ParticleSystem>().isPlaying);
-			Hud.PowerUpPressed();
-			UnityHost.RunSeconds(1f);
-			Assert.False(smoke.gameObject.activeSelf);
+			Assert.True(powerup.gameObject.activeSelf);
+			if (powerup is SmokePowerup) {
+				Assert.True(powerup.GetComponent<ParticleSystem>().isPlaying);
+				Hud.PowerUpPressed();
+			}
+			UnityHost.RunSeconds(6f);
+			Assert.False(powerup.gameObject.activeSelf);
+			if (powerup is DropPowerup) Assert.Single(Object.FindObjectsOfType<DropObject>());
 			Assert.Empty(UnityHost.Exceptions);
 		}
 

@@ -44,7 +44,12 @@ namespace Game.Tests
 		[Fact]
 		public void J28_FreeFlight()
 		{
-			FreeFlightScene("FreeFlight_R0", Airfields);
+			// Each field has a passenger for the other, and the Cub has one seat.
+			System.Action<FreeFlightController> airfields = free => {
+				Airfields(free);
+				foreach (MissionSpot spot in free.GetComponentsInChildren<MissionSpot>()) SceneKit.Set(spot, "_passengers", 1);
+			};
+			FreeFlightScene("FreeFlight_R0", airfields);
 			Play();
 			var missions = Screen<FreeFlightMissionScreen>("_freeFlightMissionScreen");
 			Assert.True(UnityHost.RunUntil(() => missions.gameObject.activeInHierarchy, 600));
@@ -55,7 +60,8 @@ namespace Game.Tests
 			string start = Object.FindObjectsOfType<MissionSpot>().Single(s => s.GetComponent<Collider>().bounds.Contains(Plane.Position)).name;
 			App.SaveGame();
 			Reboot();
-			FreeFlightScene("FreeFlight_R0", Airfields);
+			FreeFlightScene("FreeFlight_R0", airfields);
+			App.User.SoftCurrency = 1990;
 			App.User.Regions.SelectedLevel = FreeFlight;
 			App.PlayLevel(FreeFlight);
 			Assert.True(UnityHost.RunUntil(() => Level != null && Hud.IsActive(), 600));
@@ -69,6 +75,7 @@ namespace Game.Tests
 			Assert.Equal(start, free.GetObjective().From.name);
 			Assert.NotEqual(start, free.GetObjective().MissionSpot.name);
 			Assert.False(missions.gameObject.activeInHierarchy);
+			Assert.Equal("+1", Text(Hud, "_passengerFluxLabel"));
 			int coins = App.User.SoftCurrency, xp = App.User.XP;
 			Throttle(0.3f);
 			MissionSpot target = free.GetObjective().MissionSpot;
@@ -80,6 +87,11 @@ namespace Game.Tests
 			Assert.Equal(coins + 25, App.User.SoftCurrency);
 			Assert.Equal(xp + 50, App.User.XP);
 			Assert.Equal("+25", Text(Hud, "_missionCompletedRewardLabel"));
+			// The reward took the balance over the Cessna's 2,000 coins: the game tells the player.
+			UnityHost.RunSeconds(2.5f);
+			var popup = Object.FindObjectOfType<ScreenController>().GetScreen<InfoPopupScreen>();
+			Assert.True(popup.IsActive());
+			Assert.Equal("PopupTitlePilot", Text(popup, "_title"));
 			Assert.Empty(UnityHost.Exceptions);
 		}
 

@@ -173,6 +173,7 @@ namespace Game.Tests
 		{
 			UI();
 			var select = AddScreen<AirplaneSelectUIController>(true);
+			SceneKit.Add<UILabel>(SceneKit.Get<GameObject>(select, "_specificMissionsButton").transform, "Label");
 			SceneKit.Set(select, "_listItem", Template(SceneKit.Add<AirplaneButton>(select, "AirplaneItem"), 200f));
 			var coins = AddScreen<CoinsPopUp>();
 			Array cards = Array.CreateInstance(typeof(App).Assembly.GetType("CoinPackCard"), 1);

@@ -61,6 +61,11 @@ namespace Game.Tests
 			Assert.True(SceneKit.Get<GameObject>(buy, "_iapBG").activeSelf);
 			buy.ButtonPress();
 			Assert.True(buy.gameObject.activeSelf);
+			GameObject message = SceneKit.Get<UILabel>(App.IapProcessing, "_purchaseMessage").gameObject;
+			Assert.True(message.activeInHierarchy);
+			Assert.Equal("IAPPURCHASEFAILED", message.GetComponent<UILabel>().text);
+			UnityHost.ClickUI(message);
+			Assert.False(App.IapProcessing.gameObject.activeSelf);
 			coins.Show();
 			CoinCard(coins).SendMessage("Buy");
 			Assert.True(coins.IsActive());
@@ -81,6 +86,7 @@ namespace Game.Tests
 			BillingClient.AnswerPurchases(true);
 			lottery.PurchaseSpins();
 			Assert.Equal(tickets + 5, App.User.LotteryTickets);
+			Assert.Equal("IAPPURCHASESUCCEEDED", SceneKit.Get<UILabel>(App.IapProcessing, "_purchaseMessage").text);
 			store.ShowCoins();
 			CoinCard(store).SendMessage("Buy");
 			Assert.Equal(5500, App.User.SoftCurrency);
