@@ -357,7 +357,6 @@ public class App : AutoLoadManager<App>
 	public static void PlayLevel(LevelData level)
 	{
 		Instance._lastPlayedLevel = new PlayedLevel((MissionData)level);
-		GameTime.Resume();
 		SceneManager.LoadScene(level.Scene);
 	}
 
