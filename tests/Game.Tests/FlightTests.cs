@@ -237,7 +237,7 @@ namespace Game.Tests
 			else UnityHost.SetAcceleration(new Vector3(-0.6f, 0f, -1f).normalized);
 
 			Assert.True(UnityHost.RunUntil(() => fail.IsActive(), 1800));
-			Assert.Equal(race ? "MissionFailRacePlace" : "MissionFailWingWalkerFell", Text(fail, "_causeLabel"));
+			Assert.StartsWith(race ? "You finished 2" : "MissionFailWingWalkerFell", Text(fail, "_causeLabel"));
 			Assert.Empty(UnityHost.Exceptions);
 		}
 
@@ -311,6 +311,7 @@ namespace Game.Tests
 			UnityHost.RunSeconds(6f);
 			Assert.False(powerup.gameObject.activeSelf);
 			if (powerup is DropPowerup) Assert.Single(Object.FindObjectsOfType<DropObject>());
+			Assert.Equal(Airplane.State.Flying, Plane.GetCurrentState());
 			Assert.Empty(UnityHost.Exceptions);
 		}
 

@@ -92,6 +92,7 @@ namespace Game.Tests
 			var popup = Object.FindObjectOfType<ScreenController>().GetScreen<InfoPopupScreen>();
 			Assert.True(popup.IsActive());
 			Assert.Equal("PopupTitlePilot", Text(popup, "_title"));
+			Assert.EndsWith(" in Countryside?", Text(popup, "_message"));
 			Assert.Empty(UnityHost.Exceptions);
 		}
 

@@ -282,7 +282,7 @@ namespace Game.Tests
 			Assert.Equal("2,000", SceneKit.Get<UILabel>(SceneKit.Get<BuyButton>(select, "_buyButton"), "_price").text);
 			UnityHost.ClickUI(buttons[3].gameObject);
 			Assert.True(SceneKit.Get<GameObject>(select, "_specificMissionsButton").activeSelf);
-			Assert.Equal("AirplaneSelectUnlocksOn", SceneKit.Get<GameObject>(select, "_specificMissionsButton").GetComponentInChildren<UILabel>().text);
+			Assert.Equal("Unlocks on Coast", SceneKit.Get<GameObject>(select, "_specificMissionsButton").GetComponentInChildren<UILabel>().text);
 
 			UnityHost.ClickUI(buttons[0].gameObject);
 			select.EquipAirplane();
