@@ -195,6 +195,7 @@ public class AirplaneSelectUIController : UIScreen
 	private void OnDestroy()
 	{
 		App.Store.ProductListReceived -= OnProductListReceived;
+		App.Bundles.EventFinishedRequest -= InstantiatePlane;
 	}
 
 	private void TopBarBackPressed()

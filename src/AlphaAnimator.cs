@@ -40,7 +40,7 @@ public class AlphaAnimator : MonoBehaviour
     void Start()
     {
         GetRenderers();
-        if (!_onEnable.enable)
+        if (!_onEnable.enable && _onLoop.enable)
         {
             _currentState = 1;
         }

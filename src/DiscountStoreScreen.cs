@@ -154,8 +154,8 @@ public class DiscountStoreScreen : UIScreen
         }
 
         InfoPopupScreen popup = _screenController.GetScreen<InfoPopupScreen>();
-        // On this popup the main button is "leave" and cancel is "stay", yet the main button is
-        // wired to BackOffer and cancel to ExitAnyway.
+        // On this popup cancel is "leave" and the main button is "stay", so cancel goes to
+        // ExitAnyway and the main button to BackOffer.
         popup.EventButtonPressed += BackOffer;
         popup.EventCancelPressed += ExitAnyway;
         popup.Setup(Localization.Get("PopupTitleWarning"),

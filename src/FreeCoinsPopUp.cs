@@ -119,9 +119,11 @@ public class FreeCoinsPopUp : UIScreen
     void ClearInfoPopupActions()
     {
         InfoPopupScreen popup = FindObjectOfType<ScreenController>().GetScreen<InfoPopupScreen>();
-        // Removes the one-shot "watch another" handler so one press does not start more than one
-        // ad later on.
+        // Removes the one-shot "watch another" handler and itself so one press does not start more
+        // than one ad later on.
         popup.EventButtonPressed -= PlayVideoAd;
+        popup.EventButtonPressed -= ClearInfoPopupActions;
+        popup.EventCancelPressed -= ClearInfoPopupActions;
     }
 
     void PopupVideoFailed()

@@ -108,9 +108,9 @@ public class LotteryScreen : UIScreen
 	void SetUpRoullete()
 	{
 		UIWidget widget = _baseCell.GetComponent<UIWidget>();
-		int numCells = App.User.LotteryRewardsData.Count;
-		// Ceil of half the reward count, minus one, is the list slot that stops on the line: 5
-		// rewards give slot 2, 4 give slot 1, and 0 give -1, clamped to 0.
+		int numCells = App.User.LotteryRewardsData.Distinct().Count();
+		// There is one cell per distinct prize. Ceil of half that count, minus one, is the list slot
+		// that stops on the line: 5 prizes give slot 2, 4 give slot 1, and 0 give -1, clamped to 0.
 		float numMiddleCells = (float) Mathf.Ceil(numCells / 2f);
 		_middleCellIndex = (int) numMiddleCells - 1;
 		_middleCellIndex = Mathf.Max(0, _middleCellIndex);

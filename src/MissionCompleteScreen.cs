@@ -102,9 +102,7 @@ public class MissionCompleteScreen : UIScreen
                     _star1.GetComponent<AudioSource>().PlayDelayed(0.2f);
 
                     _star2.gameObject.SetActive(true);
-                    // Each later case restarts the same star-1 AudioSource, and only the last
-                    // PlayDelayed call holds.
-                    _star1.GetComponent<AudioSource>().PlayDelayed(0.3f);
+                    _star2.GetComponent<AudioSource>().PlayDelayed(0.3f);
 
                     _star3.gameObject.SetActive(false);
                 }
@@ -115,10 +113,10 @@ public class MissionCompleteScreen : UIScreen
                     _star1.GetComponent<AudioSource>().PlayDelayed(0.2f);
 
                     _star2.gameObject.SetActive(true);
-                    _star1.GetComponent<AudioSource>().PlayDelayed(0.3f);
+                    _star2.GetComponent<AudioSource>().PlayDelayed(0.3f);
 
                     _star3.gameObject.SetActive(true);
-                    _star1.GetComponent<AudioSource>().PlayDelayed(0.4f);
+                    _star3.GetComponent<AudioSource>().PlayDelayed(0.4f);
                 }
                 break;
         }
@@ -233,9 +231,9 @@ public class MissionCompleteScreen : UIScreen
         // A label pops about every tenth of the gain, e.g. 250 XP shows one every 25.
         float valueToShow = Mathf.Ceil((finalXP - currentXp) / 10f);
 
-        // Float steps may not land exactly on finalXP, so the loop stops within 0.1. A zero reward
-        // never enters the loop.
-        while(Mathf.Abs(finalXP - currentXp) > 0.1f)
+        // Float steps may not land exactly on finalXP, so the loop stops within 0.1 of it or once
+        // past it. A zero reward never enters the loop.
+        while(finalXP - currentXp > 0.1f)
         {
             currentXp += increment;
 

@@ -519,6 +519,7 @@ public class MissionSelectController : UIScreen {
 
         if (!CanShowStarterPackScreen())
         {
+            lottery.EventLotteryClosed -= ShowStarterPackScreen;
             return;
         }
 

@@ -132,7 +132,12 @@ public class OneTimeOfferScreen : UIScreen
             _percentage.text = ((int)(_discount * 100f)).ToString() + "%";
             _originalPrice.text = string.Format("{0:N0}", _selected.StoreItem.SoftCurrencyCost);
 
-            GameObject plane3D = Instantiate(plane.AirplaneHangar) as GameObject;
+            // A model left from an earlier show is removed first.
+            if (_plane3D != null)
+            {
+                Destroy(_plane3D);
+            }
+            GameObject plane3D = _plane3D = Instantiate(plane.AirplaneHangar) as GameObject;
             if (plane3D == null)
             {
                 Exit();
@@ -230,8 +235,7 @@ public class OneTimeOfferScreen : UIScreen
                 {
                     App.User.SoftCurrency -= price;
                     App.SaveGame();
-                    // The full cost is reported here, not the discounted price.
-                    AnalyticsWrapper.CurrencyVariation("Airplane", _selected.StoreItem, -_selected.StoreItem.SoftCurrencyCost);
+                    AnalyticsWrapper.CurrencyVariation("Airplane", _selected.StoreItem, -price);
                     AnalyticsWrapper.PurchaseItem(_selected.StoreItem);
                     AnalyticsWrapper.PurchaseOneTimeOffer(_selected.StoreItem);
                     Exit();
@@ -311,6 +315,7 @@ public class OneTimeOfferScreen : UIScreen
 
     private ScreenController _screenController;
     private OneTimeOfferScreen.Offer _selected;
+    private GameObject _plane3D;
     private float _discount;
     private TopBarController _topBarController;
 }

@@ -225,6 +225,7 @@ public class RouletteScreen : UIScreen
         {
             case -1:
                 _spinning = 0;
+                _rouletteSource.pitch = 1;
                 _buttonText.text = Localization.Get("LotteryStopLabel");
                 break;
             case 0:
@@ -271,6 +272,7 @@ public class RouletteScreen : UIScreen
             case 3:
                 if (Input.GetKeyDown(KeyCode.Space))
                 {
+                    StopCoroutine("blink");
                     foreach (var texture in _roulettet)
                         texture.gameObject.SetActive(false);
                     _spinning = 0;

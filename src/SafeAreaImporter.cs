@@ -29,12 +29,12 @@ public static class SafeAreaImporter
         }
         else
         {
-            refRect.x = refRect.x / Screen.height;
-            refRect.y = refRect.y / Screen.width;
+            refRect.x = refRect.x / Screen.width;
+            refRect.y = refRect.y / Screen.height;
         }
 
-        // Width and height are always divided by width and height, whatever the orientation. Only
-        // x and y depend on the landscape check.
+        // Screen.width and Screen.height follow the current orientation, as the safe area does, so
+        // every value is divided by the side along its own axis.
         refRect.width = refRect.width / Screen.width;
         refRect.height = refRect.height / Screen.height;
 

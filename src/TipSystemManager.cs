@@ -79,7 +79,7 @@ public class TipSystemManager : BRIBEVEL.Manager<TipSystemManager> {
 	}
 
 	private void HideInternal(string nameId, float time = 0){
-		// Removing while iterating is followed by an immediate return, so the enumerator never
+		// Removing while iterating is followed by an immediate break, so the enumerator never
 		// advances after the change.
 		foreach (Tip listener in _active) {
 			if (listener.NameId == nameId && _active.Contains (listener)) {
@@ -91,10 +91,9 @@ public class TipSystemManager : BRIBEVEL.Manager<TipSystemManager> {
 					listener.HideTip ();
 					listener.TipDone ();
 				}
-				return;
+				break;
 			}
 		}
-		// Only reached when no active tip matched; a matched hide returns before saving.
 		PlayerPrefs.Save ();
 	}
 

@@ -292,12 +292,11 @@ namespace User
             // Data that is neither an inventory item nor a pack never fits and reports 0 exceeded.
             if(itemPackData == null) { exceeded = 0; return false; }
 
-            // Each entry is checked against the current stock. The exceeded value comes from the
-            // first entry that fails.
-            while(amount-- > 0)
-                foreach(var item in itemPackData.Items)
-                    if(!CanAdd(item.Item, item.Amount, out exceeded))
-                        return false;
+            // Each entry is checked for amount packs' worth against the current stock. The exceeded
+            // value comes from the first entry that fails.
+            foreach(var item in itemPackData.Items)
+                if(!CanAdd(item.Item, item.Amount * amount, out exceeded))
+                    return false;
             exceeded = 0; return true;
         }
 
@@ -327,10 +326,9 @@ namespace User
         public IList<T> GetNotify<T>() where T : InventoryItemData { return Notify.OfType<T>().ToList(); }
 
         /// <summary>
-        /// Matches the exact type only, so subclasses of T stay flagged. GetNotify, which uses
-        /// OfType, does return them.
+        /// Clears T and its subclasses, the same items GetNotify returns.
         /// </summary>
-        public void ClearNotify<T>() where T : InventoryItemData { _notify.RemoveWhere(i => i.GetType() == typeof(T)); }
+        public void ClearNotify<T>() where T : InventoryItemData { _notify.RemoveWhere(i => i is T); }
 
         #endregion
 

@@ -142,6 +142,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void MissionCompleteCountsUpALargeXpTotalAndOffersContinue()
+		{
+			MissionScene("Mission_R1M2", mission => Waypoint(mission, 5000f, "Far"));
+			Play("R1M2");
+			var complete = Screen<MissionCompleteScreen>("_missionCompleteScreen");
+			complete.Show(true, false, false, 50, 0, 100000, 500);
+			UnityHost.RunSeconds(3f);
+			Assert.True(Shown(complete, "_continueButton"));
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		[Fact]
 		public void J24_MissionFailAndRetry()
 		{
 			MissionScene("Mission_R1M2", mission => {

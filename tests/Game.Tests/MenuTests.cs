@@ -414,6 +414,43 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void SafeAreaOfAPortraitScreenIsAFractionOfItsOwnSides()
+		{
+			typeof(SafeAreaImporter).GetField("cachedSafeAreaRect", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			Screen.width = 1080;
+			Screen.height = 1920;
+			Screen.orientation = ScreenOrientation.Portrait;
+			Screen.safeArea = new Rect(0f, 96f, 1080f, 1728f);
+			try {
+				var camera = new GameObject("Camera").AddComponent<Camera>();
+				camera.gameObject.AddComponent<SafeAreaAdapter>();
+				Assert.Equal(0.05f, camera.rect.y, 3);
+				Assert.Equal(0.9f, camera.rect.height, 3);
+			} finally {
+				Screen.width = 1920;
+				Screen.height = 1080;
+				Screen.orientation = ScreenOrientation.LandscapeLeft;
+				Screen.safeArea = new Rect(0f, 0f, 1920f, 1080f);
+				typeof(SafeAreaImporter).GetField("cachedSafeAreaRect", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			}
+		}
+
+		[Fact]
+		public void AlphaAnimatorWithNoPhaseEnabledHoldsFullAlpha()
+		{
+			var fade = new GameObject("Fade");
+			fade.SetActive(false);
+			var renderer = fade.AddComponent<MeshRenderer>();
+			var animator = fade.AddComponent<AlphaAnimator>();
+			foreach (string phase in new[] { "_onEnable", "_onLoop", "_onDisable" })
+				SceneKit.Set(animator, phase, new AlphaAnimator.State { curve = AnimationCurve.Linear(0f, 0f, 1f, 1f), speed = 1f });
+			SceneKit.Set(animator, "shaderColorParamName", "_Color");
+			fade.SetActive(true);
+			UnityHost.RunFrames(10);
+			Assert.Equal(1f, renderer.material.color.a);
+		}
+
+		[Fact]
 		public void HangarSpawnsThePlaneWhoseBundleFinishesLater()
 		{
 			Home();
@@ -425,6 +462,20 @@ namespace Game.Tests
 			UnityHost.RunSeconds(2.5f);
 			Assert.Equal("Cessna(Clone)", Find<HangarAirplane>().name);
 			Assert.Equal(1, Object.FindObjectsOfType<HangarAirplane>().Length);
+		}
+
+		[Fact]
+		public void AirplaneSelectLeftWhileItsPlaneDownloadsSpawnsNothingLater()
+		{
+			Home();
+			Go(App.GotoAirplaneSelect);
+			UnityHost.ClickUI(Items<AirplaneButton>(MenuScenes.Screen<AirplaneSelectUIController>())[1].gameObject);
+			Go(() => App.GotoModeSelect(App.User.Regions[0]));
+
+			UnityHost.RunSeconds(2.5f);
+			Assert.True(Airplane("Cessna").IsReady);
+			Assert.Null(Find<HangarAirplane>());
+			Assert.Empty(UnityHost.Exceptions);
 		}
 
 		[Fact]

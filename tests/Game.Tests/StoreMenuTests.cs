@@ -143,6 +143,20 @@ namespace Game.Tests
 			Assert.Empty(UnityHost.Exceptions);
 		}
 
+		[Fact]
+		public void LotteryStopsAndAwardsWhenTheRewardListRepeatsPrizes()
+		{
+			Home();
+			Go(() => App.GotoModeSelect(App.User.Regions[0]));
+			for (int i = 0; i < 6; i++) App.User.LotteryRewardsData.Add(App.User.LotteryRewardsData[0]);
+			MenuScenes.TopBar.LotteryPressed();
+			var lottery = MenuScenes.Screen<LotteryScreen>();
+			Spin(lottery);
+			Assert.Equal(1000, App.User.SoftCurrency);
+			Assert.Equal(1, App.User.CurrentLotteryPrize);
+			Assert.Empty(UnityHost.Exceptions);
+		}
+
 		// Spins the discount roulette until it lands in the discount store.
 		private static DiscountStoreScreen Roulette()
 		{
@@ -212,6 +226,8 @@ namespace Game.Tests
 			App.User.SoftCurrency = 800;
 			MenuScenes.TopBar.BackPressed();
 			Assert.True(offer.IsActive());
+			UnityHost.RunSeconds(0.3f);
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<HangarAirplane>());
 			offer.ButtonPressed();
 			Assert.Equal(50, App.User.SoftCurrency);
 			Assert.True(App.User.Inventory.Contains(Airplane("Glider")));

@@ -47,6 +47,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void PackFitsOnlyAsOftenAsItsItemsHaveRoom()
+		{
+			Boot();
+			var pack = Resources.Load<PackageData>("Data/Store/StarterPack");
+
+			Assert.True(App.User.Inventory.CanAdd(pack, 1));
+			Assert.False(App.User.Inventory.CanAdd(pack, 2));
+		}
+
+		[Fact]
 		public void InAppPurchasesGrantNothingUnlessPaid()
 		{
 			Boot();
