@@ -50,6 +50,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnEncryptingStreamLeavesTheWrittenBufferPlain()
+		{
+			byte[] data = Encoding.ASCII.GetBytes("plane0");
+			var file = new MemoryStream();
+
+			new SaveStream(file, Key).Write(data, 0, data.Length);
+
+			Assert.Equal("plane0", Encoding.ASCII.GetString(data));
+			Assert.NotEqual(data, file.ToArray());
+		}
+
+		[Fact]
+		public void CreationDateOfAMissingSaveIsTheGivenDefault()
+		{
+			var fallback = new DateTime(2026, 1, 2, 0, 0, 0, DateTimeKind.Utc);
+
+			Assert.Equal(fallback, SaveDocument.GetCreationDateUtc(SavePath, fallback));
+		}
+
+		[Fact]
 		public void DamagedOrMissingFileFallsBackToTheBackup()
 		{
 			Profile(100).Save(SavePath, Key);
@@ -90,6 +110,23 @@ namespace Game.Tests
 			Assert.Equal(Enumerable.Range(0, 20), levels.Select(l => (int)((SaveObject)l)["Amount"]));
 			Assert.False((bool)((SaveObject)levels[19])["Completed"]);
 			Assert.Equal(99, (int)root["Amount"]);
+		}
+
+		[Fact]
+		public void EmptyEntriesAreLeftOutWithoutUnsettlingTheRest()
+		{
+			var planes = new SaveArray();
+			planes.Add(null);
+			planes.Add("cub");
+			var root = new SaveObject { ["Stats"] = new SaveObject { ["Gone"] = null, ["Coins"] = 7 }, ["Planes"] = planes, ["Pilot"] = "ace" };
+
+			SaveObject read = SaveDocument.FromRawBytes(new SaveDocument(1, root).ToRawBytes()).Root;
+
+			var stats = (SaveObject)read["Stats"];
+			Assert.False(stats.Has("Gone"));
+			Assert.Equal(7, (int)stats["Coins"]);
+			Assert.Equal(new[] { "cub" }, ((SaveArray)read["Planes"]).Select(p => (string)p));
+			Assert.Equal("ace", (string)read["Pilot"]);
 		}
 	}
 }

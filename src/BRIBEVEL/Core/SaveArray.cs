@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace BRIBEVEL.Core
 {
@@ -72,7 +73,7 @@ namespace BRIBEVEL.Core
 		/// </summary>
 		public void WriteBinary (BinaryWriter writer, KeyStore keyStore)
 		{
-			writer.Write (_items.Count);
+			writer.Write (_items.Count (item => item is IBinarizable));
 			foreach (var item in _items) {
 				var binaryItem = item as IBinarizable;
 				if (binaryItem != null) {

@@ -148,7 +148,7 @@ namespace BRIBEVEL.Core
 		
 		public static DateTime GetCreationDateUtc(string savePath, DateTime defaultDate = default(DateTime))
 		{
-			return File.GetCreationTimeUtc(savePath + ".bin");
+			return File.Exists(savePath + ".bin") ? File.GetCreationTimeUtc(savePath + ".bin") : defaultDate;
 		}
 
 		public static SaveDocument Load(string savePath, byte[] encryptionKey)

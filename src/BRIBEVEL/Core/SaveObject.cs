@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace BRIBEVEL.Core
 {
@@ -137,7 +138,7 @@ namespace BRIBEVEL.Core
 		/// </summary>
 		public void WriteBinary (BinaryWriter writer, KeyStore keyStore)
 		{
-			writer.Write (_items.Count);
+			writer.Write (_items.Count (pair => pair.Value is IBinarizable));
 			foreach (var pair in _items) {
 				var binaryVal = pair.Value as IBinarizable;
 				if (binaryVal != null) {

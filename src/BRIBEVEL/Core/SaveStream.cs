@@ -205,8 +205,12 @@ namespace BRIBEVEL.Core
 
 		public override void Write (byte [] buffer, int offset, int count)
 		{
-			// If enabled, perform encryption
+			// If enabled, perform encryption on a copy, so the caller's buffer stays plain
 			if (_rc4 != null) {
+				byte [] encrypted = new byte [count];
+				System.Array.Copy (buffer, offset, encrypted, 0, count);
+				buffer = encrypted;
+				offset = 0;
 				_rc4.ProcessInPlace (buffer, offset, count);
 			}
 
