@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using BRIBEVEL.Core.Ntp;
 using UnityEngine;
 using Xunit;
 
@@ -24,6 +26,18 @@ namespace Game.Tests
 			{
 				TimeServer.Offset = TimeSpan.Zero;
 			}
+		}
+
+		[Fact]
+		public void SyncWithAnUnknownTimeServerNameEndsWithAWarning()
+		{
+			NtpClock.Host = "time.invalid";
+			var clock = new NtpClock();
+
+			clock.Sync();
+
+			Assert.True(WaitFor(() => UnityHost.Logs.ToArray().Any(l => l.StartsWith("Warning: Exception ocurred acquiring NTP server"))));
+			Assert.False(clock.Ready);
 		}
 	}
 }

@@ -46,6 +46,8 @@ namespace BRIBEVEL.Core.Ntp
 			}
 			else
 				Debug.LogWarning("Core: error while getting remote clock: " + www.error);
+
+			www.Dispose();
 		}
 	}
 }

@@ -50,22 +50,29 @@ namespace BRIBEVEL.Core.Ntp
 			{
 				Dns.BeginGetHostEntry(Host ?? srvs[m_lastSrv], dnsResult =>
 				{
-					var hostEntry = Dns.EndGetHostEntry(dnsResult);
-					var addresses = hostEntry.AddressList;
-					if (addresses != null && addresses.Length > 0)
-						address = addresses[0];
-					else
-						Debug.LogWarning("No NTP server found!");
+					try
+					{
+						var hostEntry = Dns.EndGetHostEntry(dnsResult);
+						var addresses = hostEntry.AddressList;
+						if (addresses != null && addresses.Length > 0)
+							address = addresses[0];
+						else
+							Debug.LogWarning("No NTP server found!");
+					}
+					catch (Exception e)
+					{
+						Debug.LogWarning("Exception ocurred acquiring NTP server: " + e.Message);
+					}
 
 					// Runs on a DNS callback thread; the callback receives null when no address
-					// was found.
+					// was found or the lookup failed.
 					if (complete != null) complete(address);
 				}, null);
 			}
 			catch (Exception e)
 			{
 				// Only exceptions thrown while starting the lookup reach here; failures inside the
-				// callback are not caught by this block.
+				// callback are caught there.
 				Debug.LogWarning("Exception ocurred acquiring NTP server: " + e.Message);
 				if (complete != null)
 					complete(address);
@@ -81,7 +88,7 @@ namespace BRIBEVEL.Core.Ntp
 				if (address == null)
 					return;
 
-				var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+				var socket = new Socket(address.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
 				var remoteEndPoint = new IPEndPoint(address, m_port);
 
 				socket.BeginConnect(remoteEndPoint, connectResult =>
@@ -123,7 +130,7 @@ namespace BRIBEVEL.Core.Ntp
 									// Seconds since 1900 times 1000 plus the 32-bit fraction
 									// scaled to milliseconds, e.g. fraction 0x80000000 gives 500
 									// ms.
-									var timestamp = (long) BitConverter.ToUInt32(intpart, 0)*1000 + (long) (BitConverter.ToUInt32(fractpart, 0)*1000/(0x100000000L));
+									var timestamp = (long) BitConverter.ToUInt32(intpart, 0)*1000 + (long) BitConverter.ToUInt32(fractpart, 0)*1000/0x100000000L;
 
 									//**UTC** time
 									var dateTime = new DateTime(1900, 1, 1);
@@ -137,12 +144,16 @@ namespace BRIBEVEL.Core.Ntp
 										OnReady();
 
 									socket.EndConnect(connectResult);
+									socket.Close();
 								}, socket);
 
 						}, socket);
 					}
-					catch (SocketException)
-					{}
+					catch (SocketException e)
+					{
+						Debug.LogWarning("Exception ocurred sending to NTP server: " + e.Message);
+						socket.Close();
+					}
 				}, socket);
 			});
 		}
