@@ -108,7 +108,7 @@ namespace BRIBEVEL
 		/// </summary>
 		public void Cancel ()
 		{
-			if (_exception != null) {
+			if (_exception != null || _owner == null) {
 				return;
 			}
 
@@ -161,7 +161,10 @@ namespace BRIBEVEL
 
 		void Finish ()
 		{
-			((IDisposable)_wrapped).Dispose ();
+			var disposable = _wrapped as IDisposable;
+			if (disposable != null) {
+				disposable.Dispose ();
+			}
 
 			if (Finished != null) {
 				Finished ();

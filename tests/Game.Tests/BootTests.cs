@@ -1,4 +1,6 @@
+using System.Collections;
 using System.Linq;
+using BRIBEVEL;
 using BRIBEVEL.Core;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -32,6 +34,22 @@ namespace Game.Tests
 			Assert.Equal("1.4.2", BuildInfo.AppVersion);
 			Assert.Equal("318", BuildInfo.BuildNumber);
 			Assert.Equal("318", PlayerPrefs.GetString("LastRunBuildNumber"));
+		}
+
+		private class Runner : MonoBehaviour { }
+
+		private static IEnumerator Lives() { yield return null; yield return 3; }
+
+		[Fact]
+		public void ATypedCoroutineCancelledAfterItsValueKeepsIt()
+		{
+			Coroutine<int> lives = new GameObject("Runner").AddComponent<Runner>().StartCoroutine<int>(Lives());
+			UnityHost.Step();
+
+			lives.Cancel();
+
+			Assert.False(lives.IsCancelled);
+			Assert.Equal(3, lives.Value);
 		}
 	}
 }
