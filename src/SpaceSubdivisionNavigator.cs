@@ -14,7 +14,8 @@ public class SpaceSubdivisionNavigator
     int _regionsZ = 0;
     Bounds _bounds;
     int _currentRegionIndex = 0;
-    int _regionsDepth = 0;
+    // No depth yet, so the first call always searches and builds the list.
+    int _regionsDepth = -1;
 
     bool _outOfBounds = false;
     bool _invalidRegion = false;
@@ -169,9 +170,9 @@ public class SpaceSubdivisionNavigator
             }
         }
 
-        // Coming back inside the bounds without changing cell still has to tell listeners, since
-        // they were last given null.
-        if (_outOfBounds)
+        // Coming back inside the bounds or out of a gap without changing cell still has to tell
+        // listeners, since they were last given null.
+        if (_outOfBounds || _invalidRegion)
         {
             RaiseRegionChangedEvent();
         }

@@ -402,7 +402,9 @@ namespace Framework {
 
 		private void EnqueueColliders(GameObject go, Queue<ColliderQueueEntry> queue) {
 			var colliders = go.GetComponentsInChildren<Collider>(true);
-			if(colliders.Length == 0) {
+			// An object without colliders still joins the deactivation queue, whose end returns it
+			// to the pool.
+			if(colliders.Length == 0 && queue != _deactivationQueue) {
 				return;
 			}
 
@@ -428,12 +430,13 @@ namespace Framework {
 			// take three Process calls. Exhausted entries do not count toward the two.
 			while(count < 2) {
 				if(!entry.Colliders.MoveNext()) {
+					// An entry is dequeued only after its enumerator is exhausted, so the callback
+					// runs after all of that object's colliders are off. It leaves the queue first,
+					// so a callback that throws does not keep it at the head.
+					queue.Dequeue();
 					if(empty != null) {
 						empty(entry.Go);
 					}
-					// An entry is dequeued only after its enumerator is exhausted, so the callback
-					// runs after all of that object's colliders are off.
-					queue.Dequeue();
 
 					if(queue.Count == 0) {
 						break;
@@ -504,20 +507,24 @@ namespace Framework {
 			}
 			_tempObjectsToTimeout.Clear();
 
-			// Destroy the objects to destroy
-			foreach(var go in _tempObjectsToRemove) {
-				if(_useCollidersQueues) {
-					// The object stays active until its colliders are off. It is removed from
-					// _objectsToDestroy now so it is not queued twice.
-					EnqueueColliders(go, _deactivationQueue);
-				} else {
-					// This is the pool's own DestroyImmediate, which throws if the object was not
-					// instanced by this pool.
-					DestroyImmediate(go);
+			// Destroy the objects to destroy. Each leaves _objectsToDestroy first and the list is
+			// cleared even when one throws, so the rest are handled on the next call.
+			try {
+				foreach(var go in _tempObjectsToRemove) {
+					_objectsToDestroy.Remove(go);
+					if(_useCollidersQueues) {
+						// The object stays active until its colliders are off. It is removed from
+						// _objectsToDestroy now so it is not queued twice.
+						EnqueueColliders(go, _deactivationQueue);
+					} else {
+						// This is the pool's own DestroyImmediate, which throws if the object was not
+						// instanced by this pool.
+						DestroyImmediate(go);
+					}
 				}
-				_objectsToDestroy.Remove(go);
+			} finally {
+				_tempObjectsToRemove.Clear();
 			}
-			_tempObjectsToRemove.Clear();
 		}
 
 		private void ClearObjectsToDestroy() {

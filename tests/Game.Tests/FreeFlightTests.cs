@@ -159,6 +159,32 @@ namespace Game.Tests
 			UnityHost.RunFrames(10);
 			Assert.Equal(new[] { 0, 15, 15, 15, 0, 0 }, Instances(data));
 			Assert.Empty(UnityHost.Exceptions);
+
+			// A navigator's first call in the first region, with no regions around it, gives that region.
+			var navigator = new SpaceSubdivisionNavigator(data);
+			bool changed = false;
+			navigator.EventRegionsChanged += () => changed = true;
+			navigator.UpdateSurroundingRegions(new Vector3(100f, 0f, 0f), 0, out var regions);
+			Assert.True(changed);
+			Assert.Equal(new[] { data.Regions[0] }, regions);
+		}
+
+		// The pool takes back every object queued for destruction, with or without collider queues, even after one that it
+		// did not make.
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void PoolTakesBackEveryDestroyedObject(bool colliderQueues)
+		{
+			var pool = new Framework.GameObjectPool(null, colliderQueues);
+			var rock = new GameObject("Rock");
+			var instance = (GameObject)pool.Instantiate(rock);
+			pool.Destroy(new GameObject("Stranger"));
+			pool.Destroy(instance);
+			Assert.Throws<UnityException>(() => pool.Process());
+			pool.Process();
+			Assert.False(instance.activeSelf);
+			Assert.True(pool.Contains(rock));
 		}
 
 		private static int[] Instances(SpaceSubdivisionData data)
