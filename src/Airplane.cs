@@ -334,6 +334,9 @@ public class Airplane : MonoBehaviour {
             _visual.SetActive(true);
             _groundExploder.gameObject.SetActive(false);
         }
+        if (_waterExploder != null) {
+            _waterExploder.gameObject.SetActive(false);
+        }
         _isWater = App.User.SelectedAirplane.IsWater;
         _isAmphibius = App.User.SelectedAirplane.IsAmphibius;
         // An amphibious plane starts in land mode with the gear down, matching LandingGearEnabled
@@ -1139,7 +1142,9 @@ public class Airplane : MonoBehaviour {
     public void Pause() {
         if (!_paused) {
             _paused = true;
-            _speedEffect.gameObject.SetActive(false);
+            if (_speedEffect != null) {
+                _speedEffect.gameObject.SetActive(false);
+            }
             StopMovement();
             if(_powerUp != null) {
                 _powerUp.OnPause();

@@ -62,7 +62,6 @@ public class ArcadeAirplaneController : AirplaneController
         elevator = _elevator;
         rudder = _rudder;
 
-        // Steers with the raw target, not the smoothed aileron as the other controllers do.
-        Airplane.Steer(newAileron);
+        Airplane.Steer(aileron);
     }
 }

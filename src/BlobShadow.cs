@@ -32,6 +32,11 @@ public class BlobShadow : MonoBehaviour
         App.LevelLoaded += LevelLoaded;
     }
 
+    private void OnDestroy()
+    {
+        App.LevelLoaded -= LevelLoaded;
+    }
+
     void LevelLoaded(string name, int number)
     {
         TryLoadLight();

@@ -62,8 +62,7 @@ public class FollowTrackAI : MonoBehaviour {
 		// gives 5.
 		_betweenNodeCount = _track.BetweenNodeCount + 1;
 
-		// Uses the raw BetweenNodeCount, not the +1 value, as the points per control node.
-		_currentPathPoint = initialNode * _track.BetweenNodeCount;
+		_currentPathPoint = initialNode * _betweenNodeCount;
 		if (!_currentPositionAsInitial) {
 			transform.position = _pathPoints [_currentPathPoint];
 		}

@@ -542,6 +542,7 @@ public class LevelController : MonoBehaviour {
     {
 		_pauseScreen.EventCalibrate -= Calibrate;
 		_pauseScreen.EventExitMission -= ExitMission;
+		_pauseScreen.EventRestartMission -= RestartMission;
 		_pauseScreen.EventTogglePause -= ToglePauseGame;
 		_pauseScreen.EventSetControlArcade -= SetControlArcade;
 		_pauseScreen.EventSetControlSimulation -= SetControlSimulation;
@@ -551,6 +552,7 @@ public class LevelController : MonoBehaviour {
 		_hudScreen.EventToggleLandingGear -= ToggleLandingGear;
 		_hudScreen.EventRudderChanged -= RudderChanged;
 		_hudScreen.EventTogglePause -= ToglePauseGame;
+		_hudScreen.EventDropPressed -= DropPressed;
 		_hudScreen.EventToggleTimeScale -= ToggleTimeScale;
 		_hudScreen.EventPowerUpButtonPressed -= TogglePowerUp;
 		// Time.timeScale is global. Resetting it keeps the 2x speed from ToggleTimeScale out of

@@ -174,7 +174,8 @@ public class OrbitCamera1 : AircraftCamera
         _restoreCameraDelayTime = 0;
         _restoreCameraCurrentTime = 0;
         ClickUI = false;
-        FirstClick = false;
+        // A pointer still held from before counts as a new press on the next frame.
+        FirstClick = true;
         delta = Vector3.zero;
         var eulerAngles = target.transform.rotation.eulerAngles;
         x = eulerAngles.y;

@@ -33,5 +33,17 @@ namespace Game.Tests
 			Assert.Equal("318", BuildInfo.BuildNumber);
 			Assert.Equal("318", PlayerPrefs.GetString("LastRunBuildNumber"));
 		}
+
+		// The FPS counter plugin's wait lasts its seconds of unscaled time from when it is made, also with the game paused.
+		[Fact]
+		public void FpsCounterWaitLastsItsUnscaledSeconds()
+		{
+			var wait = new CodeStage.AdvancedFPSCounter.WaitForSecondsUnscaled(1f);
+			Time.timeScale = 0f;
+			UnityHost.RunSeconds(0.5f);
+			Assert.True(wait.keepWaiting);
+			UnityHost.RunSeconds(0.6f);
+			Assert.False(wait.keepWaiting);
+		}
 	}
 }

@@ -97,6 +97,11 @@ namespace Game.Tests
 			UnityHost.RunSeconds(2f);
 
 			Assert.True(Plane.GetComponent<ArcadeAirplaneController>() != null);
+			// The nose wheel takes the smoothed aileron, not the raw tilt.
+			UnityHost.SetAcceleration(new Vector3(-0.4f, 0f, -1f).normalized);
+			UnityHost.RunFrames(2);
+			Assert.Equal(SceneKit.Get<float>(SceneKit.Get<ControlSurface[]>(Plane, "_aileronsControlSurface")[0].Controller, "m_Value"),
+				SceneKit.Get<float>(SceneKit.Get<SteerableNosewheel[]>(Plane, "_steerableWheels")[0].Controller, "m_Value"));
 			Assert.True(Turn(new Vector3(-0.4f, 0f, -1f)) > 20f);
 
 			pause.SetControlSimulation();
@@ -260,6 +265,8 @@ namespace Game.Tests
 			Assert.True(!pause.IsActive() && Hud.IsActive());
 			Assert.True((Plane.Position - at).magnitude > 20f);
 			Assert.IsType<SimulationAirplaneController>(Plane.GetComponents<AirplaneController>().Single(c => c.Airplane != null));
+			// The speed effect is optional on an airplane.
+			SceneKit.Set(Plane, "_speedEffect", null);
 			UnityHost.Pause(true);
 			UnityHost.Pause(false);
 			Assert.True(pause.IsActive());
@@ -330,6 +337,15 @@ namespace Game.Tests
 			UnityHost.RunFrames(5);
 			UnityHost.SetKey(KeyCode.Mouse0, false);
 			Assert.True(Mathf.Abs(Mathf.DeltaAngle(cam.eulerAngles.y, Plane.transform.eulerAngles.y)) > 45f);
+			// A reset while the pointer is still held after a drag stays behind the airplane.
+			UnityHost.SetKey(KeyCode.Mouse0, true);
+			UnityHost.Step();
+			UnityHost.SetMousePosition(new Vector3(220f, 100f, 0f));
+			UnityHost.Step();
+			Plane.Aircraft.AircraftCamera.Reset();
+			UnityHost.Step();
+			UnityHost.SetKey(KeyCode.Mouse0, false);
+			Assert.InRange(Mathf.Abs(Mathf.DeltaAngle(cam.eulerAngles.y, Plane.transform.eulerAngles.y)), 0f, 5f);
 			UnityHost.RunSeconds(30f);
 			Assert.InRange(Mathf.Abs(Mathf.DeltaAngle(cam.eulerAngles.y, Plane.transform.eulerAngles.y)), 0f, 5f);
 			Plane.EngineFail();

@@ -15,6 +15,7 @@ namespace CodeStage.AdvancedFPSCounter
         public WaitForSecondsUnscaled(float time)
         {
             waitTime = time;
+            Reset();
         }
 
         /// <summary>
