@@ -23,12 +23,15 @@ public static class SdkStandIns
 
 	private static readonly HashSet<string> s_Failing = new HashSet<string>();
 	private static readonly HashSet<string> s_Hanging = new HashSet<string>();
+	internal static bool s_Skipping;
 	private static readonly List<Action> s_Resets = new List<Action>();
 	internal static SdkScheduler s_Scheduler;
 
 	// Loads requested from now on fail through the SDK's own failure callback (or never answer) until turned off.
 	public static void FailLoads(string sdk, bool fail) { Touch(); if (fail) s_Failing.Add(sdk); else s_Failing.Remove(sdk); }
 	public static void HangLoads(string sdk, bool hang) { Touch(); if (hang) s_Hanging.Add(sdk); else s_Hanging.Remove(sdk); }
+	// Rewarded ads shown from now on close before their reward (the user skips them) until turned off.
+	public static void SkipRewards(bool skip) { s_Skipping = skip; }
 
 	// Forgets hooks, records, pending callbacks and every SDK's state (loaded ads, listeners, subscribed static events).
 	// Runs by itself when UnityHost.Reset destroys the scheduler, so each fresh player gets fresh SDKs.
@@ -37,6 +40,7 @@ public static class SdkStandIns
 		Generation++;
 		s_Failing.Clear();
 		s_Hanging.Clear();
+		s_Skipping = false;
 		Loads.Clear();
 		Shows.Clear();
 		LoadFrames = 2;
@@ -83,7 +87,7 @@ public static class SdkStandIns
 		Later(1, () => {
 			opened?.Invoke();
 			Later(ShowFrames, () => {
-				if (kind == AdKind.Rewarded) rewarded?.Invoke();
+				if (kind == AdKind.Rewarded && !s_Skipping) rewarded?.Invoke();
 				Later(ShowFrames, () => closed?.Invoke());
 			});
 		});

@@ -13,7 +13,7 @@ public static class BRIBEVELAdNet
 
 // The SDK caches by itself: once initialized, every placement it knows (one with a listener, or one the game asked about)
 // loads, answers its ready listeners, and loads again after each show. A show runs the start listeners, then the finish
-// listeners with Completed; a failed load or a show of an ad that is not ready raises OnErrorEvent.
+// listeners with Completed (Skipped for a skipped video); a failed load or a show of an ad that is not ready raises OnErrorEvent.
 public static class BRIBEVELAdNetMessageReceiver
 {
 	public enum BRIBEVELAdNetErrorCode { InitializationError, LoadError, ShowError }
@@ -74,8 +74,9 @@ public static class BRIBEVELAdNetMessageReceiver
 			return;
 		}
 		s_Placements.Remove(placement);
+		bool skipped = kind == AdKind.Rewarded && SdkStandIns.s_Skipping;
 		SdkStandIns.Show(SdkStandIns.AdNet, placement, kind, () => Run(s_Start, placement, l => l()),
-			null, () => { Run(s_Finish, placement, l => l(BRIBEVELAdNetFinishState.Completed)); Fetch(placement); });
+			null, () => { Run(s_Finish, placement, l => l(skipped ? BRIBEVELAdNetFinishState.Skipped : BRIBEVELAdNetFinishState.Completed)); Fetch(placement); });
 	}
 
 	private static void Fetch(string placement)

@@ -28,7 +28,7 @@ public class MoPubAndroid : MoPubBase
 	public static void ShowInterstitialAd(string adUnitId) { MoPubManager.Show(AdKind.Interstitial, adUnitId); }
 	public static void RequestRewardedVideo(string adUnitId) { MoPubManager.Request(AdKind.Rewarded, adUnitId); }
 	public static void ShowRewardedVideo(string adUnitId) { MoPubManager.Show(AdKind.Rewarded, adUnitId); }
-	public static void CreateBanner(string adUnitId, AdPosition position) { MoPubManager.Request(AdKind.Banner, adUnitId); }
+	public static void CreateBanner(string adUnitId, AdPosition position, BannerType bannerType = BannerType.Size320x50) { MoPubManager.Request(AdKind.Banner, adUnitId); }
 	public static void DestroyBanner(string adUnitId) { MoPubManager.DestroyBanner(adUnitId); }
 }
 

@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using AnalyticsService;
+using BRIBEVEL.Modules;
 using Billing;
 using RemoteConfigService;
 using UnityEngine;
@@ -20,6 +23,12 @@ namespace Game.Tests
 		{
 			return AnalyticsServer.Events.Where(e => e.Parameters.TryGetValue("in_game_location", out object l) && (string)l == location)
 				.Select(e => e.Name).ToArray();
+		}
+
+		// Raises an SDK stand-in's static event as the SDK itself does.
+		private static void Raise(System.Type sdk, string name, params object[] args)
+		{
+			((System.Delegate)sdk.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).DynamicInvoke(args);
 		}
 
 		private static bool? ShowVideo()
@@ -80,6 +89,110 @@ namespace Game.Tests
 			Assert.All(views, e => Assert.True(e.Parameters.ContainsKey("in_game_location"), e.Name));
 			Assert.Equal(views.Count(e => e.Name == "ads:view-start"), views.Count(e => e.Name == "ads:view-close"));
 			Assert.Empty(UnityHost.Exceptions);
+		}
+
+		// A click on a Chartboost interstitial closes it then and there, for its caller too, and its close after is not counted again.
+		[Fact]
+		public void AClickedChartboostInterstitialClosesOnce()
+		{
+			foreach (string other in SdkStandIns.All.Where(s => s != "chartboost"))
+			{
+				SdkStandIns.FailLoads(other, true);
+			}
+			Boot();
+			UnityHost.RunSeconds(12);
+
+			bool? closed = null;
+			BRIBEVEL.Modules.Ads.Show(BRIBEVEL.Modules.Ads.Ad.Interstitial, "MissionSelect", c => closed = c);
+			UnityHost.RunFrames(2);
+			Raise(typeof(ChartboostSDK.Chartboost), "didClickInterstitial", ChartboostSDK.CBLocation.locationFromName("Default"));
+			UnityHost.RunSeconds(1);
+
+			Assert.True(closed);
+			Assert.False(BRIBEVEL.Modules.Ads.DisplayingAd);
+			Assert.Single(AnalyticsServer.Events, e => e.Name == "ads:view-close");
+		}
+
+		// A video the user closes before its reward settles the caller as not watched.
+		[Fact]
+		public void ASkippedInMobiVideoIsNotWatched()
+		{
+			foreach (string other in SdkStandIns.All.Where(s => s != "inmobi"))
+			{
+				SdkStandIns.FailLoads(other, true);
+			}
+			Boot();
+			UnityHost.RunSeconds(12);
+
+			SdkStandIns.SkipRewards(true);
+			Assert.False(ShowVideo());
+			Assert.Equal(1, Shown(AdKind.Rewarded, "inmobi"));
+		}
+
+		// The maker's network: a skipped cross-promo video rewards nothing, and a show error that comes after the waterfall
+		// asked it for a video it never showed is reported.
+		[Fact]
+		public void TheCrossPromoNetworkReportsSkipsAndShowErrors()
+		{
+			Boot();
+			UnityHost.RunSeconds(3);
+			BRIBEVEL.Modules.Ads.Show(BRIBEVEL.Modules.Ads.Ad.VideoCrosspromo, "Default"); // nothing cached: the cross-promo waterfall asks the network for its video
+			UnityHost.RunSeconds(1);
+			Raise(typeof(BRIBEVELAdNetMessageReceiver), "OnErrorEvent", BRIBEVELAdNetMessageReceiver.BRIBEVELAdNetErrorCode.ShowError, "Playback failed");
+			Assert.Contains(AnalyticsServer.Events, e => e.Name == "ads:view-error" && (string)e.Parameters["provider_placement"] == "xp_video");
+
+			bool? watched = null;
+			SdkStandIns.SkipRewards(true);
+			BRIBEVEL.Modules.Ads.Show(BRIBEVEL.Modules.Ads.Ad.VideoCrosspromo, "Default", w => watched = w);
+			UnityHost.RunSeconds(1);
+			Assert.Equal(1, Shown(AdKind.Rewarded, "adspot"));
+			Assert.False(watched);
+		}
+
+		// An AdMob video asked for again while the last one shows (remote config arrives) is offered once that one closes.
+		[Fact]
+		public void AVideoCachedWhileOneShowsIsOfferedWhenItCloses()
+		{
+			Boot();
+			UnityHost.RunSeconds(3);
+			SdkStandIns.ShowFrames = 10;
+			bool? watched = null;
+			App.Ads.ShowVideo(w => watched = w);
+			UnityHost.Step();
+			RemoteConfig.Initialize();
+			UnityHost.RunFrames(5);
+			SdkStandIns.LoadFrames = 60;
+
+			Assert.True(UnityHost.RunUntil(() => watched != null));
+			Assert.True(watched);
+			Assert.True(ShowVideo());
+			Assert.Equal(2, Shown(AdKind.Rewarded, "admob"));
+		}
+
+		// A banner a slow provider puts up after its timeout stays when the next provider times out too, and outranks it.
+		[Fact]
+		public void ALateBannerStaysWhenTheNextProviderTimesOut()
+		{
+			List<Dictionary<string, string>> banners = BRIBEVEL.Modules.AdsModule.AdsData.Config.networks.banners;
+			banners.Add(new Dictionary<string, string> { { "admob", "banner-a" } });
+			banners.Add(new Dictionary<string, string> { { "inmobi", "banner-b" } });
+			try
+			{
+				RemoteConfigServer.Set("BRIBEVELAds", "{\"bannersAllowFirstSession\":true,\"bannersCacheTimeout\":1}");
+				Boot();
+				UnityHost.RunSeconds(3);
+				SdkStandIns.LoadFrames = 90; // each banner answers half a second after its timeout
+
+				BRIBEVEL.Modules.Ads.LoadBanner("Home");
+				UnityHost.RunSeconds(4);
+
+				Assert.Equal(new[] { "banner-a", "banner-b" }, SdkStandIns.Shows.Where(s => s.Kind == AdKind.Banner).Select(s => s.Placement));
+				Assert.Equal(new[] { "banner-b" }, AnalyticsServer.Events.Where(e => e.Name == "ads:view-close").Select(e => (string)e.Parameters["provider_placement"]));
+			}
+			finally
+			{
+				banners.RemoveRange(banners.Count - 2, 2);
+			}
 		}
 
 		[Fact]

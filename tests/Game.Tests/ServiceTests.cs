@@ -75,6 +75,21 @@ namespace Game.Tests
 			Assert.InRange(layout.delayInSeconds, 3590, 3600);
 		}
 
+		// A push to another player carries the sender's name and the given parameters in its data.
+		[Fact]
+		public void ARemotePushCarriesItsSenderAndParameters()
+		{
+			Boot();
+			UnityHost.AndroidCalls.Clear();
+			Notifications.SendRemoteNotificationToUser("pilot-9", "Ace", "Race me", new Dictionary<string, string> { { "level", "3" } });
+
+			AndroidCall push = UnityHost.AndroidCalls.Single(c => c.Method == "SendPush");
+			Assert.Equal(new object[] { "pilot-9", "Race me" }, push.Args.Take(2));
+			Func<object, object> text = s => UnityHost.AndroidCalls.First(c => c.Method == ".ctor" && c.Target == s).Args[0];
+			var data = UnityHost.AndroidCalls.Where(c => c.Method == "put" && c.Target == push.Args[2]).ToDictionary(c => text(c.Args[0]), c => text(c.Args[1]));
+			Assert.Equal(new Dictionary<object, object> { { "level", "3" }, { "senderName", "Ace" } }, data);
+		}
+
 		[Fact]
 		public void J35_CrossPromotion()
 		{

@@ -234,10 +234,13 @@ namespace BRIBEVEL.Modules
                 }
                 // Cleared so a reward does not carry over to the next rewarded ad.
                 didReceiveReward = false;
-                videoAttrProvider[attrProvider] = null;
                 // Removing the entry makes HasVideoAvailable false, so the next CacheVideo
-                // requests a fresh ad.
-                videoAttrProvider.Remove(attrProvider);
+                // requests a fresh ad. An ad cached again while this one showed keeps its entry.
+                if (videoAttrProvider.ContainsKey(attrProvider) && videoAttrProvider[attrProvider] == vent)
+                {
+                    videoAttrProvider[attrProvider] = null;
+                    videoAttrProvider.Remove(attrProvider);
+                }
                 Ads.DidViewClose(Ads.Ad.Video, attrProvider, analyticsLocation);
             }
         }
@@ -338,9 +341,12 @@ namespace BRIBEVEL.Modules
             if (attrProvider != null)
             {
                 // The entry is removed before DidViewClose, so a re-cache made from inside that
-                // call keeps its new entry.
-                interstitialAttrProvider[attrProvider] = null;
-                interstitialAttrProvider.Remove(attrProvider);
+                // call keeps its new entry; so does one made while this ad showed.
+                if (interstitialAttrProvider.ContainsKey(attrProvider) && interstitialAttrProvider[attrProvider] == vent)
+                {
+                    interstitialAttrProvider[attrProvider] = null;
+                    interstitialAttrProvider.Remove(attrProvider);
+                }
                 Ads.DidViewClose(Ads.Ad.Interstitial, attrProvider, analyticsLocation);
             }
         }

@@ -119,7 +119,7 @@ namespace BRIBEVEL.Modules
         VideoController VideoController { get { if (videoController == null) { videoController = new VideoController(this, true, true); } return videoController; } set { videoController = value; } }
 
         VideoController videoCrosspromoController;
-        VideoController VideoCrosspromoController { get { if (videoCrosspromoController == null) { videoCrosspromoController = new VideoController(this, true, true); } return videoCrosspromoController; } set { videoCrosspromoController = value; } }
+        VideoController VideoCrosspromoController { get { if (videoCrosspromoController == null) { videoCrosspromoController = new VideoController(this, false, true); } return videoCrosspromoController; } set { videoCrosspromoController = value; } }
 
         #region INITIALIZATION
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]

@@ -91,9 +91,9 @@ namespace BRIBEVEL.Modules {
                     var videoEx = this.videoPlacements.Contains(_lastAttrProvider.Placement) ||
                                   this.crosspromoVideoPlacements.Contains(_lastAttrProvider.Placement);
                     if (interstitialEx) {
-                        Ads.DidViewError(Ads.Ad.Interstitial, _lastAttrProvider, interstitialAnalyticsLocations[_lastAttrProvider.Placement]);
+                        Ads.DidViewError(Ads.Ad.Interstitial, _lastAttrProvider, GetInterstitialAnalyticsLocation(_lastAttrProvider.Placement));
                     } else if (videoEx) {
-                        Ads.DidViewError(Ads.Ad.Video, _lastAttrProvider, videoAnalyticsLocations[_lastAttrProvider.Placement]);
+                        Ads.DidViewError(Ads.Ad.Video, _lastAttrProvider, GetVideoAnalyticsLocation(_lastAttrProvider.Placement));
                     }
                 }
             }
@@ -165,9 +165,12 @@ namespace BRIBEVEL.Modules {
         private void RegisterVideoEventHandlers(string placement) {
             BRIBEVELAdNetMessageReceiver.AddOnFinishEventListener(placement, (state) => {
                 var analyticsLocation = GetVideoAnalyticsLocation(placement);
-                // Reward is reported before close on every finish event; the state value is only
-                // logged.
-                Ads.DidViewReward(Ads.Ad.VideoCrosspromo, _lastAttrProvider, analyticsLocation);
+                // Reward, or no reward for a video not watched to its end, is reported before close.
+                if (state == BRIBEVELAdNetMessageReceiver.BRIBEVELAdNetFinishState.Completed) {
+                    Ads.DidViewReward(Ads.Ad.VideoCrosspromo, _lastAttrProvider, analyticsLocation);
+                } else {
+                    Ads.DidViewNoReward(Ads.Ad.VideoCrosspromo, _lastAttrProvider, analyticsLocation);
+                }
                 AdNetLog(string.Format("OnFinishEvent: {0}, placement: {1}, state: {2}", this, placement, state));
                 Ads.DidViewClose(Ads.Ad.VideoCrosspromo, _lastAttrProvider, analyticsLocation);
             });

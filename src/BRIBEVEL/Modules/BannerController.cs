@@ -386,13 +386,17 @@ namespace BRIBEVEL.Modules
 
         /// <summary>
         /// A timeout does not invalidate the slow provider. Its late callback still goes through
-        /// DidLoadFinish, and its executor entry stays non-null until then.
+        /// DidLoadFinish, and its executor entry stays non-null until then. A banner that such a
+        /// late callback has put up meanwhile stays, and the waterfall does not move on.
         /// </summary>
         private void DidLoadTimeout(AttributedProvider attrProvider, long elapsedTime)
         {
             AdsLogger.Log(Ads.Ad.Banner, "Banner timeout for " + attrProvider);
             AdsAnalytics.LogTimeout(attrProvider, elapsedTime);
-            TryToLoadNextBanner();
+            if (currentBannerAttrProvider == null)
+            {
+                TryToLoadNextBanner();
+            }
         }
 
         internal void DidViewError(AttributedProvider attrProvider, string analyticsLocation) 

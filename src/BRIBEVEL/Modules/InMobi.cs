@@ -97,6 +97,7 @@ namespace BRIBEVEL.Modules
             if (!_videosAvailable.ContainsKey(attrProvider.Placement) || _videosAvailable[attrProvider.Placement] == null)
             {
                 RewardedVideoAd video = new RewardedVideoAd(attrProvider.Placement);
+                bool rewarded = false;
 
                 video.OnAdLoadSucceeded += (a, b) =>
                 {
@@ -131,6 +132,12 @@ namespace BRIBEVEL.Modules
                 video.OnAdDismissed += (a, b) =>
                 {
                     string analyticsLocation = GetVideoAnalyticsLocation(attrProvider);
+                    // A video closed before its reward reports no reward.
+                    if (!rewarded)
+                    {
+                        Ads.DidViewNoReward(Ads.Ad.Video, attrProvider, analyticsLocation);
+                    }
+                    rewarded = false;
                     Ads.DidViewClose(Ads.Ad.Video, attrProvider, analyticsLocation);
                 }; 
 
@@ -145,6 +152,7 @@ namespace BRIBEVEL.Modules
            
                 video.OnAdRewardActionCompleted += (a, b) =>
                 {
+                    rewarded = true;
                     string analyticsLocation = GetVideoAnalyticsLocation(attrProvider);
                     Ads.DidViewReward(Ads.Ad.Video, attrProvider, analyticsLocation);
                 };
@@ -290,7 +298,7 @@ namespace BRIBEVEL.Modules
                 _bannerAvailable.DestroyAd();
             }
 
-             _bannerAvailable = new BannerAd(attrProvider.Placement, 320, 50, (int)position);
+             _bannerAvailable = new BannerAd(attrProvider.Placement, width, height, (int)position);
         
              // Banner handlers capture this call's analyticsLocation directly instead of reading
              // the map.

@@ -99,6 +99,14 @@ namespace BRIBEVEL.Modules
 #if UNITY_ANDROID
             if (Instance.notificationWrapper == null) return;
             Dictionary<string, object> generalData = new Dictionary<string, object>();
+            if (parameters != null)
+            {
+                foreach (KeyValuePair<string, string> parameter in parameters)
+                {
+                    generalData[parameter.Key] = parameter.Value;
+                }
+            }
+            generalData["senderName"] = senderName;
             Instance.notificationWrapper.CallStatic("SendPush", receiverId, message, AndroidUtils.HashMapFromDictionary(generalData));
 #endif
         }

@@ -271,7 +271,7 @@ namespace BRIBEVEL.Modules.AdsModule
         {
             lastInterstitialPlacementShown = placement;
             lastInterstitialAction = completed;
-            AdsAnalytics.LogAdEvent(AdsAnalytics.InterstitialEvent.Start, Id, placement);
+            AdsAnalytics.LogAdEvent(AdsAnalytics.InterstitialEvent.Start, _analyticsId, placement);
             ChartboostSDK.Chartboost.showInterstitial(_interstitialLocation);
         }
 

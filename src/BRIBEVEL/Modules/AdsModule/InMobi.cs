@@ -92,18 +92,22 @@ namespace BRIBEVEL.Modules.AdsModule
                 this.video.OnAdDismissed += delegate (object sender, EventArgs e)
                 {
                     AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.Close, Id, lastVideoPlacement);
+                    // A video closed before its reward settles the callback as not watched.
+                    if (lastVideoCallback != null) lastVideoCallback(false);
+                    lastVideoCallback = null;
                     RequestVideoAd();
                 };
                 this.video.OnAdDisplayFailed += delegate (object sender, EventArgs e)
                 {
                     AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.NotView, Id);
-                    // The video callback is never cleared, so later events from the same object
-                    // can call it again.
+                    // The video callback is never cleared here, so later events from the same
+                    // object can call it again.
                     if (lastVideoCallback != null) lastVideoCallback(false);
                 };
                 this.video.OnAdRewardActionCompleted += delegate (object sender, AdRewardActionCompletedEventArgs e)
                 {
                     if (lastVideoCallback != null) lastVideoCallback(true);
+                    lastVideoCallback = null;
                 };
             }
 

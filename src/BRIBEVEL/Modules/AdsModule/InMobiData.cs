@@ -11,6 +11,8 @@ namespace BRIBEVEL.Modules.AdsModule
         public class InMobiConfig
         {
             public string AccountId;
+            public string VideoId;
+            public string InterstitialId;
         }
 
         public InMobiConfig iOSConfig;
@@ -30,6 +32,9 @@ namespace BRIBEVEL.Modules.AdsModule
                 // InMobiConfig is a class, so the ref below writes any override into the cached
                 // config object.
                 InMobiData.InMobiConfig providerConfig = m_data.AndroidConfig;
+                #if UNITY_IOS
+                providerConfig = m_data.iOSConfig;
+                #endif
                 
                 LoadProviderConfig("inmobi", "accountId", ref providerConfig.AccountId);
                 return providerConfig;

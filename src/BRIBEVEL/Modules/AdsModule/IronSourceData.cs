@@ -20,6 +20,9 @@ namespace BRIBEVEL.Modules.AdsModule
                     m_data = Load<IronSourceData>();
                 }
                 var config = m_data.AndroidConfig;
+                #if UNITY_IOS
+                config = m_data.iOSConfig;
+                #endif
                 // Remote values override the local ones on every read. Because the config is a
                 // class, the overrides change the loaded object in place.
                 LoadProviderConfig("ironsource", "appId", ref config.AppId);

@@ -428,7 +428,7 @@ namespace BRIBEVEL.Modules.AdsModule
 			// PositionDict throws KeyNotFoundException for any position it does not list. Both
 			// dictionaries are written first, because the load, fail and click callbacks read
 			// them.
-			MoPubAndroid.CreateBanner(attrProvider.Placement, PositionDict[position]);
+			MoPubAndroid.CreateBanner(attrProvider.Placement, PositionDict[position], GetBannerType(width, height));
 		}
 
 		void IBanner.Close(AttributedProvider attrProvider)
