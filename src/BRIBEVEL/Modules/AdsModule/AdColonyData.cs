@@ -17,8 +17,8 @@ namespace BRIBEVEL.Modules.AdsModule
         static AdColonyData m_data;
 
         /// <summary>
-        /// Loads the asset once, but re-applies the remote appId on every read. Only the Android
-        /// config is used.
+        /// Loads the asset once, but re-applies the remote appId on every read. The config is the
+        /// one of the platform the game is built for.
         /// </summary>
         public static AdColonyConfig Config
         {
@@ -30,6 +30,9 @@ namespace BRIBEVEL.Modules.AdsModule
                 }
 
                 AdColonyConfig data = m_data.AndroidConfig;
+                #if UNITY_IOS
+                data = m_data.iOSConfig;
+                #endif
                 // A remote "appId" replaces the stored one in the loaded asset's config, so the
                 // change stays for later reads.
                 LoadProviderConfig("adcolony", "appId", ref data.AppId);

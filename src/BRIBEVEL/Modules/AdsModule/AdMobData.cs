@@ -31,6 +31,9 @@ namespace BRIBEVEL.Modules.AdsModule
                     m_data = ModuleData.Load<AdMobData>();
                 }
                 AdmobConfig config = m_data.AndroidConfig;
+                #if UNITY_IOS
+                config = m_data.iOSConfig;
+                #endif
                 LoadProviderConfig("admob", "appId", ref config.AppId);
                 return config;
             }

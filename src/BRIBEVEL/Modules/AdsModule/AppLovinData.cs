@@ -24,6 +24,9 @@ namespace BRIBEVEL.Modules.AdsModule
                     m_data = ModuleData.Load<AppLovinData>();
                 }
                 AppLovinConfig config = m_data.AndroidConfig;
+                #if UNITY_IOS
+                config = m_data.iOSConfig;
+                #endif
                 LoadProviderConfig("applovin", "appKey", ref config.AppKey);
                 return config;
             }

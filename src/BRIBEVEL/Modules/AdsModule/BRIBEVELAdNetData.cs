@@ -24,6 +24,9 @@ namespace BRIBEVEL.Modules.AdsModule
                     m_data = ModuleData.Load<BRIBEVELAdNetData>();
                 }
                 AdNetConfig config = m_data.AndroidConfig;
+                #if UNITY_IOS
+                config = m_data.iOSConfig;
+                #endif
                 LoadProviderConfig("adspot", "gameId", ref config.GameId);
                 return config;
             }
