@@ -31,6 +31,16 @@ namespace Game.Tests
 			((System.Delegate)sdk.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).DynamicInvoke(args);
 		}
 
+		// Boots the game with every SDK but the given one failing its loads.
+		private void BootWithOnly(string sdk)
+		{
+			foreach (string other in SdkStandIns.All.Where(s => s != sdk))
+			{
+				SdkStandIns.FailLoads(other, true);
+			}
+			Boot();
+		}
+
 		private static bool? ShowVideo()
 		{
 			bool? watched = null;
@@ -69,11 +79,7 @@ namespace Game.Tests
 		[InlineData("mopub", true)]
 		public void EveryLiveProviderServesWhenTheOnesBeforeItFail(string sdk, bool interstitials)
 		{
-			foreach (string other in SdkStandIns.All.Where(s => s != sdk))
-			{
-				SdkStandIns.FailLoads(other, true);
-			}
-			Boot();
+			BootWithOnly(sdk);
 
 			for (int i = 0; i < 2; i++)
 			{
@@ -95,11 +101,7 @@ namespace Game.Tests
 		[Fact]
 		public void AClickedChartboostInterstitialClosesOnce()
 		{
-			foreach (string other in SdkStandIns.All.Where(s => s != "chartboost"))
-			{
-				SdkStandIns.FailLoads(other, true);
-			}
-			Boot();
+			BootWithOnly("chartboost");
 			UnityHost.RunSeconds(12);
 
 			bool? closed = null;
@@ -117,11 +119,7 @@ namespace Game.Tests
 		[Fact]
 		public void ASkippedInMobiVideoIsNotWatched()
 		{
-			foreach (string other in SdkStandIns.All.Where(s => s != "inmobi"))
-			{
-				SdkStandIns.FailLoads(other, true);
-			}
-			Boot();
+			BootWithOnly("inmobi");
 			UnityHost.RunSeconds(12);
 
 			SdkStandIns.SkipRewards(true);
