@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using System;
 using System.Collections.Generic;
+using Framework;
 
 [RequireComponent(typeof(Aircraft))]
 public class Airplane : MonoBehaviour {
@@ -531,8 +532,8 @@ public class Airplane : MonoBehaviour {
             // spray emit 50 and each wheel effect emits 10. Ripples show only when r is below
             // 0.01, meaning almost stopped.
             float r = Aircraft.GetAirspeedKnots() / App.User.SelectedAirplane.CruiseSpeedEnd;
-            bool b = r < 0.01f;
-            _rippleEffect.emissionRate = b ? 1 : 0;
+            bool almostStopped = r < 0.01f;
+            _rippleEffect.emissionRate = almostStopped ? 1 : 0;
             // The volume is held within 0.3 to 0.7. These two lines must stay in this order,
             // because the second one raises the clamped value to the floor.
             _ridingOnWaterSFX.GetComponent<AudioSource>().volume = Mathf.Min(r, 0.7f);
@@ -545,7 +546,7 @@ public class Airplane : MonoBehaviour {
             _dropsSpray.emissionRate = (int)(r * 100);
             // Passes the almost-stopped condition on water to the trigger, which raises the water
             // landing achievement through OnAchievementTrigger.
-            _achievementTrigger.CheckCondition(b);
+            _achievementTrigger.CheckCondition(almostStopped);
         }
     }
 
@@ -809,7 +810,7 @@ public class Airplane : MonoBehaviour {
         if(_currentState == State.Crashed) {
             return;
         }
-        Framework.AudioSourceExtensions.PlayOneShot(GetComponent<AudioSource>(), _crashSound);
+        GetComponent<AudioSource>().PlayOneShot(_crashSound);
         if (_soundBarrierEffect != null) {
             _soundBarrierEffect.SetActive(false);
         }
@@ -1090,8 +1091,7 @@ public class Airplane : MonoBehaviour {
     public AirplaneSnapshot Snapshot() {
         // Stores pitch and yaw with roll set to 0. The altitude is measured fresh rather than
         // taken from the smoothed value.
-        AirplaneSnapshot snapshot = new AirplaneSnapshot(transform.position, new Vector3(transform.rotation.eulerAngles.x, transform.rotation.eulerAngles.y, 0), _rigidbody.velocity, _rigidbody.angularVelocity, _currentState, CalculateRelativeAltitude());
-        return snapshot;
+        return new AirplaneSnapshot(transform.position, new Vector3(transform.rotation.eulerAngles.x, transform.rotation.eulerAngles.y, 0), _rigidbody.velocity, _rigidbody.angularVelocity, _currentState, CalculateRelativeAltitude());
     }
 
     public void RestoreSnapshot(AirplaneSnapshot snapshot) {
@@ -1173,7 +1173,7 @@ public class Airplane : MonoBehaviour {
         float min = float.PositiveInfinity;
         var colliders = new List<Collider>();
         var nodes = new Queue<Transform>();
-        nodes.Enqueue(this.transform);
+        nodes.Enqueue(transform);
         while (nodes.Count != 0) {
             var node = nodes.Dequeue();
             var nodeCollider = node.GetComponent<Collider>();
@@ -1215,7 +1215,7 @@ public class Airplane : MonoBehaviour {
         float min = float.PositiveInfinity;
         var colliders = new List<Collider>();
         var nodes = new Queue<Transform>();
-        nodes.Enqueue(this.transform);
+        nodes.Enqueue(transform);
         while (nodes.Count != 0) {
             var node = nodes.Dequeue();
             var nodeCollider = node.GetComponent<Collider>();
