@@ -1365,9 +1365,9 @@ public class LevelController : MonoBehaviour {
 
 		if( started is FollowTargetMissionObjective )
 		{
-			FollowTargetMissionObjective obj = started as FollowTargetMissionObjective;
-			_airplaneTracker = new FollowAirplaneTracker (this._airplane.transform, obj.Target, obj.MinDistance, obj.MaxDistance,
-				obj.ToleranceNear, obj.ToleranceFar);
+			FollowTargetMissionObjective followObjective = started as FollowTargetMissionObjective;
+			_airplaneTracker = new FollowAirplaneTracker (_airplane.transform, followObjective.Target, followObjective.MinDistance, followObjective.MaxDistance,
+				followObjective.ToleranceNear, followObjective.ToleranceFar);
 			_hudScreen.SetTargetDistanceVisible(true);
 			_hudScreen.SetTargetFocusState(true);
 			UpdateDistanceTotarget();
@@ -1696,9 +1696,9 @@ public class LevelController : MonoBehaviour {
 		}
 	}
 
-	void ChangedRacePosition(int obj)
+	void ChangedRacePosition(int position)
 	{
-		_hudScreen.ChangePosition(obj);
+		_hudScreen.ChangePosition(position);
 	}
 
 	void ShowHud()
@@ -1849,8 +1849,8 @@ public class LevelController : MonoBehaviour {
 				// With an objective active, it must be a DropMissionObjective; the explicit cast
 				// throws for any other objective type. Without an objective, a single object is
 				// dropped.
-				DropMissionObjective o = (DropMissionObjective)_currentObjective;
-				_airplane.DropObject(o.NumberOfObjects, o.DropsInterval);
+				DropMissionObjective dropObjective = (DropMissionObjective)_currentObjective;
+				_airplane.DropObject(dropObjective.NumberOfObjects, dropObjective.DropsInterval);
 			}
 			else
 			{
