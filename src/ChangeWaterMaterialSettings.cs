@@ -13,7 +13,7 @@ public class ChangeWaterMaterialSettings : MonoBehaviour
         App.LevelLoaded += HandleLevelLoaded;
     }
 
-    void HandleLevelLoaded(string arg1, int arg2)
+    void HandleLevelLoaded(string name, int number)
     {
         // Unsubscribes first, so the materials are applied on the first level load only.
         App.LevelLoaded -= HandleLevelLoaded;
