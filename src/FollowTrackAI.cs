@@ -17,7 +17,7 @@ public class FollowTrackAI : MonoBehaviour {
 	[SerializeField]
 	private float _startDelayInput;
 
-	private int _betweenNodeCount;
+	private int _pointsPerSegment;
 
 	private Vector3[] _pathPoints;
 	private int _currentPathPoint;
@@ -60,9 +60,9 @@ public class FollowTrackAI : MonoBehaviour {
 		_controlPoints = _track.ControlPoints;
 		// Path points per control point segment, counting the node itself; e.g. 4 between-nodes
 		// gives 5.
-		_betweenNodeCount = _track.BetweenNodeCount + 1;
+		_pointsPerSegment = _track.BetweenNodeCount + 1;
 
-		_currentPathPoint = initialNode * _betweenNodeCount;
+		_currentPathPoint = initialNode * _pointsPerSegment;
 		if (!_currentPositionAsInitial) {
 			transform.position = _pathPoints [_currentPathPoint];
 		}
@@ -123,9 +123,9 @@ public class FollowTrackAI : MonoBehaviour {
 
 		// Integer division picks the control point; the remainder plus factor gives progress
 		// toward the next one.
-		int currentControlPointIndex = Mathf.FloorToInt ((_currentPathPoint / _betweenNodeCount));
-		float currentControlDepth = _currentPathPointFactor + (_currentPathPoint % _betweenNodeCount);
-		float currentControlPointLerpFactor = currentControlDepth / _betweenNodeCount;
+		int currentControlPointIndex = Mathf.FloorToInt ((_currentPathPoint / _pointsPerSegment));
+		float currentControlDepth = _currentPathPointFactor + (_currentPathPoint % _pointsPerSegment);
+		float currentControlPointLerpFactor = currentControlDepth / _pointsPerSegment;
 
 		// Bank angle and speed are only blended while a following control point exists.
 		if (currentControlPointIndex < _controlPoints.Length - 1) {
