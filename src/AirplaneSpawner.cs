@@ -7,7 +7,7 @@ public class AirplaneSpawner : MonoBehaviour
 {
 	public Airplane SpawnAirplane(AirplaneData data, Transform spawnPoint)
 	{
-		GameObject airplane = (GameObject)Instantiate(data.Airplane, spawnPoint.position, spawnPoint.rotation);
+		GameObject airplane = Instantiate(data.Airplane, spawnPoint.position, spawnPoint.rotation);
 		return airplane.GetComponent<Airplane>();
 	}
 

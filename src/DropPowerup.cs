@@ -72,18 +72,18 @@ public class DropPowerup : Powerup
         }
 
         // Keeps the prefab's own rotation rather than the anchor's.
-        GameObject obj = (GameObject)GameObject.Instantiate(dropObj.gameObject, _dropAnchor.position, dropObj.transform.rotation);
+        GameObject droppedGameObject = GameObject.Instantiate(dropObj.gameObject, _dropAnchor.position, dropObj.transform.rotation);
 
         if (dropObj.KeepAttached)
         {
-            obj.transform.parent = _dropAnchor;
+            droppedGameObject.transform.parent = _dropAnchor;
         }
             
         if (dropObj.KeepVelocity)
         {
             // Needs a Rigidbody on the drop prefab; copying the plane's speed keeps the dropped
             // object from seeming to stop in the air.
-            obj.GetComponent<Rigidbody>().velocity = _airplaneRigidBody.velocity;
+            droppedGameObject.GetComponent<Rigidbody>().velocity = _airplaneRigidBody.velocity;
         }
     }
 

@@ -372,7 +372,7 @@ namespace Framework {
 		}
 
 		private GameObject UnityInstantiate(GameObject original) {
-			var go = (GameObject)GameObject.Instantiate(original);
+			var go = GameObject.Instantiate(original);
 			if(_defaultParent != null) {
 				go.transform.parent = _defaultParent.transform;
 			}
@@ -384,7 +384,7 @@ namespace Framework {
 		}
 
 		private GameObject UnityInstantiate(GameObject original, Vector3 position, Quaternion rotation) {
-			var go = (GameObject)GameObject.Instantiate(original, position, rotation);
+			var go = GameObject.Instantiate(original, position, rotation);
 			if(_defaultParent != null) {
 				go.transform.parent = _defaultParent.transform;
 			}
@@ -614,9 +614,9 @@ namespace Framework {
 		}
 
 		private void RecursePoolables(GameObject go, GameObject original, System.Action<GameObject, Component[], GameObject> action) {
-			var pool = go.GetComponents(typeof(IPoolable));
-			if(pool.Length > 0) {
-				action(go, pool, original);
+			var poolables = go.GetComponents(typeof(IPoolable));
+			if(poolables.Length > 0) {
+				action(go, poolables, original);
 			}
 
             // Children are paired with the original's children by index. Instance children beyond
