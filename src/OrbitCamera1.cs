@@ -181,8 +181,7 @@ public class OrbitCamera1 : AircraftCamera
         x = eulerAngles.y;
         y = originalPos.y;
 
-        var targetRotation = eulerAngles;
-        _currentBank = targetRotation.z;
+        _currentBank = eulerAngles.z;
 
         Quaternion rotation = Quaternion.Euler(y, x, _currentBank);
         distance = Mathf.Clamp(distance, distanceMin, distanceMax);

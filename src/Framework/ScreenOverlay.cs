@@ -41,7 +41,7 @@ namespace Framework {
 
 		private void Update() {
 			// The overlay is drawn only while its alpha is not near zero.
-			this.guiTexture.enabled = !Mathf.Approximately(guiTexture.color.a, 0);
+			guiTexture.enabled = !Mathf.Approximately(guiTexture.color.a, 0);
 		}
 
 		public Color Color {
