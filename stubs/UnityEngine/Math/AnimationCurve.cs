@@ -1,4 +1,4 @@
-// Stand-in for Unity's AnimationCurve (UnityEngine), written for this project's .NET build.
+// Stand-in for Unity's AnimationCurve (UnityEngine).
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Bounds (UnityEngine), written for this project's .NET build.
+// Stand-in for Unity's Bounds (UnityEngine).
 using System;
 
 namespace UnityEngine

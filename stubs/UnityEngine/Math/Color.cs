@@ -1,4 +1,4 @@
-// Stand-in for Unity's Color (UnityEngine), written for this project's .NET build.
+// Stand-in for Unity's Color (UnityEngine).
 using System;
 
 namespace UnityEngine

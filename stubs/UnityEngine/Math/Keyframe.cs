@@ -1,4 +1,4 @@
-// Stand-in for Unity's Keyframe (UnityEngine), written for this project's .NET build.
+// Stand-in for Unity's Keyframe (UnityEngine).
 using System;
 
 namespace UnityEngine

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Quaternion (UnityEngine), written for this project's .NET build.
+// Stand-in for Unity's Quaternion (UnityEngine).
 using System;
 
 namespace UnityEngine

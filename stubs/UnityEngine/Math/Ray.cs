@@ -1,4 +1,4 @@
-// Stand-in for Unity's Ray (UnityEngine), written for this project's .NET build.
+// Stand-in for Unity's Ray (UnityEngine).
 using System;
 
 namespace UnityEngine

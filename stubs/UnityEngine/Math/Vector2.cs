@@ -1,4 +1,4 @@
-// Stand-in for Unity's Vector2 (UnityEngine), written for this project's .NET build.
+// Stand-in for Unity's Vector2 (UnityEngine).
 using System;
 
 namespace UnityEngine

@@ -1,4 +1,4 @@
-// Stand-in for Unity's WrapMode (UnityEngine), written for this project's .NET build.
+// Stand-in for Unity's WrapMode (UnityEngine).
 namespace UnityEngine
 {
     public enum WrapMode
