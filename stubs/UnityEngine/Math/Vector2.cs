@@ -136,7 +136,7 @@ namespace UnityEngine
         public static bool operator ==(Vector2 lhs, Vector2 rhs)
         {
             float dx = lhs.x - rhs.x, dy = lhs.y - rhs.y;
-            return dx * dx + dy * dy < 9.99999944E-11f;
+            return dx * dx + dy * dy < kEpsilon * kEpsilon;
         }
 
         public static bool operator !=(Vector2 lhs, Vector2 rhs) { return !(lhs == rhs); }

@@ -211,7 +211,7 @@ namespace UnityEngine
         public static bool operator ==(Vector3 lhs, Vector3 rhs)
         {
             float dx = lhs.x - rhs.x, dy = lhs.y - rhs.y, dz = lhs.z - rhs.z;
-            return dx * dx + dy * dy + dz * dz < 9.99999944E-11f;
+            return dx * dx + dy * dy + dz * dz < kEpsilon * kEpsilon;
         }
 
         public static bool operator !=(Vector3 lhs, Vector3 rhs) { return !(lhs == rhs); }
