@@ -191,16 +191,16 @@ namespace UnityEngine
 						Move(entries, a.Body, normal * (depth * 0.5f));
 						Move(entries, b.Body, normal * (-depth * 0.5f));
 					} else Move(entries, a.Body, normal * depth);
-					float approach = Vector3.Dot(relative, normal), j0 = 0f;
+					float approach = Vector3.Dot(relative, normal), impulse = 0f;
 					if (approach < 0f) {
 						float inverseA = 1f / a.Body.mass, inverseB = b.Dynamic ? 1f / b.Body.mass : 0f;
-						j0 = -approach / (inverseA + inverseB);
-						a.Body.velocity += normal * (j0 * inverseA);
-						if (b.Dynamic) b.Body.velocity -= normal * (j0 * inverseB);
+						impulse = -approach / (inverseA + inverseB);
+						a.Body.velocity += normal * (impulse * inverseA);
+						if (b.Dynamic) b.Body.velocity -= normal * (impulse * inverseB);
 					}
-					if (a.Collider is WheelCollider wa) wa.m_Force += j0 / step;
-					if (b.Collider is WheelCollider wb) wb.m_Force += j0 / step;
-					hits[Key(a.Collider, b.Collider)] = Oriented(new Contact { A = a.Collider, B = b.Collider, Point = point, Normal = normal, RelativeVelocity = -relative, Impulse = normal * j0, Separation = -depth });
+					if (a.Collider is WheelCollider wa) wa.m_Force += impulse / step;
+					if (b.Collider is WheelCollider wb) wb.m_Force += impulse / step;
+					hits[Key(a.Collider, b.Collider)] = Oriented(new Contact { A = a.Collider, B = b.Collider, Point = point, Normal = normal, RelativeVelocity = -relative, Impulse = normal * impulse, Separation = -depth });
 				}
 			}
 			return hits;
