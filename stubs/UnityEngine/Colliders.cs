@@ -99,15 +99,14 @@ namespace UnityEngine
 		public bool GetGroundHit(out WheelHit hit)
 		{
 			hit = new WheelHit();
-			if (!IsLive || !CastDown(out RaycastHit ray)) return false;
-			hit = new WheelHit { collider = ray.collider, point = ray.point, normal = ray.normal, force = m_Force };
+			if (!IsLive || !CastDown(out RaycastHit rayHit)) return false;
+			hit = new WheelHit { collider = rayHit.collider, point = rayHit.point, normal = rayHit.normal, force = m_Force };
 			return true;
 		}
 
 		private bool CastDown(out RaycastHit hit)
 		{
-			float scale = MaxScale;
-			return Physics.Cast(WorldCenter, -transform.up, (radius + suspensionDistance) * scale, Physics.DefaultRaycastLayers, false, attachedRigidbody, this, out hit);
+			return Physics.Cast(WorldCenter, -transform.up, (radius + suspensionDistance) * MaxScale, Physics.DefaultRaycastLayers, false, attachedRigidbody, this, out hit);
 		}
 
 		internal void Suspend(Rigidbody body, int wheelCount, float dt)
