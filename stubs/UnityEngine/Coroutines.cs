@@ -107,12 +107,12 @@ namespace UnityEngine
 					if (co.m_Stack.Count == 0) { Finish(co); return; }
 					continue;
 				}
-				object y = top.Current;
-				if (y is IEnumerator nested) { co.m_Stack.Push(nested); continue; }
-				if (y is Coroutine other && other.m_Done) continue;
-				co.m_Wait = y;
+				object yielded = top.Current;
+				if (yielded is IEnumerator nested) { co.m_Stack.Push(nested); continue; }
+				if (yielded is Coroutine other && other.m_Done) continue;
+				co.m_Wait = yielded;
 				co.m_Frame = Time.frameCount;
-				if (y is WaitForSeconds w) co.m_WaitUntil = Time.time + w.m_Seconds;
+				if (yielded is WaitForSeconds w) co.m_WaitUntil = Time.time + w.m_Seconds;
 				return;
 			}
 		}
