@@ -91,10 +91,10 @@ public class AirplaneSelectUIController : UIScreen
 
 	private void Awake()
 	{
-		_topbar = UnityEngine.Object.FindObjectOfType<TopBarController>();
+		_topbar = FindObjectOfType<TopBarController>();
 		_topbar.RegisterBack(TopBarBackPressed);
 		_topbar.EventMoreCoinsPressed += MoreCoinsPressed;
-		_screenController = UnityEngine.Object.FindObjectOfType<ScreenController>();
+		_screenController = FindObjectOfType<ScreenController>();
 		_buyButton.EventButtonPressed += BuyAirplane;
 		App.Store.ProductListReceived += OnProductListReceived;
 	}
@@ -124,46 +124,43 @@ public class AirplaneSelectUIController : UIScreen
 		}
 		// Config.Default has Enabled true.
 		bool enabled = RemoteConfigWrapper.GetIapPlanesFirstConfig(Config.Default).Enabled;
-		AirplaneData[] missionAirplanes = _mission.MissionAirplanes;
-		foreach (AirplaneData t in missionAirplanes)
+		foreach (AirplaneData airplane in _mission.MissionAirplanes)
 		{
 			// Removes any copy by UniqueId before inserting, so no airplane appears twice. If
 			// there is no copy, Remove gets null and removes nothing.
-			list.Remove(list.Find((AirplaneData x) => x.UniqueId == t.UniqueId));
-			list.Insert(0, t);
+			list.Remove(list.Find((AirplaneData x) => x.UniqueId == airplane.UniqueId));
+			list.Insert(0, airplane);
 		}
 		if (_mission.AirplanesRequired)
 		{
 			if (enabled)
 			{
-				missionAirplanes = _mission.MissionAirplanes;
-				foreach (AirplaneData t2 in missionAirplanes)
+				foreach (AirplaneData airplane in _mission.MissionAirplanes)
 				{
-					if (t2.IsIAP)
+					if (airplane.IsIAP)
 					{
-						list.Remove(list.Find((AirplaneData x) => x.UniqueId == t2.UniqueId));
-						list.Insert(0, t2);
+						list.Remove(list.Find((AirplaneData x) => x.UniqueId == airplane.UniqueId));
+						list.Insert(0, airplane);
 					}
 				}
 			}
 			else
 			{
-				missionAirplanes = _mission.MissionAirplanes;
-				foreach (AirplaneData t3 in missionAirplanes)
+				foreach (AirplaneData airplane in _mission.MissionAirplanes)
 				{
-					if (!t3.IsIAP)
+					if (!airplane.IsIAP)
 					{
-						list.Remove(list.Find((AirplaneData x) => x.UniqueId == t3.UniqueId));
-						list.Insert(0, t3);
+						list.Remove(list.Find((AirplaneData x) => x.UniqueId == airplane.UniqueId));
+						list.Insert(0, airplane);
 					}
 				}
 			}
 		}
-		AirplaneData airplaneData = list.Find((AirplaneData x) => x.UniqueId == App.User.SelectedAirplane.UniqueId);
-		if (airplaneData != null)
+		AirplaneData userAirplane = list.Find((AirplaneData x) => x.UniqueId == App.User.SelectedAirplane.UniqueId);
+		if (userAirplane != null)
 		{
-			list.Remove(airplaneData);
-			list.Insert(0, airplaneData);
+			list.Remove(userAirplane);
+			list.Insert(0, userAirplane);
 		}
 		BuildHorizontalList(list, ref pos);
 		_listAnchor.ResetPosition();
@@ -177,12 +174,11 @@ public class AirplaneSelectUIController : UIScreen
 		// Otherwise the first owned mission airplane is spawned. Every mission airplane was
 		// inserted above, so IndexOf finds it.
 		int index = 0;
-		AirplaneData[] missionAirplanes2 = _mission.MissionAirplanes;
-		foreach (AirplaneData airplaneData2 in missionAirplanes2)
+		foreach (AirplaneData airplane in _mission.MissionAirplanes)
 		{
-			if (App.User.Inventory[airplaneData2].Amount > 0)
+			if (App.User.Inventory[airplane].Amount > 0)
 			{
-				index = list.IndexOf(airplaneData2);
+				index = list.IndexOf(airplane);
 				break;
 			}
 		}
@@ -240,7 +236,7 @@ public class AirplaneSelectUIController : UIScreen
 	/// </summary>
 	private void SpawnAirplane(AirplaneData airplane)
 	{
-		UnityEngine.Object.Destroy(_instance);
+		Destroy(_instance);
 		_selected = airplane;
 		_airplaneDownloadStatus.SelectedAirplane = null;
 		HighlightSelected();
@@ -248,13 +244,13 @@ public class AirplaneSelectUIController : UIScreen
 		App.Bundles.EventFinishedRequest -= InstantiatePlane;
 		if (airplane.IsReady)
 		{
-			_instance = UnityEngine.Object.Instantiate(airplane.AirplaneHangar, _spawnPoint.position, _spawnPoint.rotation);
-			HangarAirplane component = _instance.GetComponent<HangarAirplane>();
-			_hangarCamera.DistanceMax = component.CameraDistanceMax;
-			_hangarCamera.DistanceMin = component.CameraDistanceMin;
-			_maxSpeedBar.value = component.MaxSpeed;
-			_handlingBar.value = component.Handling;
-			_weightBar.value = component.Weight;
+			_instance = Instantiate(airplane.AirplaneHangar, _spawnPoint.position, _spawnPoint.rotation);
+			HangarAirplane hangarAirplane = _instance.GetComponent<HangarAirplane>();
+			_hangarCamera.DistanceMax = hangarAirplane.CameraDistanceMax;
+			_hangarCamera.DistanceMin = hangarAirplane.CameraDistanceMin;
+			_maxSpeedBar.value = hangarAirplane.MaxSpeed;
+			_handlingBar.value = hangarAirplane.Handling;
+			_weightBar.value = hangarAirplane.Weight;
 			_seatsLabel.text = airplane.PassengersCapacity.ToString();
 			_infoWindow.SetActive(true);
 		}
@@ -278,9 +274,9 @@ public class AirplaneSelectUIController : UIScreen
 		{
 			return true;
 		}
-		string a = TrimString(bundle1);
-		string b = TrimString(bundle2);
-		if (a == bundle2 || b == bundle1)
+		string trimmed1 = TrimString(bundle1);
+		string trimmed2 = TrimString(bundle2);
+		if (trimmed1 == bundle2 || trimmed2 == bundle1)
 		{
 			return false;
 		}
@@ -320,13 +316,13 @@ public class AirplaneSelectUIController : UIScreen
 		Debug.Log("[BundleTest] Instantiating bundle: " + bundleName);
 		SetupBuyButton(_selected);
 		App.Bundles.EventFinishedRequest -= InstantiatePlane;
-		_instance = UnityEngine.Object.Instantiate(_selected.AirplaneHangar, _spawnPoint.position, _spawnPoint.rotation);
-		HangarAirplane component = _instance.GetComponent<HangarAirplane>();
-		_hangarCamera.DistanceMax = component.CameraDistanceMax;
-		_hangarCamera.DistanceMin = component.CameraDistanceMin;
-		_maxSpeedBar.value = component.MaxSpeed;
-		_handlingBar.value = component.Handling;
-		_weightBar.value = component.Weight;
+		_instance = Instantiate(_selected.AirplaneHangar, _spawnPoint.position, _spawnPoint.rotation);
+		HangarAirplane hangarAirplane = _instance.GetComponent<HangarAirplane>();
+		_hangarCamera.DistanceMax = hangarAirplane.CameraDistanceMax;
+		_hangarCamera.DistanceMin = hangarAirplane.CameraDistanceMin;
+		_maxSpeedBar.value = hangarAirplane.MaxSpeed;
+		_handlingBar.value = hangarAirplane.Handling;
+		_weightBar.value = hangarAirplane.Weight;
 		_seatsLabel.text = _selected.PassengersCapacity.ToString();
 		_infoWindow.SetActive(true);
 	}
@@ -337,8 +333,8 @@ public class AirplaneSelectUIController : UIScreen
 	/// </summary>
 	private void SetupBuyButton(AirplaneData airplane)
 	{
-		bool flag = !_mission.AirplanesRequired && airplane.SpecificMissionOnly;
-		bool flag2 = (!_mission.SupportsGlider && airplane.IsGlider) || (!_mission.SupportsSeaAirplanes && airplane.IsWater) || (!_mission.SupportsAmphibiusAirplanes && airplane.IsAmphibius);
+		bool specificMissionOnly = !_mission.AirplanesRequired && airplane.SpecificMissionOnly;
+		bool unsupportedType = (!_mission.SupportsGlider && airplane.IsGlider) || (!_mission.SupportsSeaAirplanes && airplane.IsWater) || (!_mission.SupportsAmphibiusAirplanes && airplane.IsAmphibius);
 		if (!airplane.IsReady)
 		{
 			_specificMissionsButton.SetActive(false);
@@ -347,27 +343,27 @@ public class AirplaneSelectUIController : UIScreen
 			_buyButton.gameObject.SetActive(false);
 			_lotteryPrizeButton.SetActive(false);
 		}
-		else if (flag || flag2)
+		else if (specificMissionOnly || unsupportedType)
 		{
 			_specificMissionsButton.SetActive(true);
 			_equippedButton.SetActive(false);
 			_equipButton.SetActive(false);
 			_buyButton.gameObject.SetActive(false);
 			_lotteryPrizeButton.SetActive(false);
-			if (flag2)
+			if (unsupportedType)
 			{
 				// Uses the mission at index 4 of each region. The first region whose mission
 				// supports this airplane type names the label. If none does, the label keeps its
 				// previous text.
-				foreach (RegionData item in App.User.Regions)
+				foreach (RegionData region in App.User.Regions)
 				{
-					MissionData missionData = item[4] as MissionData;
+					MissionData missionData = region[4] as MissionData;
 					if ((airplane.IsGlider && missionData.SupportsGlider) || (airplane.IsWater && missionData.SupportsSeaAirplanes) || (airplane.IsAmphibius && missionData.SupportsAmphibiusAirplanes))
 					{
-						UILabel componentInChildren = _specificMissionsButton.GetComponentInChildren<UILabel>();
-						if (componentInChildren != null)
+						UILabel label = _specificMissionsButton.GetComponentInChildren<UILabel>();
+						if (label != null)
 						{
-							componentInChildren.text = string.Format(Localization.Get("AirplaneSelectUnlocksOn"), item.Title);
+							label.text = string.Format(Localization.Get("AirplaneSelectUnlocksOn"), region.Title);
 						}
 						break;
 					}
@@ -396,8 +392,7 @@ public class AirplaneSelectUIController : UIScreen
 			_equippedButton.SetActive(false);
 			_equipButton.SetActive(false);
 			_buyButton.gameObject.SetActive(true);
-			StoreItem storeItem = airplane.StoreItem;
-			_buyButton.Setup(storeItem);
+			_buyButton.Setup(airplane.StoreItem);
 			_lotteryPrizeButton.SetActive(false);
 		}
 	}
@@ -413,7 +408,7 @@ public class AirplaneSelectUIController : UIScreen
 		{
 			// The purchase callback can arrive after this screen is destroyed; Unity's == reports
 			// a destroyed object as null.
-			if (!(this == null))
+			if (this != null)
 			{
 				switch (result)
 				{
@@ -466,11 +461,11 @@ public class AirplaneSelectUIController : UIScreen
 
 	private void NoCoinstTip()
 	{
-		int @int = PlayerPrefs.GetInt("NoCoinsTipCount", 0);
+		int tipCount = PlayerPrefs.GetInt("NoCoinsTipCount", 0);
 		// The count is persisted, so the tip is shown at most twice on this device.
-		if (@int < 2)
+		if (tipCount < 2)
 		{
-			PlayerPrefs.SetInt("NoCoinsTipCount", @int + 1);
+			PlayerPrefs.SetInt("NoCoinsTipCount", tipCount + 1);
 			PlayerPrefs.Save();
 			InfoPopupScreen screen = _screenController.GetScreen<InfoPopupScreen>();
 			screen.Setup(Localization.Get("PopupTitleInfo"), Localization.Get("PopupEarnCoins"), InfoPopupScreen.PopupButtonGotIt);
@@ -510,8 +505,8 @@ public class AirplaneSelectUIController : UIScreen
 	public void StartAutoScroll()
 	{
 		// The key defaults to 1, so auto-scroll runs until DisableAutoScroll stores 0.
-		bool flag = PlayerPrefs.GetInt(StartAutoScrollSaveKey, 1) == 1;
-		if (flag && _listAnchor.shouldMoveHorizontally)
+		bool autoScrollOn = PlayerPrefs.GetInt(StartAutoScrollSaveKey, 1) == 1;
+		if (autoScrollOn && _listAnchor.shouldMoveHorizontally)
 		{
 			_autoScrollTime = 0f;
 			_autoScrollInitial = 0f;
@@ -527,10 +522,10 @@ public class AirplaneSelectUIController : UIScreen
 
 	public void DisableAutoScroll()
 	{
-		bool flag = PlayerPrefs.GetInt(StartAutoScrollSaveKey, 1) == 1;
+		bool autoScrollOn = PlayerPrefs.GetInt(StartAutoScrollSaveKey, 1) == 1;
 		// Saved only once App.User.Regions.Top.Number is above 0. Before that, auto-scroll starts
 		// again on every visit.
-		if (flag && App.User.Regions.Top.Number > 0)
+		if (autoScrollOn && App.User.Regions.Top.Number > 0)
 		{
 			PlayerPrefs.SetInt(StartAutoScrollSaveKey, 0);
 			PlayerPrefs.Save();
@@ -547,34 +542,34 @@ public class AirplaneSelectUIController : UIScreen
 			{
 				continue;
 			}
-			GameObject gameObject = InstantiateListItem(ref pos, _listItem, _listAnchor.transform);
-			AirplaneButton component = gameObject.GetComponent<AirplaneButton>();
+			GameObject itemContainer = InstantiateListItem(ref pos, _listItem, _listAnchor.transform);
+			AirplaneButton button = itemContainer.GetComponent<AirplaneButton>();
 			if (item == _recommended)
 			{
-				component.Setup(item, true);
+				button.Setup(item, true);
 			}
 			else
 			{
-				component.Setup(item, false);
+				button.Setup(item, false);
 			}
-			component.EventAirplaneSelected += OnAirplaneSelected;
-			component.EventPress = OnPress;
+			button.EventAirplaneSelected += OnAirplaneSelected;
+			button.EventPress = OnPress;
 		}
 	}
 
 	private GameObject InstantiateListItem(ref float pos, GameObject item, Transform parent)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(item);
-		gameObject.SetActive(true);
-		gameObject.transform.parent = parent;
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localScale = Vector3.one;
+		GameObject itemContainer = Instantiate(item);
+		itemContainer.SetActive(true);
+		itemContainer.transform.parent = parent;
+		itemContainer.transform.localPosition = Vector3.zero;
+		itemContainer.transform.localScale = Vector3.one;
 		// Uses the collider width at scale 1. With a width of 200, items sit at 0, 200, 400 and so
 		// on.
-		float num = gameObject.GetComponent<BoxCollider2D>().size.x * gameObject.transform.localScale.x;
-		gameObject.transform.localPosition += new Vector3(pos, 0f, 0f);
-		pos += num;
-		return gameObject;
+		float width = itemContainer.GetComponent<BoxCollider2D>().size.x * itemContainer.transform.localScale.x;
+		itemContainer.transform.localPosition += new Vector3(pos, 0f, 0f);
+		pos += width;
+		return itemContainer;
 	}
 
 	/// <summary>
@@ -583,8 +578,7 @@ public class AirplaneSelectUIController : UIScreen
 	/// </summary>
 	private void RefreshItems()
 	{
-		AirplaneButton[] componentsInChildren = _listAnchor.GetComponentsInChildren<AirplaneButton>();
-		foreach (AirplaneButton airplaneButton in componentsInChildren)
+		foreach (AirplaneButton airplaneButton in _listAnchor.GetComponentsInChildren<AirplaneButton>())
 		{
 			airplaneButton.Refresh();
 		}
@@ -593,8 +587,7 @@ public class AirplaneSelectUIController : UIScreen
 
 	private void HighlightSelected()
 	{
-		AirplaneButton[] componentsInChildren = _listAnchor.GetComponentsInChildren<AirplaneButton>();
-		foreach (AirplaneButton airplaneButton in componentsInChildren)
+		foreach (AirplaneButton airplaneButton in _listAnchor.GetComponentsInChildren<AirplaneButton>())
 		{
 			airplaneButton.SetSelected(_selected);
 		}
