@@ -40,7 +40,7 @@ public class AirplaneDownloadStatus : MonoBehaviour
 		set
 		{
 			// Refreshes only on a real change; Update keeps polling anyway.
-			if (!(_selectedAirplane == value))
+			if (_selectedAirplane != value)
 			{
 				_selectedAirplane = value;
 				UpdateUI();
@@ -63,9 +63,9 @@ public class AirplaneDownloadStatus : MonoBehaviour
 		}
 		else if (_selectedAirplane.IsReady)
 		{
-			if (this.OnDownloadFinishEvent != null)
+			if (OnDownloadFinishEvent != null)
 			{
-				this.OnDownloadFinishEvent();
+				OnDownloadFinishEvent();
 			}
 			_root.gameObject.SetActive(false);
 			// Cleared after raising the event, so the next frame takes the null branch and does
@@ -104,31 +104,31 @@ public class AirplaneDownloadStatus : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Unit is chosen from the total b. Integer division drops remainders before the MB and GB
-	/// steps. For b = 300000 the result is "... / 293.0 KB"; for b = 1048576 it is "... / 1.0 MB".
+	/// Unit is chosen from the total. Integer division drops remainders before the MB and GB
+	/// steps. For a total of 300000 the result is "... / 293.0 KB"; for 1048576 it is "... / 1.0 MB".
 	/// </summary>
-	private string FormatBytes(long a, long b)
+	private string FormatBytes(long ready, long total)
 	{
-		if (a < 0 || b < 0)
+		if (ready < 0 || total < 0)
 		{
 			return string.Empty;
 		}
-		if (b < 512)
+		if (total < 512)
 		{
-			return string.Format("{0} / {1} B", a, b);
+			return string.Format("{0} / {1} B", ready, total);
 		}
-		if (b < 524288)
+		if (total < 524288)
 		{
-			return string.Format("{0:0.00} / {1:0.0} KB", (double)a / 1024.0, (double)b / 1024.0);
+			return string.Format("{0:0.00} / {1:0.0} KB", ready / 1024.0, total / 1024.0);
 		}
-		a /= 1024;
-		b /= 1024;
-		if (b < 524288)
+		ready /= 1024;
+		total /= 1024;
+		if (total < 524288)
 		{
-			return string.Format("{0:0.00} / {1:0.0} MB", (double)a / 1024.0, (double)b / 1024.0);
+			return string.Format("{0:0.00} / {1:0.0} MB", ready / 1024.0, total / 1024.0);
 		}
-		a /= 1024;
-		b /= 1024;
-		return string.Format("{0:0.00} / {1:0.00} GB", (double)a / 1024.0, (double)b / 1024.0);
+		ready /= 1024;
+		total /= 1024;
+		return string.Format("{0:0.00} / {1:0.00} GB", ready / 1024.0, total / 1024.0);
 	}
 }
