@@ -137,7 +137,7 @@ public class OneTimeOfferScreen : UIScreen
             {
                 Destroy(_plane3D);
             }
-            GameObject plane3D = _plane3D = Instantiate(plane.AirplaneHangar) as GameObject;
+            GameObject plane3D = _plane3D = Instantiate(plane.AirplaneHangar);
             if (plane3D == null)
             {
                 Exit();
@@ -189,23 +189,23 @@ public class OneTimeOfferScreen : UIScreen
     private Offer FindOffer(float discount)
     {
         int userCoins = App.User.SoftCurrency;
-        Offer off = null;
-        int minorPrice = Int32.MaxValue;
-        foreach (Offer of in _possibleOffers)
+        Offer best = null;
+        int smallestDiff = Int32.MaxValue;
+        foreach (Offer offer in _possibleOffers)
         {
-            if (App.User.Inventory.Contains(of.StoreItem.Item as AirplaneData))
+            if (App.User.Inventory.Contains(offer.StoreItem.Item as AirplaneData))
             {
                 continue;
             }
-            int discPrice = Mathf.RoundToInt(of.StoreItem.SoftCurrencyCost * (1f - discount));
+            int discPrice = Mathf.RoundToInt(offer.StoreItem.SoftCurrencyCost * (1f - discount));
             int diff = discPrice - userCoins;
-            if (diff > 0 && diff < _maxDiff && diff < minorPrice)
+            if (diff > 0 && diff < _maxDiff && diff < smallestDiff)
             {
-                minorPrice = diff;
-                off = of;
+                smallestDiff = diff;
+                best = offer;
             }
         }
-        return off;
+        return best;
     }
 
     public void ButtonPressed()
@@ -314,7 +314,7 @@ public class OneTimeOfferScreen : UIScreen
     }
 
     private ScreenController _screenController;
-    private OneTimeOfferScreen.Offer _selected;
+    private Offer _selected;
     private GameObject _plane3D;
     private float _discount;
     private TopBarController _topBarController;
