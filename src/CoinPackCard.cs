@@ -23,7 +23,7 @@ class CoinPackCard : MonoBehaviour
         _packName.text = _coinPacks.Name;
 
 
-        ProductInfo productInfo = App.Store.ProductInfo((SoftCurrencyStoreItem)_coinPacks.StoreItem);
+        ProductInfo productInfo = App.Store.ProductInfo(_coinPacks.StoreItem);
         if (productInfo != null)
         {
             // With no product info the card shows a localized label in place of a real price.

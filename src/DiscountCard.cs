@@ -85,7 +85,7 @@ public class DiscountCard : MonoBehaviour
         // An owned plane opens an info popup in place of a second purchase.
         if (_owned)
         {
-            InfoPopupScreen popup = UnityEngine.Object.FindObjectOfType<ScreenController>().GetScreen<InfoPopupScreen>();
+            InfoPopupScreen popup = FindObjectOfType<ScreenController>().GetScreen<InfoPopupScreen>();
             popup.Show();
             popup.Setup(Localization.Get("PopupTitleOwned"), Localization.Get("PopupAllPackItensOwned"),
                 InfoPopupScreen.PopupButtonOK);
@@ -130,7 +130,7 @@ public class DiscountCard : MonoBehaviour
 
     void Unregister()
     {
-        InfoPopupScreen popup = UnityEngine.Object.FindObjectOfType<ScreenController>().GetScreen<InfoPopupScreen>();
+        InfoPopupScreen popup = FindObjectOfType<ScreenController>().GetScreen<InfoPopupScreen>();
 
         popup.EventButtonPressed -= RealBuy;
         popup.EventCancelPressed -= Unregister;

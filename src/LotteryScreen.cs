@@ -111,7 +111,7 @@ public class LotteryScreen : UIScreen
 		int numCells = App.User.LotteryRewardsData.Distinct().Count();
 		// There is one cell per distinct prize. Ceil of half that count, minus one, is the list slot
 		// that stops on the line: 5 prizes give slot 2, 4 give slot 1, and 0 give -1, clamped to 0.
-		float numMiddleCells = (float) Mathf.Ceil(numCells / 2f);
+		float numMiddleCells = Mathf.Ceil(numCells / 2f);
 		_middleCellIndex = (int) numMiddleCells - 1;
 		_middleCellIndex = Mathf.Max(0, _middleCellIndex);
 		int i = 0;
@@ -123,7 +123,7 @@ public class LotteryScreen : UIScreen
         distinctPrizes.Shuffle();
 		foreach (var lotteryData in distinctPrizes)
 		{
-			var cell = Instantiate(_baseCell) as GameObject;
+			var cell = Instantiate(_baseCell);
 			cell.SetActive(true);
 			cell.GetComponent<LotteryCell>().Setup(lotteryData);
 			cell.transform.SetParent(_panel.transform);
@@ -139,9 +139,9 @@ public class LotteryScreen : UIScreen
 
 	void CreateResultCells(List<LotteryRewardData> lotteryPrizes)
 	{
-		_upperResultCell = Instantiate(_baseResultCell) as GameObject;
-		_middleResultCell = Instantiate(_baseResultCell) as GameObject;
-		_bottomResultCell = Instantiate(_baseResultCell) as GameObject;
+		_upperResultCell = Instantiate(_baseResultCell);
+		_middleResultCell = Instantiate(_baseResultCell);
+		_bottomResultCell = Instantiate(_baseResultCell);
 		_upperResultCell.SetActive(false);
 		_bottomResultCell.SetActive(false);
 		_middleResultCell.SetActive(false);

@@ -172,7 +172,7 @@ public class MissionSelectController : UIScreen {
 		RegionData region = App.User.Regions.Top;
         // The PlayerPrefs flag per region number makes the unlock feedback play only once per
         // region.
-        bool showUnlockFeedback = PlayerPrefs.GetInt("regionUnlocked" + (int)region.Number, 0) == 0;
+        bool showUnlockFeedback = PlayerPrefs.GetInt("regionUnlocked" + region.Number, 0) == 0;
 
         if (App.User.Regions.Top.Number == 0)
         {
@@ -199,7 +199,7 @@ public class MissionSelectController : UIScreen {
         }
 
         if (region.Number > 0 && region.IsUnlocked && showUnlockFeedback) {
-            PlayerPrefs.SetInt("regionUnlocked" + (int)region.Number, 1);
+            PlayerPrefs.SetInt("regionUnlocked" + region.Number, 1);
 
             Transform regionObject;
             if (regions.TryGetValue(region, out regionObject)) {
@@ -355,7 +355,7 @@ public class MissionSelectController : UIScreen {
 	/// e.g. width 600 at scale 1 puts the next item at 600.
 	/// </summary>
 	private GameObject InstantiateListItem(ref float pos, GameObject item, Transform parent) {
-		GameObject itemContainer = Instantiate(item) as GameObject;
+		GameObject itemContainer = Instantiate(item);
 		itemContainer.SetActive(true);
 		itemContainer.transform.parent = parent;
 		itemContainer.transform.localPosition = Vector3.zero;

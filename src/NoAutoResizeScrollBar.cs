@@ -6,7 +6,7 @@ using UnityEngine;
 public class NoAutoResizeScrollBar : UIScrollBar {
 	protected override void OnStart() {
 		base.OnStart();
-		if(mFG != null && mFG.GetComponent<Collider>() != null && mFG.gameObject != this.gameObject) {
+		if(mFG != null && mFG.GetComponent<Collider>() != null && mFG.gameObject != gameObject) {
 			UIEventListener listener = UIEventListener.Get(mFG.gameObject);
 			listener.onPress += OnPressForeground;
 			listener.onDrag += OnDragForeground;

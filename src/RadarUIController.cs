@@ -124,7 +124,7 @@ public class RadarUIController : MonoBehaviour
 
         foreach (var item in items)
         {
-            var go = Instantiate(_radarIcon, Vector3.zero, Quaternion.identity) as GameObject;
+            var go = Instantiate(_radarIcon, Vector3.zero, Quaternion.identity);
             go.transform.parent = _radarAnchor;
             go.transform.localPosition = Vector3.zero;
             go.SetActive(true);
