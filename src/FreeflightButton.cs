@@ -20,8 +20,7 @@ public class FreeflightButton : MonoBehaviour
         // Stays locked while the player's total stars are below the threshold; OnClick checks this
         // same lock group.
         _lockedGroup.SetActive(App.User.TotalStars() < starsNeeded);
-        int LoonCount = App.User.TotalLoons;
-        _ballonCountlabel.text = LoonCount.ToString();
+        _ballonCountlabel.text = App.User.TotalLoons.ToString();
     }
 
 

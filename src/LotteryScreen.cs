@@ -457,9 +457,9 @@ public class LotteryScreen : UIScreen
 
 	public void BackPressed()
 	{
-		var s = FindObjectOfType<ScreenController>().GetScreen<InfoPopupScreen>();
+		var popup = FindObjectOfType<ScreenController>().GetScreen<InfoPopupScreen>();
 		// While the popup is open, back presses are left to it.
-		if(s.IsActive())
+		if(popup.IsActive())
 		{
 			return;
 		}

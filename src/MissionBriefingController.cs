@@ -141,13 +141,11 @@ public class MissionBriefingController : UIScreen
 
     private bool CanShowVideoTab()
     {
-        bool a = true;
-
-        bool b = App.HasAskedForRating;
-        bool c = App.User.VideoRewardAvailable;
+        bool askedForRating = App.HasAskedForRating;
+        bool videoRewardAvailable = App.User.VideoRewardAvailable;
 
         // Shows the tab when the user has been asked for a rating or a video reward is available.
-        return (a && b) || c;
+        return askedForRating || videoRewardAvailable;
     }
 
     public void Accpet()

@@ -101,9 +101,9 @@ public class MissionButtonsListItem : MonoBehaviour
         // starts, directly with the first mission airplane. Other missions do nothing.
         if (App.User.Regions.Top.Number == 1 && !TipSystemManager.IsTipDone("LandMission"))
         {
-            int gameCounter = 10 * App.User.Regions.Selected.Number + App.User.Regions.SelectedLevel.Number;
+            int missionNumber = 10 * App.User.Regions.Selected.Number + App.User.Regions.SelectedLevel.Number;
             //enter level 1
-            if(gameCounter == 11)
+            if(missionNumber == 11)
             {
                 TipSystemManager.Hide("LandMission",0);
                 MusicContainer.StopMusic();

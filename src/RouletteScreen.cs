@@ -57,7 +57,7 @@ public class RouletteScreen : UIScreen
     int[] divisions = new int[] { 360, 34, 71, 107, 143, 178, 215, 250, 287, 322 };
 
     private int soundPointer;
-    private int i;
+    private int prizeIndex;
 
     bool _d40 = true;
 
@@ -122,7 +122,7 @@ public class RouletteScreen : UIScreen
             if (_roulette.transform.rotation.eulerAngles.z > (spots[0]))
                 if (_roulette.transform.rotation.eulerAngles.z < (spots[1]))
                 {
-                    i = 0;
+                    prizeIndex = 0;
                     // Zones one and three give false for _d40, zones two and four give true.
                     _d40 = false;
                     StartCoroutine("blink");
@@ -133,7 +133,7 @@ public class RouletteScreen : UIScreen
             if (_roulette.transform.rotation.eulerAngles.z > (spots[2]))
                 if (_roulette.transform.rotation.eulerAngles.z < (spots[3]))
                 {
-                    i = 1;
+                    prizeIndex = 1;
                     _d40 = true;
                     StartCoroutine("blink");
                     _spinning = 3;
@@ -142,7 +142,7 @@ public class RouletteScreen : UIScreen
             if (_roulette.transform.rotation.eulerAngles.z > (spots[4]))
                 if (_roulette.transform.rotation.eulerAngles.z < (spots[5]))
                 {
-                    i = 2;
+                    prizeIndex = 2;
                     _d40 = false;
                     StartCoroutine("blink");
                     _spinning = 3;
@@ -151,7 +151,7 @@ public class RouletteScreen : UIScreen
             if (_roulette.transform.rotation.eulerAngles.z > (spots[6]))
                 if (_roulette.transform.rotation.eulerAngles.z < (spots[7]))
                 {
-                    i = 3;
+                    prizeIndex = 3;
                     _d40 = true;
                     StartCoroutine("blink");
                     _spinning = 3;
@@ -192,22 +192,22 @@ public class RouletteScreen : UIScreen
     /// discount store with the result and hides this screen.
     /// </summary>
     IEnumerator blink() {
-        _roulettet[i].gameObject.SetActive(true);
+        _roulettet[prizeIndex].gameObject.SetActive(true);
         yield return new WaitForSeconds(0.3f);
-        _roulettet[i].gameObject.SetActive(false);
+        _roulettet[prizeIndex].gameObject.SetActive(false);
 
         yield return new WaitForSeconds(0.3f);
-        _roulettet[i].gameObject.SetActive(true);
+        _roulettet[prizeIndex].gameObject.SetActive(true);
         yield return new WaitForSeconds(0.3f);
-        _roulettet[i].gameObject.SetActive(false);
+        _roulettet[prizeIndex].gameObject.SetActive(false);
 
         yield return new WaitForSeconds(0.3f);
-        _roulettet[i].gameObject.SetActive(true);
+        _roulettet[prizeIndex].gameObject.SetActive(true);
         yield return new WaitForSeconds(0.3f);
-        _roulettet[i].gameObject.SetActive(false);
+        _roulettet[prizeIndex].gameObject.SetActive(false);
 
         yield return new WaitForSeconds(0.3f);
-        _roulettet[i].gameObject.SetActive(true);
+        _roulettet[prizeIndex].gameObject.SetActive(true);
         yield return new WaitForSeconds(0.3f);
         
         _rouletteDiscountStore.setDiscount(_d40);

@@ -205,9 +205,9 @@ namespace User
             {
                 // If the last level is completed, it is the top level. Otherwise the top level is
                 // the last unlocked one, or null if none is unlocked.
-                var firstLevel = _levels[_data.Levels.Last()];
-                if (firstLevel.IsCompleted)
-                    return firstLevel;
+                var lastLevel = _levels[_data.Levels.Last()];
+                if (lastLevel.IsCompleted)
+                    return lastLevel;
 
                 return UnlockedLevels.LastOrDefault();
             }
