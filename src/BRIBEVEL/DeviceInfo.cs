@@ -6,7 +6,7 @@ namespace BRIBEVEL
 	{
 		public static string Model { get; private set;}
 		public static string SystemVersion { get; private set;}
-		public static bool Smart { get; private set; }
+		public static bool IsRooted { get; private set; }
 
 		static DeviceInfo()
 		{
@@ -18,8 +18,7 @@ namespace BRIBEVEL
 				{
 					Model = javaClass.CallStatic<string>("getDeviceModel");
 					SystemVersion = javaClass.CallStatic<string>("getSystemVersion");
-					// Reads the "isRooted" result into Smart.
-					Smart = javaClass.CallStatic<bool>("isRooted");
+					IsRooted = javaClass.CallStatic<bool>("isRooted");
 				}
 			}
 		}
