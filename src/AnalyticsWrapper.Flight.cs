@@ -13,7 +13,7 @@ public static partial class AnalyticsWrapper
 		Log("freeflight:land", "spot", spot.name);
 	}
 
-	public static void StarMissionFreeFlight(FreeFlightObjective objective)
+	public static void StartMissionFreeFlight(FreeFlightObjective objective)
 	{
 		Log("freeflight:mission-start", "objective", objective.Description);
 	}

@@ -1577,7 +1577,7 @@ public class LevelController : MonoBehaviour {
 			_hudScreen.UpdatePassengerCounter(objective.ProgressPartial, objective.ProgressTotal);
 		}
 
-		AnalyticsWrapper.StarMissionFreeFlight(objective);
+		AnalyticsWrapper.StartMissionFreeFlight(objective);
 	}
 	
 	void OnLeaveSpot(MissionSpot spot)
