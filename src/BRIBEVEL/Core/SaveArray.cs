@@ -88,8 +88,8 @@ namespace BRIBEVEL.Core
 		/// </summary>
 		public void ReadBinary (BinaryReader reader, KeyStore keyStore)
 		{
-			var totalKeys = reader.ReadInt32 ();
-			for (var i = 0; i < totalKeys; i++) {
+			var totalItems = reader.ReadInt32 ();
+			for (var i = 0; i < totalItems; i++) {
 				var valueType = reader.ReadByte ();
 				var newValue = SaveValue.Instantiate (valueType);
 				var iBinarizable = newValue as IBinarizable;

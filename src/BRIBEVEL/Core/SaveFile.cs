@@ -27,7 +27,7 @@ namespace BRIBEVEL.Core
 
 		public void Delete()
 		{
-			File.Delete(this.FullPath);
+			File.Delete(FullPath);
 		}
 
 		public void Write(string secret, string content)

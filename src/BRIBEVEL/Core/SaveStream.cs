@@ -98,7 +98,7 @@ namespace BRIBEVEL.Core
 					temp = i;
 					for (int j = 8; j > 0; j--) {
 						if ((temp & 1) == 1) {
-							temp = (uint)((temp >> 1) ^ poly);
+							temp = (temp >> 1) ^ poly;
 						} else {
 							temp >>= 1;
 						}
