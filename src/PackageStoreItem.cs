@@ -17,8 +17,7 @@ public class PackageStoreItem : StoreItem
                 // Coin packs also apply their own store item once, so the coins get credited.
                 if (item.Item is InventoryCoinsPackData)
                 {
-                    var coinsPack = (item.Item as InventoryCoinsPackData);
-                    coinsPack.StoreItem.Apply(1);
+                    item.Item.StoreItem.Apply(1);
                 }
             }
 

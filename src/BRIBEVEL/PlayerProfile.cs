@@ -18,7 +18,7 @@ namespace BRIBEVEL
 
 			public PlayerInfo(string key)
 			{
-				this.Key = key;
+				Key = key;
 			}
 
 			public event Action Changed;
@@ -40,7 +40,7 @@ namespace BRIBEVEL
 					if (string.IsNullOrEmpty (value) || currentInfo == value)
 						return;
 					
-					this.currentInfo = value;
+					currentInfo = value;
 					PlayerPrefs.SetString (Key, value);
 					PlayerPrefs.Save ();
 					if (Changed != null) Changed ();

@@ -57,8 +57,7 @@ namespace BRIBEVEL.Core
         {
             get 
             {
-                var version = string.Empty;
-                return Data != null ? Data.AppVersion : version;
+                return Data != null ? Data.AppVersion : string.Empty;
             }
         }
     }
