@@ -88,7 +88,7 @@ namespace BRIBEVEL.Modules
         public static List<IProvider> RegisteredProviders
         {
             // Returns a new list on each access, so changing it does not affect registration.
-            get { return AutoCreateSingleton<Ads>.Instance.m_registeredProviders.Values.ToList(); }
+            get { return Instance.m_registeredProviders.Values.ToList(); }
         }
 
         ConfigDelegate config;
@@ -105,7 +105,7 @@ namespace BRIBEVEL.Modules
         /// RemoteConfig lookup, so values can change between two reads inside one method after a
         /// remote update.
         /// </summary>
-        public static AdsConfig Config { get { return AutoCreateSingleton<Ads>.Instance.config != null ? AutoCreateSingleton<Ads>.Instance.config() : RemoteConfig.Get<AdsConfig>("BRIBEVELAds", AdsModule.AdsData.Config); } }
+        public static AdsConfig Config { get { return Instance.config != null ? Instance.config() : RemoteConfig.Get<AdsConfig>("BRIBEVELAds", AdsModule.AdsData.Config); } }
         internal bool firstSession { get { return firstSessionDelegate != null ? firstSessionDelegate() : Analytics.IsFirstSession; } }
         BannerController BannerController { get { if (bannerController == null) { bannerController = new BannerController(this); } return bannerController; } set { bannerController = value; } }
 
@@ -182,12 +182,12 @@ namespace BRIBEVEL.Modules
                 // Reset runs only when a custom delegate is supplied. The automatic
                 // BeforeSceneLoad call passes nulls and keeps the existing state, but it still
                 // overwrites any delegates set earlier with null.
-                AutoCreateSingleton<Ads>.Instance.Reset();
+                Instance.Reset();
             }
-            AutoCreateSingleton<Ads>.Instance.config = config;
-            AutoCreateSingleton<Ads>.Instance.firstSessionDelegate = firstSessionDelegate;
+            Instance.config = config;
+            Instance.firstSessionDelegate = firstSessionDelegate;
 
-            AutoCreateSingleton<Ads>.Create();
+            Create();
         }
         #endregion
 
@@ -215,16 +215,16 @@ namespace BRIBEVEL.Modules
             switch (adType)
             {
                 case Ad.Video:
-                    AutoCreateSingleton<Ads>.Instance.TryToShowVideo(Ad.Video, AutoCreateSingleton<Ads>.Instance.VideoController, analyticsLocation, finalCompletedAction);
+                    Instance.TryToShowVideo(Ad.Video, Instance.VideoController, analyticsLocation, finalCompletedAction);
                     break;
                 case Ad.VideoCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.TryToShowVideo(Ad.VideoCrosspromo, AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController, analyticsLocation, finalCompletedAction);
+                    Instance.TryToShowVideo(Ad.VideoCrosspromo, Instance.VideoCrosspromoController, analyticsLocation, finalCompletedAction);
                     break;
                 case Ad.Interstitial:
-                    AutoCreateSingleton<Ads>.Instance.TryToShowInterstitial(Ad.Interstitial, AutoCreateSingleton<Ads>.Instance.InterstitialController, analyticsLocation, finalCompletedAction);
+                    Instance.TryToShowInterstitial(Ad.Interstitial, Instance.InterstitialController, analyticsLocation, finalCompletedAction);
                     break;
                 case Ad.InterstitialCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.TryToShowInterstitial(Ad.InterstitialCrosspromo, AutoCreateSingleton<Ads>.Instance.InterstitialCrosspromoController, analyticsLocation, finalCompletedAction);
+                    Instance.TryToShowInterstitial(Ad.InterstitialCrosspromo, Instance.InterstitialCrosspromoController, analyticsLocation, finalCompletedAction);
                     break;
             }
         }
@@ -237,28 +237,28 @@ namespace BRIBEVEL.Modules
             // The first provider registered under an id wins; later registrations with the same id
             // are ignored. Registration is also refused entirely while Config.enable is false, so
             // such providers never join any waterfall.
-            if (AutoCreateSingleton<Ads>.Instance.m_registeredProviders.ContainsKey(provider.Id))
+            if (Instance.m_registeredProviders.ContainsKey(provider.Id))
                 return;
 
             AdsLogger.Log("Registering " + provider.Id);
-            AutoCreateSingleton<Ads>.Instance.m_registeredProviders[provider.Id] = provider;
+            Instance.m_registeredProviders[provider.Id] = provider;
         }
 
         public static void SetAutoCache(bool enable)
         {
-            AutoCreateSingleton<Ads>.Instance.autoCacheEnabled = enable;
-            AdsLogger.Log("Auto cache is " + (AutoCreateSingleton<Ads>.Instance.autoCacheEnabled ? "enabled" : "disabled"));
+            Instance.autoCacheEnabled = enable;
+            AdsLogger.Log("Auto cache is " + (Instance.autoCacheEnabled ? "enabled" : "disabled"));
         }
 
         public static void SetActiveOneTimeAd(bool enable)
         {
-            AutoCreateSingleton<Ads>.Instance.oneTimeEnable = enable;
+            Instance.oneTimeEnable = enable;
         }
 
         internal static void InitializeProviders()
         {
-            AutoCreateSingleton<Ads>.Instance.SetupProvidersConfigs();
-            AutoCreateSingleton<Ads>.Instance.TriggerOneTimeAd();
+            Instance.SetupProvidersConfigs();
+            Instance.TriggerOneTimeAd();
         }
 
         #region Callbacks for providers
@@ -270,13 +270,13 @@ namespace BRIBEVEL.Modules
         {
             AdsLogger.Log(adType, "Did cache success.");
             OneTimeExecutor executor = null;
-            if (AutoCreateSingleton<Ads>.Instance.providerExecutors.ContainsKey(attrProvider))
+            if (Instance.providerExecutors.ContainsKey(attrProvider))
             {
-                executor = AutoCreateSingleton<Ads>.Instance.providerExecutors[attrProvider];
+                executor = Instance.providerExecutors[attrProvider];
             }
             // Consumes the cache timer, so a late callback that arrives after a timeout has
             // already moved on reports -1.
-            long elapsedTime = AutoCreateSingleton<Ads>.Instance.GetCacheRequestElapsedTime(attrProvider);
+            long elapsedTime = Instance.GetCacheRequestElapsedTime(attrProvider);
 
             switch (adType)
             {
@@ -285,16 +285,16 @@ namespace BRIBEVEL.Modules
                     // waterfall, so a banner cache callback is a provider contract violation.
                     throw new System.Exception("Banner has no cache flow");
                 case Ad.Interstitial:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialController.DidCacheSuccess(attrProvider, elapsedTime, executor);
+                    Instance.InterstitialController.DidCacheSuccess(attrProvider, elapsedTime, executor);
                     break;
                 case Ad.InterstitialCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialCrosspromoController.DidCacheSuccess(attrProvider, elapsedTime, executor);
+                    Instance.InterstitialCrosspromoController.DidCacheSuccess(attrProvider, elapsedTime, executor);
                     break;
                 case Ad.Video:
-                    AutoCreateSingleton<Ads>.Instance.VideoController.DidCacheSuccess(attrProvider, elapsedTime, executor);
+                    Instance.VideoController.DidCacheSuccess(attrProvider, elapsedTime, executor);
                     break;
                 case Ad.VideoCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController.DidCacheSuccess(attrProvider, elapsedTime, executor);
+                    Instance.VideoCrosspromoController.DidCacheSuccess(attrProvider, elapsedTime, executor);
                     break;
             }
         }
@@ -304,51 +304,51 @@ namespace BRIBEVEL.Modules
             AdsLogger.Log(adType, "Did cache fail.");
 
             OneTimeExecutor executor = null;
-            if (AutoCreateSingleton<Ads>.Instance.providerExecutors.ContainsKey(attrProvider))
+            if (Instance.providerExecutors.ContainsKey(attrProvider))
             {
-                executor = AutoCreateSingleton<Ads>.Instance.providerExecutors[attrProvider];
+                executor = Instance.providerExecutors[attrProvider];
             }
-            long elapsedTime = AutoCreateSingleton<Ads>.Instance.GetCacheRequestElapsedTime(attrProvider);
+            long elapsedTime = Instance.GetCacheRequestElapsedTime(attrProvider);
 
             switch (adType)
             {
                 case Ad.Banner:
                     throw new System.Exception("Banner has no cache flow");
                 case Ad.Interstitial:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialController.DidCacheFail(attrProvider, elapsedTime, executor);
+                    Instance.InterstitialController.DidCacheFail(attrProvider, elapsedTime, executor);
                     break;
                 case Ad.InterstitialCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialCrosspromoController.DidCacheFail(attrProvider, elapsedTime, executor);
+                    Instance.InterstitialCrosspromoController.DidCacheFail(attrProvider, elapsedTime, executor);
                     break;
                 case Ad.Video:
-                    AutoCreateSingleton<Ads>.Instance.VideoController.DidCacheFail(attrProvider, elapsedTime, executor);
+                    Instance.VideoController.DidCacheFail(attrProvider, elapsedTime, executor);
                     break;
                 case Ad.VideoCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController.DidCacheFail(attrProvider, elapsedTime, executor);
+                    Instance.VideoCrosspromoController.DidCacheFail(attrProvider, elapsedTime, executor);
                     break;
             }
         }
 
         internal static void DidViewError(Ad adType, AttributedProvider attrProvider, string analyticsLocation)
         {
-            long elapsedTime = AutoCreateSingleton<Ads>.Instance.GetViewRequestElapsedTime(attrProvider);
+            long elapsedTime = Instance.GetViewRequestElapsedTime(attrProvider);
 
             switch (adType)
             {
                 case Ad.Banner:
-                    AutoCreateSingleton<Ads>.Instance.BannerController.DidViewError(attrProvider, analyticsLocation);
+                    Instance.BannerController.DidViewError(attrProvider, analyticsLocation);
                     break;
                 case Ad.Interstitial:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialController.DidViewError(attrProvider, analyticsLocation, elapsedTime);
+                    Instance.InterstitialController.DidViewError(attrProvider, analyticsLocation, elapsedTime);
                     break;
                 case Ad.InterstitialCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialCrosspromoController.DidViewError(attrProvider, analyticsLocation, elapsedTime);
+                    Instance.InterstitialCrosspromoController.DidViewError(attrProvider, analyticsLocation, elapsedTime);
                     break;
                 case Ad.Video:
-                    AutoCreateSingleton<Ads>.Instance.VideoController.DidViewError(attrProvider, analyticsLocation, elapsedTime);
+                    Instance.VideoController.DidViewError(attrProvider, analyticsLocation, elapsedTime);
                     break;
                 case Ad.VideoCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController.DidViewError(attrProvider, analyticsLocation, elapsedTime);
+                    Instance.VideoCrosspromoController.DidViewError(attrProvider, analyticsLocation, elapsedTime);
                     break;
             }
         }
@@ -359,28 +359,28 @@ namespace BRIBEVEL.Modules
             // DidViewClose can report how long the ad was on screen.
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
-            AutoCreateSingleton<Ads>.Instance.viewStartTimers[attrProvider] = stopwatch;
+            Instance.viewStartTimers[attrProvider] = stopwatch;
 
             // The view-request timer is set by the controllers through SetViewRequestTimer.
             // Without it, the elapsed time is -1 and a warning is logged.
-            long elapsedTime = AutoCreateSingleton<Ads>.Instance.GetViewRequestElapsedTime(attrProvider);
+            long elapsedTime = Instance.GetViewRequestElapsedTime(attrProvider);
 
             switch (adType)
             {
                 case Ad.Banner:         
-                    AutoCreateSingleton<Ads>.Instance.BannerController.DidViewStart(attrProvider, analyticsLocation);
+                    Instance.BannerController.DidViewStart(attrProvider, analyticsLocation);
                     break;
                 case Ad.Interstitial:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialController.DidViewStart(attrProvider, analyticsLocation, elapsedTime);
+                    Instance.InterstitialController.DidViewStart(attrProvider, analyticsLocation, elapsedTime);
                     break;
                 case Ad.InterstitialCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialCrosspromoController.DidViewStart(attrProvider, analyticsLocation, elapsedTime);
+                    Instance.InterstitialCrosspromoController.DidViewStart(attrProvider, analyticsLocation, elapsedTime);
                     break;
                 case Ad.Video:
-                    AutoCreateSingleton<Ads>.Instance.VideoController.DidViewStart(attrProvider, analyticsLocation, elapsedTime);
+                    Instance.VideoController.DidViewStart(attrProvider, analyticsLocation, elapsedTime);
                     break;
                 case Ad.VideoCrosspromo:  
-                    AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController.DidViewStart(attrProvider, analyticsLocation, elapsedTime);
+                    Instance.VideoCrosspromoController.DidViewStart(attrProvider, analyticsLocation, elapsedTime);
                     break;
             }
         }
@@ -390,19 +390,19 @@ namespace BRIBEVEL.Modules
             switch (adType)
             {
                 case Ad.Banner:
-                    AutoCreateSingleton<Ads>.Instance.BannerController.DidViewClick(attrProvider, analyticsLocation);
+                    Instance.BannerController.DidViewClick(attrProvider, analyticsLocation);
                     break;
                 case Ad.Interstitial:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialController.DidViewClick(attrProvider, analyticsLocation);
+                    Instance.InterstitialController.DidViewClick(attrProvider, analyticsLocation);
                     break;
                 case Ad.InterstitialCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialCrosspromoController.DidViewClick(attrProvider, analyticsLocation);
+                    Instance.InterstitialCrosspromoController.DidViewClick(attrProvider, analyticsLocation);
                     break;
                 case Ad.Video:
-                    AutoCreateSingleton<Ads>.Instance.VideoController.DidViewClick(attrProvider, analyticsLocation);
+                    Instance.VideoController.DidViewClick(attrProvider, analyticsLocation);
                     break;
                 case Ad.VideoCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController.DidViewClick(attrProvider, analyticsLocation);
+                    Instance.VideoCrosspromoController.DidViewClick(attrProvider, analyticsLocation);
                     break;
             }
         }
@@ -411,7 +411,7 @@ namespace BRIBEVEL.Modules
         {
             // The duration passed to DidViewClose is measured from DidViewStart. Without an
             // earlier start callback it is -1.
-            long elapsedTime = AutoCreateSingleton<Ads>.Instance.GetViewStartElapsedTime(attrProvider);
+            long elapsedTime = Instance.GetViewStartElapsedTime(attrProvider);
 
             switch (adType)
             {
@@ -420,16 +420,16 @@ namespace BRIBEVEL.Modules
                     // for a banner is an error.
                     throw new System.Exception("Banner provider shouldn't call DidViewClose (already called by BannerController)");
                 case Ad.Interstitial:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialController.DidViewClose(attrProvider, analyticsLocation, elapsedTime);
+                    Instance.InterstitialController.DidViewClose(attrProvider, analyticsLocation, elapsedTime);
                     break;
                 case Ad.InterstitialCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialCrosspromoController.DidViewClose(attrProvider, analyticsLocation, elapsedTime);
+                    Instance.InterstitialCrosspromoController.DidViewClose(attrProvider, analyticsLocation, elapsedTime);
                     break;
                 case Ad.Video:
-                    AutoCreateSingleton<Ads>.Instance.VideoController.DidViewClose(attrProvider, analyticsLocation, elapsedTime);
+                    Instance.VideoController.DidViewClose(attrProvider, analyticsLocation, elapsedTime);
                     break;
                 case Ad.VideoCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController.DidViewClose(attrProvider, analyticsLocation, elapsedTime);
+                    Instance.VideoCrosspromoController.DidViewClose(attrProvider, analyticsLocation, elapsedTime);
                     break;
             }
         }
@@ -448,10 +448,10 @@ namespace BRIBEVEL.Modules
                 case Ad.InterstitialCrosspromo:
                     throw new System.Exception("Interstitial has no reward");
                 case Ad.Video:
-                    AutoCreateSingleton<Ads>.Instance.VideoController.DidViewReward(attrProvider, analyticsLocation);
+                    Instance.VideoController.DidViewReward(attrProvider, analyticsLocation);
                     break;
                 case Ad.VideoCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController.DidViewReward(attrProvider, analyticsLocation);
+                    Instance.VideoCrosspromoController.DidViewReward(attrProvider, analyticsLocation);
                     break;
             }
         }
@@ -466,10 +466,10 @@ namespace BRIBEVEL.Modules
                 case Ad.InterstitialCrosspromo:
                     throw new System.Exception("Interstitial has no reward");
                 case Ad.Video:
-                    AutoCreateSingleton<Ads>.Instance.VideoController.DidViewNoReward(attrProvider, analyticsLocation);
+                    Instance.VideoController.DidViewNoReward(attrProvider, analyticsLocation);
                     break;
                 case Ad.VideoCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController.DidViewNoReward(attrProvider, analyticsLocation);
+                    Instance.VideoCrosspromoController.DidViewNoReward(attrProvider, analyticsLocation);
                     break;
             }
         }
@@ -481,17 +481,17 @@ namespace BRIBEVEL.Modules
         /// </summary>
         public static void LoadBanner(string analyticsLocation, int width = 320, int height = 50)
         {
-            AutoCreateSingleton<Ads>.Instance.BannerController.LoadBanner(analyticsLocation, width, height);
+            Instance.BannerController.LoadBanner(analyticsLocation, width, height);
         }
 
         public static void StopLoadingBanner()
         {
-            AutoCreateSingleton<Ads>.Instance.BannerController.StopLoadingBanners();
+            Instance.BannerController.StopLoadingBanners();
         }
 
         public static bool ShowOneTimeAd()
         {
-            return AutoCreateSingleton<Ads>.Instance.TriggerOneTimeAd();
+            return Instance.TriggerOneTimeAd();
         }
 
         public static void LogAdOpportunityEvent(Ad adType, string analyticsLocation)
@@ -507,7 +507,7 @@ namespace BRIBEVEL.Modules
         {
             // When auto cache is off, nothing is cached, including the caching that follows a
             // failed show and the caching on return from background.
-            if (!AutoCreateSingleton<Ads>.Instance.autoCacheEnabled)
+            if (!Instance.autoCacheEnabled)
             {
                 AdsLogger.Log("Auto cache is disabled. Use Ads.SetAutoCache(true) to enable auto cache.");
                 return;
@@ -517,16 +517,16 @@ namespace BRIBEVEL.Modules
             switch (adType)
             {
                 case Ad.Interstitial:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialController.ResetWaterfall();
+                    Instance.InterstitialController.ResetWaterfall();
                     break;
                 case Ad.Video:
-                    AutoCreateSingleton<Ads>.Instance.VideoController.ResetWaterfall();
+                    Instance.VideoController.ResetWaterfall();
                     break;
                 case Ad.InterstitialCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialCrosspromoController.ResetWaterfall();
+                    Instance.InterstitialCrosspromoController.ResetWaterfall();
                     break;
                 case Ad.VideoCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController.ResetWaterfall();
+                    Instance.VideoCrosspromoController.ResetWaterfall();
                     break;
             }
 
@@ -685,19 +685,19 @@ namespace BRIBEVEL.Modules
             switch (adType)
             {
                 case Ad.Interstitial:
-                    attrProvider = AutoCreateSingleton<Ads>.Instance.InterstitialController.GetNextInterstitial();
+                    attrProvider = Instance.InterstitialController.GetNextInterstitial();
                     timeout = Config.interstitialsCacheTimeout;
                     break;
                 case Ad.Video:
-                    attrProvider = AutoCreateSingleton<Ads>.Instance.VideoController.GetNextVideo();
+                    attrProvider = Instance.VideoController.GetNextVideo();
                     timeout = Config.videosCacheTimeout;
                     break;
                 case Ad.InterstitialCrosspromo:
-                    attrProvider = AutoCreateSingleton<Ads>.Instance.InterstitialCrosspromoController.GetNextInterstitial();
+                    attrProvider = Instance.InterstitialCrosspromoController.GetNextInterstitial();
                     timeout = Config.interstitialsCacheTimeout;
                     break;
                 case Ad.VideoCrosspromo:
-                    attrProvider = AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController.GetNextVideo();
+                    attrProvider = Instance.VideoCrosspromoController.GetNextVideo();
                     timeout = Config.videosCacheTimeout;
                     break;
             }
@@ -713,17 +713,17 @@ namespace BRIBEVEL.Modules
             // The provider is initialized lazily, just before its first cache request, and again
             // whenever remote config changed, because its placement lists come from the current
             // config.
-            AutoCreateSingleton<Ads>.Instance.InitializeProvider(attrProvider, remoteConfigChanged);
+            Instance.InitializeProvider(attrProvider, remoteConfigChanged);
 
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
             // Starts the cache timer before Cache is called, so the elapsed time includes the
             // provider's own work. GetCacheRequestElapsedTime reads and removes it, which means
             // each request is timed once; a second callback for the same provider reports -1.
-            AutoCreateSingleton<Ads>.Instance.cacheRequestTimers[attrProvider] = stopwatch;
+            Instance.cacheRequestTimers[attrProvider] = stopwatch;
 
             // One time executor that calls TryToCacheNextAd if the provider didn't respond within the timeout
-            OneTimeExecutor executor = new OneTimeExecutor(AutoCreateSingleton<Ads>.Instance).ExecutorWithDelay(
+            OneTimeExecutor executor = new OneTimeExecutor(Instance).ExecutorWithDelay(
                 () =>
                 {
                     AdsLogger.LogFormat(adType, "Ads: {0} timeout for {1}", adType, attrProvider);
@@ -742,16 +742,16 @@ namespace BRIBEVEL.Modules
             switch (adType)
             {
                 case Ad.Interstitial:
-                    cacheResult = AutoCreateSingleton<Ads>.Instance.InterstitialController.Cache(attrProvider);
+                    cacheResult = Instance.InterstitialController.Cache(attrProvider);
                     break;
                 case Ad.Video:
-                    cacheResult = AutoCreateSingleton<Ads>.Instance.VideoController.Cache(attrProvider);
+                    cacheResult = Instance.VideoController.Cache(attrProvider);
                     break;
                 case Ad.InterstitialCrosspromo:
-                    cacheResult = AutoCreateSingleton<Ads>.Instance.InterstitialCrosspromoController.Cache(attrProvider);
+                    cacheResult = Instance.InterstitialCrosspromoController.Cache(attrProvider);
                     break;
                 case Ad.VideoCrosspromo:
-                    cacheResult = AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController.Cache(attrProvider);
+                    cacheResult = Instance.VideoCrosspromoController.Cache(attrProvider);
                     break;
             }
 
@@ -775,7 +775,7 @@ namespace BRIBEVEL.Modules
             // The executor is stored only after the cache call returns, so a provider that calls
             // DidCacheSuccess or DidCacheFail synchronously inside Cache gets the executor from
             // the previous request for this provider, or null if there was none.
-            AutoCreateSingleton<Ads>.Instance.providerExecutors[attrProvider] = executor;
+            Instance.providerExecutors[attrProvider] = executor;
         }
 
         internal void InitializeProvider(AttributedProvider attrProvider, bool remoteConfigChanged = false)
@@ -904,12 +904,12 @@ namespace BRIBEVEL.Modules
         long GetCacheRequestElapsedTime(AttributedProvider attrProvider)
         {
             long elapsedTime = -1L;
-            if (AutoCreateSingleton<Ads>.Instance.cacheRequestTimers.ContainsKey(attrProvider))
+            if (Instance.cacheRequestTimers.ContainsKey(attrProvider))
             {
-                Stopwatch stopwatch = AutoCreateSingleton<Ads>.Instance.cacheRequestTimers[attrProvider];
+                Stopwatch stopwatch = Instance.cacheRequestTimers[attrProvider];
                 elapsedTime = stopwatch.ElapsedMilliseconds;
                 stopwatch.Stop();
-                AutoCreateSingleton<Ads>.Instance.cacheRequestTimers.Remove(attrProvider);
+                Instance.cacheRequestTimers.Remove(attrProvider);
             }
             else
             {
@@ -921,12 +921,12 @@ namespace BRIBEVEL.Modules
         long GetViewRequestElapsedTime(AttributedProvider attrProvider)
         {
             long elapsedTime = -1L;
-            if (AutoCreateSingleton<Ads>.Instance.viewRequestTimers.ContainsKey(attrProvider))
+            if (Instance.viewRequestTimers.ContainsKey(attrProvider))
             {
-                Stopwatch stopwatch = AutoCreateSingleton<Ads>.Instance.viewRequestTimers[attrProvider];
+                Stopwatch stopwatch = Instance.viewRequestTimers[attrProvider];
                 elapsedTime = stopwatch.ElapsedMilliseconds;
                 stopwatch.Stop();
-                AutoCreateSingleton<Ads>.Instance.viewRequestTimers.Remove(attrProvider);
+                Instance.viewRequestTimers.Remove(attrProvider);
             }
             else
             {
@@ -938,12 +938,12 @@ namespace BRIBEVEL.Modules
         internal long GetViewStartElapsedTime(AttributedProvider attrProvider)
         {
             long elapsedTime = -1L;
-            if (AutoCreateSingleton<Ads>.Instance.viewStartTimers.ContainsKey(attrProvider))
+            if (Instance.viewStartTimers.ContainsKey(attrProvider))
             {
-                Stopwatch stopwatch = AutoCreateSingleton<Ads>.Instance.viewStartTimers[attrProvider];
+                Stopwatch stopwatch = Instance.viewStartTimers[attrProvider];
                 elapsedTime = stopwatch.ElapsedMilliseconds;
                 stopwatch.Stop();
-                AutoCreateSingleton<Ads>.Instance.viewStartTimers.Remove(attrProvider);
+                Instance.viewStartTimers.Remove(attrProvider);
             }
             else
             {
