@@ -156,14 +156,13 @@ namespace BRIBEVEL.Modules
         }
 
         /// <summary>
-        /// Despite its name, the parameter is Unity's hasFocus flag, so caching happens when focus
-        /// is regained. DisplayingAd prevents restarting the waterfalls while an ad's own overlay
-        /// is taking focus.
+        /// Caching happens when focus is regained. DisplayingAd prevents restarting the waterfalls
+        /// while an ad's own overlay is taking focus.
         /// </summary>
-        void OnApplicationFocus(bool pauseStatus)
+        void OnApplicationFocus(bool hasFocus)
         {
-            AdsLogger.LogFormat("pauseStatus={0} DisplayingAd={1}", pauseStatus, DisplayingAd);
-            if (pauseStatus && !DisplayingAd)
+            AdsLogger.LogFormat("pauseStatus={0} DisplayingAd={1}", hasFocus, DisplayingAd);
+            if (hasFocus && !DisplayingAd)
             {
                 AdsLogger.Log("Caching ads when coming back from background");
                 CacheAd(Ads.Ad.Interstitial);
