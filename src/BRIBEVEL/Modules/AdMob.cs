@@ -166,8 +166,8 @@ namespace BRIBEVEL.Modules
             AdsLogger.Log("HandleRewardedAdLoaded event received");
             // Each rewarded callback maps back to its provider through the ad's placement. An ad
             // whose placement was never cached is logged but not reported.
-            var vent = (RewardedAd)sender;
-            var placement = vent.Placement;
+            var rewardedAd = (RewardedAd)sender;
+            var placement = rewardedAd.Placement;
             var attrProvider = GetVideoAttrProviderByPlacement(placement);
             if (attrProvider != null)
             {
@@ -178,8 +178,8 @@ namespace BRIBEVEL.Modules
         void HandleRewardedAdFailedToLoad(object sender, AdErrorEventArgs args)
         {
             AdsLogger.Log("HandleRewardedAdFailedToLoad event received with message: " + args.Message);
-            var vent = (RewardedAd)sender;
-            var placement = vent.Placement;
+            var rewardedAd = (RewardedAd)sender;
+            var placement = rewardedAd.Placement;
             var attrProvider = GetVideoAttrProviderByPlacement(placement);
             if (attrProvider != null)
             {
@@ -190,8 +190,8 @@ namespace BRIBEVEL.Modules
         void HandleRewardedAdOpening(object sender, EventArgs args)
         {
             AdsLogger.Log("HandleRewardedAdOpening event received");
-            var vent = (RewardedAd)sender;
-            var placement = vent.Placement;
+            var rewardedAd = (RewardedAd)sender;
+            var placement = rewardedAd.Placement;
             var attrProvider = GetVideoAttrProviderByPlacement(placement);
             var analyticsLocation = GetVideoAnalyticsLocation(placement);
             if (attrProvider != null)
@@ -203,8 +203,8 @@ namespace BRIBEVEL.Modules
         void HandleRewardedAdFailedToShow(object sender, AdErrorEventArgs args)
         {
             AdsLogger.Log("HandleRewardedAdFailedToShow event received with message: " + args.Message);
-            var vent = (RewardedAd)sender;
-            var placement = vent.Placement;
+            var rewardedAd = (RewardedAd)sender;
+            var placement = rewardedAd.Placement;
             var attrProvider = GetVideoAttrProviderByPlacement(placement);
             var analyticsLocation = GetVideoAnalyticsLocation(placement);
             if (attrProvider != null)
@@ -216,8 +216,8 @@ namespace BRIBEVEL.Modules
         void HandleRewardedAdClosed(object sender, EventArgs args)
         {
             AdsLogger.Log("HandleRewardedAdClosed event received");
-            var vent = (RewardedAd)sender;
-            var placement = vent.Placement;
+            var rewardedAd = (RewardedAd)sender;
+            var placement = rewardedAd.Placement;
             var attrProvider = GetVideoAttrProviderByPlacement(placement);
             var analyticsLocation = GetVideoAnalyticsLocation(placement);
             if (attrProvider != null)
@@ -236,7 +236,7 @@ namespace BRIBEVEL.Modules
                 didReceiveReward = false;
                 // Removing the entry makes HasVideoAvailable false, so the next CacheVideo
                 // requests a fresh ad. An ad cached again while this one showed keeps its entry.
-                if (videoAttrProvider.ContainsKey(attrProvider) && videoAttrProvider[attrProvider] == vent)
+                if (videoAttrProvider.ContainsKey(attrProvider) && videoAttrProvider[attrProvider] == rewardedAd)
                 {
                     videoAttrProvider[attrProvider] = null;
                     videoAttrProvider.Remove(attrProvider);
@@ -295,8 +295,8 @@ namespace BRIBEVEL.Modules
         void HandleOnAdLoaded(object sender, EventArgs args)
         {
             AdsLogger.Log("HandleAdLoaded event received");
-            var vent = (InterstitialAd)sender;
-            var placement = vent.Placement;
+            var interstitial = (InterstitialAd)sender;
+            var placement = interstitial.Placement;
             var attrProvider = GetInterstitialAttrProviderByPlacement(placement);
             if (attrProvider != null)
             {
@@ -307,8 +307,8 @@ namespace BRIBEVEL.Modules
         void HandleOnAdFailedToLoad(object sender, AdFailedToLoadEventArgs args)
         {
             AdsLogger.Log("HandleFailedToReceiveAd event received with message: " + args.Message);
-            var vent = (InterstitialAd)sender;
-            var placement = vent.Placement;
+            var interstitial = (InterstitialAd)sender;
+            var placement = interstitial.Placement;
             var attrProvider = GetInterstitialAttrProviderByPlacement(placement);
             if (attrProvider != null)
             {
@@ -318,8 +318,8 @@ namespace BRIBEVEL.Modules
 
         void HandleOnAdOpened(object sender, EventArgs args)
         {
-            var vent = (InterstitialAd)sender;
-            var placement = vent.Placement;
+            var interstitial = (InterstitialAd)sender;
+            var placement = interstitial.Placement;
             var attrProvider = GetInterstitialAttrProviderByPlacement(placement);
             var analyticsLocation = GetInterstitialAnalyticsLocation(placement);
             AdsLogger.Log("HandleAdOpened event received placement: " + placement);
@@ -331,18 +331,18 @@ namespace BRIBEVEL.Modules
 
         void HandleOnAdClosed(object sender, EventArgs args)
         {
-            var vent = (InterstitialAd)sender;
-            var placement = vent.Placement;
+            var interstitial = (InterstitialAd)sender;
+            var placement = interstitial.Placement;
             var attrProvider = GetInterstitialAttrProviderByPlacement(placement);
             var analyticsLocation = GetInterstitialAnalyticsLocation(placement);
             // The ad is destroyed on every close, even when its placement maps to no provider.
-            vent.Destroy();
+            interstitial.Destroy();
             AdsLogger.Log("HandleAdClosed event received placement: " + placement);
             if (attrProvider != null)
             {
                 // The entry is removed before DidViewClose, so a re-cache made from inside that
                 // call keeps its new entry; so does one made while this ad showed.
-                if (interstitialAttrProvider.ContainsKey(attrProvider) && interstitialAttrProvider[attrProvider] == vent)
+                if (interstitialAttrProvider.ContainsKey(attrProvider) && interstitialAttrProvider[attrProvider] == interstitial)
                 {
                     interstitialAttrProvider[attrProvider] = null;
                     interstitialAttrProvider.Remove(attrProvider);
@@ -353,8 +353,8 @@ namespace BRIBEVEL.Modules
 
         void HandleOnAdLeavingApplication(object sender, EventArgs args)
         {
-            var vent = (InterstitialAd)sender;
-            var placement = vent.Placement;
+            var interstitial = (InterstitialAd)sender;
+            var placement = interstitial.Placement;
             var attrProvider = GetInterstitialAttrProviderByPlacement(placement);
             var analyticsLocation = GetInterstitialAnalyticsLocation(placement);
             AdsLogger.Log("HandleAdLeavingApplication event received placement: " + placement);
@@ -415,8 +415,8 @@ namespace BRIBEVEL.Modules
         /// </summary>
         void HandleOnBannerLoaded(object sender, EventArgs args)
         {
-            var vent = (BannerView)sender;
-            var placement = vent.Placement;
+            var bannerView = (BannerView)sender;
+            var placement = bannerView.Placement;
             var attrProvider = GetBannerAttrProviderByPlacement(placement);
             var analyticsLocation = GetBannerAnalyticsLocation(placement);
             AdsLogger.Log("[Admob] Loaded banner with placement: " + placement);
@@ -432,8 +432,8 @@ namespace BRIBEVEL.Modules
         /// </summary>
         void HandleOnBannerFailedToLoad(object sender, EventArgs args)
         {
-            var vent = (BannerView)sender;
-            var placement = vent.Placement;
+            var bannerView = (BannerView)sender;
+            var placement = bannerView.Placement;
             var attrProvider = GetBannerAttrProviderByPlacement(placement);
             var analyticsLocation = GetBannerAnalyticsLocation(placement);
             AdsLogger.Log("[Admob] Failed banner with placement: " + placement);
@@ -446,8 +446,8 @@ namespace BRIBEVEL.Modules
 
         void HandleOnBannerLeavingApplication(object sender, EventArgs args)
         {
-            var vent = (BannerView)sender;
-            var placement = vent.Placement;
+            var bannerView = (BannerView)sender;
+            var placement = bannerView.Placement;
             var attrProvider = GetBannerAttrProviderByPlacement(placement);
             var analyticsLocation = GetBannerAnalyticsLocation(placement);
 
