@@ -44,9 +44,7 @@ namespace BRIBEVEL.Modules
             {
                 return;
             }
-            var GameObject = new GameObject();
-
-            var AppLovinCallbackReceiver = GameObject.AddComponent<AppLovinCallbackReceiver>();
+            new GameObject().AddComponent<AppLovinCallbackReceiver>();
 
             // Clearing the delegate before subscribing keeps exactly one handler attached, so each
             // event is not reported twice.
@@ -94,7 +92,7 @@ namespace BRIBEVEL.Modules
         {
             // Overwrites the provider used by load callbacks. If two interstitial preloads
             // overlap, both results are reported against the later one.
-            this.interstitialProvider = attrProvider;
+            interstitialProvider = attrProvider;
             AppLovin.PreloadInterstitial(attrProvider.Placement);
         }
 
@@ -122,7 +120,7 @@ namespace BRIBEVEL.Modules
         }
         void IVideo.CacheVideo(AttributedProvider attrProvider)
         {
-            this.videoProvider = attrProvider;
+            videoProvider = attrProvider;
             AppLovin.LoadRewardedInterstitial(attrProvider.Placement);
         }
 
