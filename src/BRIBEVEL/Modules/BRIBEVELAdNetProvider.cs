@@ -47,10 +47,10 @@ namespace BRIBEVEL.Modules {
             AdNetLog($"BRIBEVELAdNet.Initialize: {this} game id: {BRIBEVELAdNetData.Config.GameId}");
             // All four keys must be present, since the dictionary indexer throws
             // KeyNotFoundException for a missing one.
-            this.interstitialPlacements = allPlacements["regular_interstitials"].ToArray();
-            this.videoPlacements = allPlacements["regular_videos"].ToArray();
-            this.crosspromoInterstitialPlacements = allPlacements["crosspromo_interstitials"].ToArray();
-            this.crosspromoVideoPlacements = allPlacements["crosspromo_videos"].ToArray();
+            interstitialPlacements = allPlacements[Ads.RegularInterstitialsKey].ToArray();
+            videoPlacements = allPlacements[Ads.RegularVideosKey].ToArray();
+            crosspromoInterstitialPlacements = allPlacements[Ads.CrosspromoInterstitialsKey].ToArray();
+            crosspromoVideoPlacements = allPlacements[Ads.CrosspromoVideosKey].ToArray();
 
             // Listeners are attached before BRIBEVELAdNet.Initialize is called, so events raised
             // after initialization already have a listener.
@@ -86,13 +86,13 @@ namespace BRIBEVEL.Modules {
             if (_lastAttrProvider != null) {
                 AdNetLog(string.Format("OnErrorEvent message: {0} placement: {1}", message, _lastAttrProvider.Placement));
                 if (code == BRIBEVELAdNetMessageReceiver.BRIBEVELAdNetErrorCode.ShowError) {
-                    var interstitialEx = this.interstitialPlacements.Contains(_lastAttrProvider.Placement) ||
-                                         this.crosspromoInterstitialPlacements.Contains(_lastAttrProvider.Placement);
-                    var videoEx = this.videoPlacements.Contains(_lastAttrProvider.Placement) ||
-                                  this.crosspromoVideoPlacements.Contains(_lastAttrProvider.Placement);
-                    if (interstitialEx) {
+                    var isInterstitial = interstitialPlacements.Contains(_lastAttrProvider.Placement) ||
+                                         crosspromoInterstitialPlacements.Contains(_lastAttrProvider.Placement);
+                    var isVideo = videoPlacements.Contains(_lastAttrProvider.Placement) ||
+                                  crosspromoVideoPlacements.Contains(_lastAttrProvider.Placement);
+                    if (isInterstitial) {
                         Ads.DidViewError(Ads.Ad.Interstitial, _lastAttrProvider, GetInterstitialAnalyticsLocation(_lastAttrProvider.Placement));
-                    } else if (videoEx) {
+                    } else if (isVideo) {
                         Ads.DidViewError(Ads.Ad.Video, _lastAttrProvider, GetVideoAnalyticsLocation(_lastAttrProvider.Placement));
                     }
                 }
