@@ -49,7 +49,7 @@ namespace BRIBEVEL.Modules
         public void Initialize(Dictionary<string, List<string>> allPlacements)
         {
             // Throws KeyNotFoundException when allPlacements has no "regular_videos" entry.
-            _zoneIds = allPlacements["regular_videos"].ToArray();
+            _zoneIds = allPlacements[Ads.RegularVideosKey].ToArray();
             string appId = AdColonyData.Config.AppId;
             if (string.IsNullOrEmpty(appId) || _zoneIds.Length == 0)
             {

@@ -89,10 +89,10 @@ namespace BRIBEVEL.Modules
         /// </summary>
         void IProvider.Initialize(Dictionary<string, List<string>> allPlacements)
         {
-            videoPlacements = allPlacements["regular_videos"];
-            interstitialPlacements = allPlacements["regular_interstitials"];
-            videoCrosspromoPlacements = allPlacements["crosspromo_videos"];
-            interstitialCrosspromoPlacements = allPlacements["crosspromo_interstitials"];
+            videoPlacements = allPlacements[Ads.RegularVideosKey];
+            interstitialPlacements = allPlacements[Ads.RegularInterstitialsKey];
+            videoCrosspromoPlacements = allPlacements[Ads.CrosspromoVideosKey];
+            interstitialCrosspromoPlacements = allPlacements[Ads.CrosspromoInterstitialsKey];
             
             // Credentials are pushed into CBSettings before the SDK component is found or created.
             ChartboostData.Initialize();

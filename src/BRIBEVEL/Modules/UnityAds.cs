@@ -57,9 +57,9 @@ namespace BRIBEVEL.Modules {
         public void Initialize(Dictionary<string, List<string>> allPlacements) {
             // The lists are assigned by reference from allPlacements, and a missing key throws
             // KeyNotFoundException.
-            bannerPlacements = allPlacements["regular_banners"];
-            interstitialPlacements = allPlacements["regular_interstitials"];
-            videoPlacements = allPlacements["regular_videos"];
+            bannerPlacements = allPlacements[Ads.RegularBannersKey];
+            interstitialPlacements = allPlacements[Ads.RegularInterstitialsKey];
+            videoPlacements = allPlacements[Ads.RegularVideosKey];
 
             const bool testMode = false;
             var key = UnityAdsData.Config.GameId;

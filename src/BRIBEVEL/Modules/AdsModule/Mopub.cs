@@ -56,9 +56,9 @@ namespace BRIBEVEL.Modules.AdsModule
 			
 			// All three keys must be present or the indexer throws KeyNotFoundException. Empty
 			// lists are accepted.
-			_interstitialPlacements = allPlacements["regular_interstitials"].ToArray();
-			_videoPlacements = allPlacements["regular_videos"].ToArray();
-			_bannerPlacements = allPlacements["regular_banners"].ToArray();
+			_interstitialPlacements = allPlacements[Ads.RegularInterstitialsKey].ToArray();
+			_videoPlacements = allPlacements[Ads.RegularVideosKey].ToArray();
+			_bannerPlacements = allPlacements[Ads.RegularBannersKey].ToArray();
 			
 			MoPubBase.LogLevel logLevel = MoPubBase.LogLevel.MPLogLevelDebug;
 			string adUnitId = string.Empty;
