@@ -332,9 +332,9 @@ namespace BRIBEVEL.Modules
         }
 
         /// <summary>
-        /// The int argument is not used. Completion only marks the impression as rewarded.
+        /// The reward amount is not used. Completion only marks the impression as rewarded.
         /// </summary>
-        void OnCompleteRewardedVideo(ChartboostSDK.CBLocation location, int arg2)
+        void OnCompleteRewardedVideo(ChartboostSDK.CBLocation location, int reward)
         {
             string strLocation = location.ToString();
 

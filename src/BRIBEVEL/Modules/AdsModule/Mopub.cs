@@ -346,8 +346,8 @@ namespace BRIBEVEL.Modules.AdsModule
 		/// Called when are ad response has failed to load
 		/// </summary>
 		/// <param name="placement">Ad unit identifier.</param>
-		/// <param name="errorCore">Error message.</param>
-		private void OnInterstitialFailedEvent(string placement, string errorCore)
+		/// <param name="errorMessage">Error message.</param>
+		private void OnInterstitialFailedEvent(string placement, string errorMessage)
 		{
 			AdsLogger.Log("[MoPub] Did interstitial cache failed");
 			// A failed load is marked not ready, so a later CacheInterstitial call will request
