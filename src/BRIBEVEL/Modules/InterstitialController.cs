@@ -295,7 +295,7 @@ namespace BRIBEVEL.Modules
         {
             AdsAnalytics.LogViewClose(attrProvider, analyticsLocation, viewDuration);
             TriggerCompletedAction(GetAction(attrProvider), true);
-            // Do cache interstitial if possible, otherwise try cache video
+            // Do cache interstitial if possible
             Ads.CacheAd(attrProvider.ProviderInfo.AdType, remoteConfigChanged: false);
         }
 

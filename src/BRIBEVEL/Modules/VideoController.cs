@@ -53,7 +53,7 @@ namespace BRIBEVEL.Modules
                 return Ads.CacheState.InvalidProvider;
             }
 
-            if (!HasVideoSupport((attrProvider)))
+            if (!HasVideoSupport(attrProvider))
             {
                 return Ads.CacheState.InvalidProvider;
             }
