@@ -127,7 +127,7 @@ namespace BRIBEVEL.Modules.AdsModule
 
         void OnClosed(global::AdColony.InterstitialAd interstitialAd)
         {
-            AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.Close, this.Id);
+            AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.Close, Id);
             CacheVideo();
         }
 
@@ -135,19 +135,19 @@ namespace BRIBEVEL.Modules.AdsModule
         /// A failed reward requests a new ad at once, while a successful one waits for OnClosed to
         /// do it; both report the outcome to the caller.
         /// </summary>
-        void OnRewardGranted(string s, bool success, string arg3, int arg4)
+        void OnRewardGranted(string zoneId, bool success, string name, int amount)
         {
             if (success)
             {
-                AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.View, this.Id, _videoPlacement);
+                AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.View, Id, _videoPlacement);
             }
             else
             {
-                AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.NotView, this.Id, _videoPlacement);
+                AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.NotView, Id, _videoPlacement);
                 CacheVideo();
             }
 
-            this.VideoCompleted(success);
+            VideoCompleted(success);
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace BRIBEVEL.Modules.AdsModule
         {
             if (Application.isEditor) return;
             video = null;
-            AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.Request, this.Id);
+            AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.Request, Id);
             global::AdColony.Ads.RequestInterstitialAd(zoneId);
         }
 

@@ -54,7 +54,7 @@ namespace BRIBEVEL.Modules.AdsModule
         {
             get
             {
-                return this.Id;
+                return Id;
             }
         }
 
@@ -79,10 +79,10 @@ namespace BRIBEVEL.Modules.AdsModule
 
                 // Reuses a Chartboost component already in the scene, so a second SDK object is
                 // never made.
-                var ch = UnityEngine.Object.FindObjectOfType<ChartboostSDK.Chartboost>();
-                if (ch == null)
+                var chartboostSDK = UnityEngine.Object.FindObjectOfType<ChartboostSDK.Chartboost>();
+                if (chartboostSDK == null)
                 {
-                    ch = new GameObject("Chartboost").AddComponent<ChartboostSDK.Chartboost>();
+                    chartboostSDK = new GameObject("Chartboost").AddComponent<ChartboostSDK.Chartboost>();
                 }
 
                 ChartboostSDK.Chartboost.didDismissInterstitial += OnDidDismissInterstitialEvent;
@@ -132,7 +132,7 @@ namespace BRIBEVEL.Modules.AdsModule
         /// <summary>
         /// A completed video both ends the caller's wait and recaches the same location.
         /// </summary>
-        void OnCompleteRewardedVideo(CBLocation location, int arg2)
+        void OnCompleteRewardedVideo(CBLocation location, int reward)
         {
             videoEvent(location, AdsAnalytics.VideoEvent.View, m_lastVideoPlacementShown);
             RequestVideoCache(location);

@@ -43,7 +43,7 @@ namespace BRIBEVEL.Modules.AdsModule
         /// </summary>
         void IVideo.Show(string placement, Action<bool> completed)
         {
-            if (this.video == null)
+            if (video == null)
             {
                 if (completed != null) completed(false);
                 return;
@@ -51,45 +51,45 @@ namespace BRIBEVEL.Modules.AdsModule
 
             lastVideoPlacement = placement;
             lastVideoCallback = completed;
-            this.video.Show();
+            video.Show();
         }
 
         bool IVideo.IsReady()
         {
             if (Application.isEditor) return false;
-            return this.video != null && this.video.isReady();
+            return video != null && video.isReady();
         }
 
         void RequestVideoAd()
         {
             // Handlers are attached only when the object is first built; building it again would
             // double every log and callback.
-            if (this.video == null)
+            if (video == null)
             {
                 var videoId = InMobiData.Config.VideoId;
-                this.video = new RewardedVideoAd(videoId);
-                this.video.OnAdLoadSucceeded += delegate (object sender, EventArgs e)
+                video = new RewardedVideoAd(videoId);
+                video.OnAdLoadSucceeded += delegate (object sender, EventArgs e)
                 {
                     AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.Cache, Id);
                 };
-                this.video.OnAdLoadFailed += delegate (object sender, AdLoadFailedEventArgs e)
+                video.OnAdLoadFailed += delegate (object sender, AdLoadFailedEventArgs e)
                 {
                     AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.Fail, Id);
                 };
 
-                this.video.OnAdWillDisplay += delegate (object sender, EventArgs e)
+                video.OnAdWillDisplay += delegate (object sender, EventArgs e)
                 {
                     AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.Start, Id);
                 };
-                this.video.OnUserLeftApplication += delegate (object sender, EventArgs e)
+                video.OnUserLeftApplication += delegate (object sender, EventArgs e)
                 {
                     AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.Click, Id, lastVideoPlacement);
                 };
-                this.video.OnAdDisplayed += delegate (object sender, EventArgs e)
+                video.OnAdDisplayed += delegate (object sender, EventArgs e)
                 {
                     AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.View, Id, lastVideoPlacement);
                 };
-                this.video.OnAdDismissed += delegate (object sender, EventArgs e)
+                video.OnAdDismissed += delegate (object sender, EventArgs e)
                 {
                     AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.Close, Id, lastVideoPlacement);
                     // A video closed before its reward settles the callback as not watched.
@@ -97,14 +97,14 @@ namespace BRIBEVEL.Modules.AdsModule
                     lastVideoCallback = null;
                     RequestVideoAd();
                 };
-                this.video.OnAdDisplayFailed += delegate (object sender, EventArgs e)
+                video.OnAdDisplayFailed += delegate (object sender, EventArgs e)
                 {
                     AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.NotView, Id);
                     // The video callback is never cleared here, so later events from the same
                     // object can call it again.
                     if (lastVideoCallback != null) lastVideoCallback(false);
                 };
-                this.video.OnAdRewardActionCompleted += delegate (object sender, AdRewardActionCompletedEventArgs e)
+                video.OnAdRewardActionCompleted += delegate (object sender, AdRewardActionCompletedEventArgs e)
                 {
                     if (lastVideoCallback != null) lastVideoCallback(true);
                     lastVideoCallback = null;
@@ -113,7 +113,7 @@ namespace BRIBEVEL.Modules.AdsModule
 
             // The Request log is written after LoadAd, so a failure raised synchronously would be
             // logged before its request.
-            this.video.LoadAd();
+            video.LoadAd();
             AdsAnalytics.LogAdEvent(AdsAnalytics.VideoEvent.Request, Id);
         }
 
