@@ -89,10 +89,10 @@ namespace BRIBEVEL.Modules
         /// </summary>
         void IProvider.Initialize(Dictionary<string, List<string>> allPlacements)
         {
-            videoPlacements = allPlacements["regular_videos"];
-            interstitialPlacements = allPlacements["regular_interstitials"];
-            videoCrosspromoPlacements = allPlacements["crosspromo_videos"];
-            interstitialCrosspromoPlacements = allPlacements["crosspromo_interstitials"];
+            videoPlacements = allPlacements[Ads.RegularVideosKey];
+            interstitialPlacements = allPlacements[Ads.RegularInterstitialsKey];
+            videoCrosspromoPlacements = allPlacements[Ads.CrosspromoVideosKey];
+            interstitialCrosspromoPlacements = allPlacements[Ads.CrosspromoInterstitialsKey];
             
             // Credentials are pushed into CBSettings before the SDK component is found or created.
             ChartboostData.Initialize();
@@ -332,9 +332,9 @@ namespace BRIBEVEL.Modules
         }
 
         /// <summary>
-        /// The int argument is not used. Completion only marks the impression as rewarded.
+        /// The reward amount is not used. Completion only marks the impression as rewarded.
         /// </summary>
-        void OnCompleteRewardedVideo(ChartboostSDK.CBLocation location, int arg2)
+        void OnCompleteRewardedVideo(ChartboostSDK.CBLocation location, int reward)
         {
             string strLocation = location.ToString();
 

@@ -56,9 +56,9 @@ namespace BRIBEVEL.Modules.AdsModule
 			
 			// All three keys must be present or the indexer throws KeyNotFoundException. Empty
 			// lists are accepted.
-			_interstitialPlacements = allPlacements["regular_interstitials"].ToArray();
-			_videoPlacements = allPlacements["regular_videos"].ToArray();
-			_bannerPlacements = allPlacements["regular_banners"].ToArray();
+			_interstitialPlacements = allPlacements[Ads.RegularInterstitialsKey].ToArray();
+			_videoPlacements = allPlacements[Ads.RegularVideosKey].ToArray();
+			_bannerPlacements = allPlacements[Ads.RegularBannersKey].ToArray();
 			
 			MoPubBase.LogLevel logLevel = MoPubBase.LogLevel.MPLogLevelDebug;
 			string adUnitId = string.Empty;
@@ -346,8 +346,8 @@ namespace BRIBEVEL.Modules.AdsModule
 		/// Called when are ad response has failed to load
 		/// </summary>
 		/// <param name="placement">Ad unit identifier.</param>
-		/// <param name="errorCore">Error message.</param>
-		private void OnInterstitialFailedEvent(string placement, string errorCore)
+		/// <param name="errorMessage">Error message.</param>
+		private void OnInterstitialFailedEvent(string placement, string errorMessage)
 		{
 			AdsLogger.Log("[MoPub] Did interstitial cache failed");
 			// A failed load is marked not ready, so a later CacheInterstitial call will request
